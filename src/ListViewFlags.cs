@@ -1,0 +1,11 @@
+namespace Renvaren.UIElements
+{
+	/// <summary>
+	/// The values are single bits, so both set together gives 0x03.
+	/// </summary>
+	enum ListViewFlags : byte 
+	{
+		HeaderVisible = 0x01,
+		FooterVisible = 0x02,
+	}
+}
