@@ -13,6 +13,7 @@ using Renvaren.Drawing;
 
 namespace Renvaren.UIElements
 {
+#if SCROLLVIEW_BOUNCEMODE // BounceMode.cs holds the copy that is built
 	/// <summary>
 	/// Defines the available options for the bounce style of a scroll view.
 	/// </summary>
@@ -39,6 +40,7 @@ namespace Renvaren.UIElements
 		/// </summary>
 		Always = 0x03
 	}
+#endif
 	/// <summary>
 	/// Defines the modes of the scrollbars.
 	/// </summary>

@@ -1,0 +1,17 @@
+#!/bin/bash
+# Builds the stubs, the library, the tests and the example, then runs the tests under Mono and Xvfb.
+set -e
+cd "$(dirname "$0")"
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
+	apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete xvfb xauth
+fi
+dotnet build stubs/Renvaren.Stubs.csproj -c Release
+if [ "$LIBRARY" = "partial" ]; then
+	# The library does not compile yet: only the stubs are built.
+	exit 0
+fi
+dotnet build src/Renvaren.UIElements.csproj -c Release
+dotnet build example/Example.csproj -c Release
+dotnet build tests/Renvaren.UIElements.Tests.csproj -c Release -p:WithLibrary=true
+RUNNER="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
+MONO_IOMAP=all xvfb-run -a mono "$RUNNER" tests/bin/Release/net48/Renvaren.UIElements.Tests.dll
