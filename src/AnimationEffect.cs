@@ -52,6 +52,11 @@ namespace Renvaren.UIElements
 		FromUpToDown = 32,
 		FromDownToUpToDown = 64,
 		FromUpToDownToUp = 128,
+		ReverseFlags = FromRightToLeftToRight | FromLeftToRightToLeft | FromDownToUpToDown | FromUpToDownToUp,
+		ForwardFlags = FromRightToLeft | FromRightToLeftToRight | FromDownToUp | FromDownToUpToDown,
+		HorizontalAll = FromRightToLeft | FromLeftToRight | FromRightToLeftToRight | FromLeftToRightToLeft,
+		HorizontalAny = FromRightToLeftToRight | FromLeftToRightToLeft,
+		VerticalAny = FromDownToUpToDown | FromUpToDownToUp,
 	} 
 
 	#endregion

@@ -9,7 +9,7 @@ namespace Renvaren.UIElements
 		/// <summary>
 		/// Dialog is dismissed after color has been selected from list.
 		/// </summary>
-		CloseBySelection = 0,
+		AutoClose = 0,
 		/// <summary>
 		/// Dialog is dismissed after color has been selected from list or Close button has been clicked.
 		/// </summary>

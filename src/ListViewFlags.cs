@@ -7,5 +7,6 @@ namespace Renvaren.UIElements
 	{
 		HeaderVisible = 0x01,
 		FooterVisible = 0x02,
+		HeaderFooter = HeaderVisible | FooterVisible,
 	}
 }

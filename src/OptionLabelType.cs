@@ -86,5 +86,7 @@ namespace Renvaren.UIElements
         WrapLabel = 0x800,
         AutoHeight = 0x1000,
         UserDefinedHeight = 0x2000,
+        AutoBackPage = FullRowCheck,
+        ClearFlags = 0x3EFF,
     }
 }

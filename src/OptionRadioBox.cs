@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Xml.Serialization;
+using Renvaren.Drawing;
 
 namespace Renvaren.UIElements
 {

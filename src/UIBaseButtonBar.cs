@@ -999,6 +999,7 @@ namespace Renvaren.UIElements
 			Canceled,
 			MouseDown,
 			MouseUp,
+			ExternalCheck = Canceled,
 		}
 		#endregion //Helper Enums
 	}

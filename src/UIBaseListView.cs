@@ -962,7 +962,7 @@ namespace Renvaren.UIElements
 						m_listFlags &= ~ListViewFlags.HeaderVisible;
 					// PostPaint draws the header and footer only while at least one of them is
 					// visible.
-					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : null;
+					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : (PostPaintDescriptorHandler)null;
 					UpdateLayout();
 				}
 			}
@@ -1048,7 +1048,7 @@ namespace Renvaren.UIElements
 						m_listFlags |= ListViewFlags.FooterVisible;
 					else
 						m_listFlags &= ~ListViewFlags.FooterVisible;
-					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : null;
+					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : (PostPaintDescriptorHandler)null;
 					UpdateLayout();
 				}
 			}
@@ -1741,7 +1741,7 @@ namespace Renvaren.UIElements
 			if ((template = m_templates[2]) != null)
 			{
 				if (this.Focused)
-					template.CreateActualDrawObjects(Internals.ElementState.Focused);
+					template.CreateActualDrawObjects(ElementState.Focused);
 				else
 					template.CreateActualDrawObjects(this.Enabled ? ElementState.Normal : ElementState.Disabled);
 			}
@@ -2845,7 +2845,7 @@ namespace Renvaren.UIElements
 
 		internal override void SetDefaultAppearance(UIElementAppearance p, UIStyle style)
 		{
-			m_textAlignment = TextAlignment.Default;
+			m_textAlignment = Alignment.Default;
 			style.DefaultColors.DefaultWindowAppearance(p, (int)ElementState.Disabled, false);
 			if (style.Theme.DefaultCornerRadius >= 0)
 				m_roundedCornerRadius = (short)style.Theme.DefaultCornerRadius;
@@ -2857,7 +2857,7 @@ namespace Renvaren.UIElements
 				{
 					p = s.UIBaseAppearance;
 					s.m_padding = new Thickness(4, 3);
-					s.m_textAlignment = TextAlignment.Default;
+					s.m_textAlignment = Alignment.Default;
 					// text
 					UIAppearance.SetForeColor(ref p.Disabled, colors.DisabledText);
 				}
@@ -2865,7 +2865,7 @@ namespace Renvaren.UIElements
 				{
 					p = s.UIBaseAppearance;
 					s.m_padding = new Thickness(4, 3);
-					s.m_textAlignment = TextAlignment.Default;
+					s.m_textAlignment = Alignment.Default;
 					// text
 					p.Text.Font = new Font(Fonts.Default.Control.Name, 9.0f, FontStyle.Bold);
 					UIAppearance.SetForeColor(ref p.Disabled, colors.DisabledText);
@@ -2874,7 +2874,7 @@ namespace Renvaren.UIElements
 				{
 					p = s.UIBaseAppearance;
 					s.m_padding = new Thickness(4, 3);
-					s.m_textAlignment = TextAlignment.Default;
+					s.m_textAlignment = Alignment.Default;
 					// text
 					UIAppearance.SetForeColor(ref p.Disabled, colors.DisabledText);
 				}
@@ -2882,7 +2882,7 @@ namespace Renvaren.UIElements
 				{
 					p = s.UIBaseAppearance;
 					s.m_padding = new Thickness(4, 3);
-					s.m_textAlignment = TextAlignment.Default;
+					s.m_textAlignment = Alignment.Default;
                     p.Set(Colors.GetColor(48, colors.Highlight), Color.Transparent, colors.HighlightText, 0);
                     UIAppearance.Set(ref p.Focused, colors.FocusedBkgnd, colors.Highlight, Color.Transparent, 0);
                     UIAppearance.Set(ref p.Disabled, colors.DisabledBkgnd, colors.DisabledBkgnd, Color.Transparent, 0);

@@ -873,7 +873,7 @@ namespace Renvaren.UIElements
 					Region clipRgn = m_corner.CornerRegion(rect, clipRect, m_borderThickness);
 					if (clipRgn != null)
 					{
-						m_tmpFlags |= BrushFlagsEx.NeedClipRoundedArea | BrushFlagsEx.NeedRestoreClipRegion;
+						m_tmpFlags |= BrushFlagsEx.NeedClipRoundedArea | BrushFlagsEx.HasRoundClip;
 						e.RoundClipCounter++;
 						return new UIClip(e, clipRgn);
 					}

@@ -60,7 +60,7 @@ namespace Renvaren.UIElements
 					this.OnPropertyChanged(BrushProperty.Image);
 			// The image bits are cleared even when there is no image brush, so the flags stay
 			// consistent.
-			m_flags &= ~BrushFlags.ImageMask;
+			m_flags &= ~(BrushFlags.HasImage | BrushFlags.ImageCreated);
 		}
 		/// <summary>
 		/// Gets or sets a values indicating whether image will be disposed when the brush is disposed.

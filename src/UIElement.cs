@@ -1872,7 +1872,7 @@ namespace Renvaren.UIElements
 				RecalculateBounds(m_parent.GetElementArea(this), bInvalidateParent: false);
 				if ((m_parent.m_privateFlags & (ElementInternalFlags.RearrangeOnChildLayoutChanged | ElementInternalFlags.IsRearranging)) == ElementInternalFlags.RearrangeOnChildLayoutChanged && (m_privateFlags & ElementInternalFlags.Template) == 0 && m_control != null && m_parent is UIPanel)
 				{
-					((UIPanel)m_parent).Rearrange(recalcBounds: true);
+					((UIPanel)m_parent).Rearrange(true);
 				}
 			}
 			else if (m_control != null)

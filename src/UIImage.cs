@@ -278,10 +278,10 @@ namespace Renvaren.UIElements
 
 				switch (_sizeMode)
 				{
-					case ImageSizeMode.NoStretch:
+					case ImageSizeMode.Normal:
 					case ImageSizeMode.AutoSize:
 						{
-							// NoStretch and AutoSize draw at natural size from the top-left,
+							// Normal and AutoSize draw at natural size from the top-left,
 							// cropping the right and bottom edges to the area.
 							if (imgSize.Width > size.Width)
 								imgSize.Width = size.Width;

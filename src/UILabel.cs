@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Xml.Serialization;
+using System.Windows.Forms;
 
 using Renvaren.Controls;
 using Renvaren.Drawing;

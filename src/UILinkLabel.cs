@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 
 using Renvaren.Drawing;
+using Renvaren.UIElements.Themes;
 
 namespace Renvaren.UIElements
 {

@@ -1354,7 +1354,7 @@ namespace Renvaren.UIElements
                     if (Focused)
         				selectedStyle.CreateActualDrawObjects(ElementState.Focused);
                     else
-    					selectedStyle.CreateActualDrawObjects(Enabled ? ElementState.Normal : ElementState.Read);
+    					selectedStyle.CreateActualDrawObjects(Enabled ? ElementState.Normal : ElementState.Disabled);
 
 		            size.Height = m_selectedItem.m_height;
                     selectedStyle.Enabled = m_selectedItem.Enabled && bEnabled;

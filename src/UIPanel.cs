@@ -1065,7 +1065,7 @@ namespace Renvaren.UIElements
 
 		internal virtual void SetDefaultChildBehavior(UIElement element)
 		{
-			element.SetLayoutBehavior(element.AutoSize ? LayoutBehaviorRules.AutoSize : LayoutBehaviorRules.MoveableAndSizeable);
+			element.SetLayoutBehavior(element.AutoSize ? LayoutBehaviorRules.Moveable : LayoutBehaviorRules.MoveableAndSizeable);
 		}
 		internal virtual void InitChildLayout(UIElement element)
 		{}

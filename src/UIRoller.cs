@@ -195,7 +195,7 @@ namespace Renvaren.UIElements
 				// Rebuilt on every read. With AutoSize on, manual resizing is removed.
 				m_layoutRules = LayoutBehaviorRules.MoveableAndSizeable;
 				if (AutoSize)
-					m_layoutRules &= ~LayoutBehaviorRules.ManualSizeable;
+					m_layoutRules &= ~LayoutBehaviorRules.Sizeable;
 				return m_layoutRules;
 			}
 		}
@@ -891,7 +891,7 @@ namespace Renvaren.UIElements
 
 		internal override void SetDefaultAppearance(UIElementAppearance p, UIStyle style)
 		{
-			UIColorSchema cols = style.DefaultColors;
+			Colors cols = style.DefaultColors;
 			UIRollerStyle sRoller = style.Theme.m_roller;
 			Image bkgImage = null;
 

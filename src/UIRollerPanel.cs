@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using Renvaren.Drawing;
-using Renvaren.UIElements.Internals.DrawObjects;
+using static Renvaren.UIElements.Internals.DrawObjects;
 using Renvaren.UIElements.Themes;
 using Renvaren.UIElements.Design;
 
@@ -28,7 +28,7 @@ namespace Renvaren.UIElements
 		/// Represents collection of UIRoller.
 		/// </summary>
 		[Editor(typeof(Renvaren.UIElements.Design.UIRollerCollectionEditor), typeof(System.Drawing.Design.UITypeEditor))]
-		public class UIRollerCollection : Renvaren.UIElements.Controls.UIBaseElementCollection
+		public class UIRollerCollection : Renvaren.UIElements.UIBaseElementCollection
 		{
 			/// <summary>
 			/// Represents UIRollerCollection, the parent of the property must be type of UIRoller.

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.ComponentModel;
 
 using Renvaren.Drawing;
 using Renvaren.UIElements.Themes;

@@ -275,7 +275,7 @@ namespace Renvaren.UIElements
 		{
 			base.OnLayoutUpdated ();
 
-			UIButton	btn = UpButton;
+			UISpinButton	btn = UpButton;
                 
 			if (btn != null)
 			{
@@ -496,7 +496,7 @@ namespace Renvaren.UIElements
 			if(m_trackerRect.Right == 0)
 				m_trackerRect = MeasureTracker();
 
-			if(m_highLowHighlightMode == HighlightTrackMode.Allways)
+			if(m_highLowHighlightMode == HighlightTrackMode.Always)
 			{
 				// draw track rectangles
 				Rectangle r = rect;

@@ -57,7 +57,8 @@ namespace Renvaren.UIElements
 		/// <summary>
 		/// Scrollbars are always visible, if is content higher than scrollview. Scrolling part size of content is changed.
 		/// </summary>
-		OutOfContent = 2
+		OutOfContent = 2,
+		Default = InsideContent, Visible = InsideContent, Embeded = InsideContent
 	}
 	/// <summary>
 	/// Defines the subject that is scrolling.
@@ -67,7 +68,7 @@ namespace Renvaren.UIElements
 		/// <summary>
 		/// Nothing is scrolling.
 		/// </summary>
-		Disabled = 0,
+		Disabled = 0, None = Disabled,
 		/// <summary>
 		/// Only vertical scrolling is enabled.
 		/// </summary>

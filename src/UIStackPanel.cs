@@ -204,9 +204,9 @@ namespace Renvaren.UIElements
 		internal override void SetDefaultChildBehavior(UIElement element)
 		{
 			if (m_orientation == Orientation.Vertical)
-				element.SetLayoutBehavior(LayoutBehaviorRules.HSizeable | LayoutBehaviorRules.Movable);
+				element.SetLayoutBehavior(LayoutBehaviorRules.HorizontalSizeable | LayoutBehaviorRules.Moveable);
 			else
-				element.SetLayoutBehavior(LayoutBehaviorRules.VSizeable | LayoutBehaviorRules.Movable);
+				element.SetLayoutBehavior(LayoutBehaviorRules.VerticalSizeable | LayoutBehaviorRules.Moveable);
 		}
 		
 		#endregion

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Xml.Serialization;
+using System.Windows.Forms;
 using Renvaren.Drawing;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
@@ -537,7 +538,7 @@ namespace Renvaren.UIElements
 				UIElementAppearance e = style.UIBaseAppearance;
 				style.m_textAlignment = Alignment.TopStretch;
 
-				Image back = c.CreateGradient(c.Highlight, 15);
+				GradientColor back = c.CreateGradient(c.Highlight, 15);
 				UIAppearance.Set(ref e.Pressed,
 					back, c.PressedBorder,
 					Color.White,

@@ -10,6 +10,7 @@ using System.Globalization;
 using System.Text;
 using System.Security;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Security.Cryptography;
 using Renvaren.Controls;
 

@@ -145,7 +145,7 @@ namespace Renvaren.UIElements.Design
 			
 			// The offset is added when converting to Bounds and subtracted when converting back,
 			// so the two conversions undo each other.
-			bounds.Offset(0, (type == UIElementDesigner.ConvertTemplateBoundsType.Bounds ? yOffset : -yOffset));
+			bounds.Offset(0, (type == UIElementDesigner.ConvertTemplateBoundsType.FromTemplateToParent ? yOffset : -yOffset));
 
 			return bounds;
 		}

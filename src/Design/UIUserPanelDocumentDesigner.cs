@@ -101,7 +101,7 @@ namespace Renvaren.UIElements.Design
                 m_frame = null;
 
                 if (m_elementContainer != null)
-                    ReflectionHelper.InvokeMethod(m_elementContainer, "DisposeInternal");
+                    ReflectionHelper.InvokeMethod(m_elementContainer, "DisposeInternal", null);
                 m_elementContainer = null;
 
                 if (m_commandSet != null) m_commandSet.Dispose();

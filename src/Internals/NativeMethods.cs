@@ -369,6 +369,12 @@ namespace Renvaren.UIElements.Internals
         public static bool UnderCE { get { return Environment.OSVersion.Platform == PlatformID.WinCE; } }
 
         /// <summary>
+        /// Under Mono on Unix neither user32.dll nor coredll.dll exists: the key state and message
+        /// queue wrappers then see no key down and no queued message.
+        /// </summary>
+        public static bool UnderUnix { get { return Environment.OSVersion.Platform == PlatformID.Unix; } }
+
+        /// <summary>
         /// 16 is the virtual key code of Shift; the high bit (0x8000) of GetAsyncKeyState is set
         /// while the key is physically down at the moment of the call, regardless of the message
         /// queue.
@@ -379,6 +385,8 @@ namespace Renvaren.UIElements.Internals
 
         public static ushort GetAsyncKeyState(int vKey)
         {
+            if (UnderUnix)
+                return 0;
             if (!UnderCE)
                 return GetAsyncKeyStateW32(vKey);
 
@@ -459,6 +467,8 @@ namespace Renvaren.UIElements.Internals
 
         public static int PeekMessage( ref MSG msg, IntPtr hWnd, uint msgMin, uint msgMax, uint removeMsg )
         {
+            if (UnderUnix)
+                return 0;
             if (!UnderCE)
                 return PeekMessageW32( ref msg, hWnd, msgMin, msgMax, removeMsg );
 

@@ -500,7 +500,7 @@ namespace Renvaren.UIElements.Internals
         {
             this.m_flags |= AutoScrollFlags.MouseEventEnded;
             // A canceled up event, or one with no touch movement, ends without momentum.
-            if (e.UpEventCanceled || e.HasTouchMove == TouchMoveState.None)
+            if (e.UpEventCanceled || e.HasTouchMove == GestureDirection.None)
             {
                 this.Close(false);
                 return;

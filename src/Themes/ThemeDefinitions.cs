@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Drawing;
 using System.Reflection;
+using System.ComponentModel;
 
 namespace Renvaren.UIElements.Themes
 {
@@ -146,7 +147,7 @@ namespace Renvaren.UIElements.Themes
 
 		public void ReadXml(UIReader reader)
 		{
-			StockObjects stock = reader.StockObjects;
+			XmlObjects stock = reader.StockObjects;
 			object obj;
 			System.Type	type = this.GetType();
 			// Reading stops at the first end tag. The loop therefore expects each Font element to
@@ -575,7 +576,7 @@ namespace Renvaren.UIElements.Themes
 
 		public void ReadXml(UIReader reader)
 		{
-			StockObjects stock = reader.StockObjects;
+			XmlObjects stock = reader.StockObjects;
 			object obj;
 			System.Type type = this.GetType();
 			while( reader.Read() )

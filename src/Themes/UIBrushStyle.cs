@@ -87,7 +87,7 @@ namespace Renvaren.UIElements.Themes
 
 		public override void WriteXml(UIWriter writer, string name)
 		{
-			Renvaren.UIElements.Themes.UIBrush brush = Brush;
+			Renvaren.UIElements.UIBrush brush = Brush;
 			if (!UIBrushBase.IsNull(brush))
 				brush.WriteXml(writer, name);
 		}

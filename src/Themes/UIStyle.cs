@@ -353,7 +353,7 @@ namespace Renvaren.UIElements.Themes
 				// Any appearance style other than Default or None is reset to Default before the
 				// element receives the style.
 				if (	m_baseAppearance.AppearanceStyle != AppearanceStyle.Default		
-					&&	m_baseAppearance.AppearanceStyle != AppearanceStyle.None)
+					&&	m_baseAppearance.AppearanceStyle != AppearanceStyle.Custom)
 												
 				{
 					m_baseAppearance.AppearanceStyle = AppearanceStyle.Default;
@@ -439,13 +439,13 @@ namespace Renvaren.UIElements.Themes
 			if (m_baseAppearance != null)
             {
 				if (m_baseAppearance.m_brush != null)
-					m_baseAppearance.m_brush.m_flags &= ~BrushFlags.Scaled;
+					m_baseAppearance.m_brush.m_flags &= ~BrushFlags.BorderScaled;
 				if ((m_baseAppearance.Focused != null) && (m_baseAppearance.Focused.m_brush != null))
-					m_baseAppearance.Focused.m_brush.m_flags &= ~BrushFlags.Scaled;
+					m_baseAppearance.Focused.m_brush.m_flags &= ~BrushFlags.BorderScaled;
 				if ((m_baseAppearance.Disabled != null) && (m_baseAppearance.Disabled.m_brush != null))
-					m_baseAppearance.Disabled.m_brush.m_flags &= ~BrushFlags.Scaled;
+					m_baseAppearance.Disabled.m_brush.m_flags &= ~BrushFlags.BorderScaled;
 				if ((m_baseAppearance.Pressed != null) && (m_baseAppearance.Pressed.m_brush != null))
-					m_baseAppearance.Pressed.m_brush.m_flags &= ~BrushFlags.Scaled;
+					m_baseAppearance.Pressed.m_brush.m_flags &= ~BrushFlags.BorderScaled;
 			}
 		}
 		

@@ -15,7 +15,7 @@ namespace Renvaren.UIElements.Design.Behavior
 		private bool m_set;
 
 		public AlignmentHandleGlyph(Rectangle controlBounds, Rectangle parentBounds,
-			ElementLayout layout, GrabHandlePosition type, Behavior behavior, bool primarySelection) : base (behavior)
+			ElementLayout layout, GrabHandlePosition type, System.Windows.Forms.Design.Behavior.Behavior behavior, bool primarySelection) : base (behavior)
 		{
 			m_primary = primarySelection;
 			m_set = false;

@@ -15,11 +15,11 @@ namespace Renvaren.UIElements.Design.Behavior
 		private IComponent m_relatedComponent;
 
 		public ElementBodyGlyph(Rectangle bounds, Cursor cursor,
-			IComponent relatedComponent, Behavior behavior)
+			IComponent relatedComponent, System.Windows.Forms.Design.Behavior.Behavior behavior)
 			: base(behavior)
 		{
 			m_relatedComponent = relatedComponent;
-			m_rules = SelectionRules.Moveable;
+			m_rules = System.Windows.Forms.Design.SelectionRules.Moveable;
 			m_hitTestCursor = cursor;
 			m_bounds = bounds;
 			m_hitBounds = m_bounds;

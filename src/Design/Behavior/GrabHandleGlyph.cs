@@ -14,7 +14,7 @@ namespace Renvaren.UIElements.Design.Behavior
 		private bool m_primary;
 
 		public GrabHandleGlyph(Rectangle controlBounds,
-			GrabHandlePosition type, Behavior behavior, bool primarySelection)
+			GrabHandlePosition type, System.Windows.Forms.Design.Behavior.Behavior behavior, bool primarySelection)
 			: base (behavior)
 		{
 			m_primary = primarySelection;

@@ -12,7 +12,7 @@ namespace Renvaren.UIElements.Design.Behavior
 	{
 		private Bitmap m_moveGlyph;
 
-		public PanelMoveGlyph(Rectangle bounds, int glyphSize, int glyphOffset, Behavior behavior)
+		public PanelMoveGlyph(Rectangle bounds, int glyphSize, int glyphOffset, System.Windows.Forms.Design.Behavior.Behavior behavior)
 			: base (behavior)
 		{
 			m_rules = SelectionRules.Moveable;

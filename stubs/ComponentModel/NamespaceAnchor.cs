@@ -1,0 +1,8 @@
+// Stand-in for the outside namespace Renvaren.ComponentModel: src/UIBrushBase.cs imports it ("using Renvaren.ComponentModel;") but use none of
+// its types, so this file only makes the namespace exist.
+namespace Renvaren.ComponentModel
+{
+	internal static class NamespaceAnchor
+	{
+	}
+}
