@@ -99,6 +99,7 @@ namespace Renvaren.UIElements
 				m_title.TextAlignment = Renvaren.Drawing.Alignment.MiddleCenter;
 				m_title.IsFocusable = false;
 				m_title.Visible = Rows[TitleRow].Visible;
+				m_title.Layout = FillCell;
 				Children.Add(m_title);
 				m_title.GridLocation = new GridLocation(0, TitleRow, 1, 1);
 
@@ -110,6 +111,7 @@ namespace Renvaren.UIElements
 
 				m_buttonBar = new UIFormButtons(this);
 				m_buttonBar.Name = "ButtonBar";
+				m_buttonBar.Layout = FillCell;
 				Children.Add(m_buttonBar);
 				m_buttonBar.GridLocation = new GridLocation(0, ButtonRow, 1, 1);
 
@@ -131,7 +133,17 @@ namespace Renvaren.UIElements
 		/// <returns>The newly created content element.</returns>
 		protected virtual UIControl CreateContentElement()
 		{
-			return new UIPanel();
+			UIPanel panel = new UIPanel();
+			panel.Layout = FillCell;
+			return panel;
+		}
+
+		/// <summary>
+		/// Gets a layout that fills the grid cell of an element.
+		/// </summary>
+		private static ElementLayout FillCell
+		{
+			get { return new ElementLayout(HAlignment.Stretch, VAlignment.Stretch, Thickness.Empty, Size.Empty); }
 		}
 
 		/// <summary>

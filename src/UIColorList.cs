@@ -89,20 +89,6 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Creates the text templates with room on the left for the color box.
-		/// </summary>
-		protected override UIControl CreateDefaultDataTemplate(TemplateType type)
-		{
-			UIControl template = base.CreateDefaultDataTemplate(type);
-			if (type == TemplateType.Normal || type == TemplateType.Alternate || type == TemplateType.Selected)
-			{
-				Thickness padding = template.Padding;
-				template.Padding = new Thickness(BoxWidth + 2 * BoxMargin, padding.Top, padding.Right, padding.Bottom);
-			}
-			return template;
-		}
-
-		/// <summary>
 		/// Paints a cell: in <see cref="ColorPickerMode.SimpleList"/> mode a color box left of the
 		/// color name; in the other modes the color fills the cell, and
 		/// <see cref="ColorPickerMode.UserDefined"/> writes the name on it in a contrasting color.
@@ -121,6 +107,11 @@ namespace Renvaren.UIElements
 			Graphics g = e.Graphics;
 			if (m_colorMode == ColorPickerMode.SimpleList)
 			{
+				// The name is written right of the color box.
+				Thickness padding = template.Padding;
+				int textLeft = BoxWidth + 2 * BoxMargin;
+				if (padding.Left != textLeft)
+					template.Padding = new Thickness(textLeft, padding.Top, padding.Right, padding.Bottom);
 				base.OnPaintCell(e, row, col, template);
 				int boxHeight = Math.Max(0, Math.Min(cell.Height - 2 * BoxMargin, BoxWidth));
 				Rectangle box = new Rectangle(cell.Left + BoxMargin, cell.Top + (cell.Height - boxHeight) / 2, BoxWidth, boxHeight);

@@ -39,8 +39,6 @@ namespace Renvaren.UIElements
 					m_popup.Dispose();
 					m_popup = null;
 				}
-				else if (m_dropDownControl != null)
-					m_dropDownControl.Dispose();
 				else if (m_dropDownContent != null)
 					m_dropDownContent.Dispose();
 				m_dropDownControl = null;
@@ -61,7 +59,12 @@ namespace Renvaren.UIElements
 			get
 			{
 				if (m_dropDownContent == null)
+				{
 					m_dropDownContent = CreateDropDownContent();
+					// Hosting the content right away gives it a binding context, so its data and
+					// selection can be set before the first drop-down.
+					EnsurePopup();
+				}
 				return m_dropDownContent;
 			}
 		}
@@ -136,19 +139,26 @@ namespace Renvaren.UIElements
 			if (location.X + size.Width > screen.Right)
 				location.X = screen.Right - size.Width;
 
-			if (m_dropDownControl == null)
-				m_dropDownControl = new UIElementControl(content);
+			EnsurePopup();
 			m_dropDownControl.Size = size;
-			if (m_popup == null)
-			{
-				m_popup = new PopupWindow(m_dropDownControl, container);
-				m_popup.Deactivated += new EventHandler(OnPopupDeactivated);
-			}
 			m_popup.Bounds = new Rectangle(location, size);
 			m_droppedDown = true;
 			m_popup.Show();
 			m_popup.Focus();
 			Invalidate();
+		}
+
+		/// <summary>
+		/// Creates the pop-up window that hosts the drop-down content, once the element has a container.
+		/// </summary>
+		private void EnsurePopup()
+		{
+			UIElementControl container = ElementContainer;
+			if (m_popup != null || container == null || m_dropDownContent == null)
+				return;
+			m_dropDownControl = new UIElementControl(m_dropDownContent);
+			m_popup = new PopupWindow(m_dropDownControl, container);
+			m_popup.Deactivated += new EventHandler(OnPopupDeactivated);
 		}
 
 		/// <summary>

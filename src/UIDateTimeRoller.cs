@@ -57,7 +57,9 @@ namespace Renvaren.UIElements
 		/// </summary>
 		public UIDateTimeRoller()
 		{
-			HorizontalAlignment = HAlignment.Center;
+			// The rollers share the width they are given instead of growing to their measured sizes.
+			AutoSize = false;
+			HorizontalAlignment = HAlignment.Stretch;
 			VerticalAlignment = VAlignment.Center;
 			ParseFormat(null);
 		}
@@ -190,9 +192,11 @@ namespace Renvaren.UIElements
 					part.Roller.Name = part.Type.ToString();
 					// Everything but the year wraps around.
 					part.Roller.EnableLoopScroll = part.Type != DateTimeValueType.Year && part.Type != DateTimeValueType.AMPM;
-					part.Roller.DataSource = CreateItems(part, m_value);
 					m_parts[i] = part;
+					// The items are bound after the roller joined the panel, so it binds them with
+					// the panel's binding context.
 					Rollers.Add(part.Roller);
+					part.Roller.DataSource = CreateItems(part, m_value);
 				}
 				m_initialized = true;
 			}

@@ -207,6 +207,8 @@ namespace Renvaren.UIElements
 		{
 			if (src == null || src == this)
 				return;
+			// The source's listeners (its element's) must not follow its brushes and states here.
+			src.Attach(null, null);
 			if (src.m_brush != null)
 				Brush.Move(src.m_brush);
 			if (src.m_text != null)

@@ -141,11 +141,11 @@ namespace Renvaren.UIElements
 			string assemblyName = type.Assembly.ManifestModule.Name.ToLower();
 			if (assemblyName.StartsWith("renvaren.uielements."))
 			{
-				this.WriteAttributeString("Type", type.FullName.Substring(17));
+				this.WriteAttributeString("Type", type.FullName.Substring(20));
 			}
 			else if (assemblyName.StartsWith("renvaren.uicharts."))
 			{
-				this.WriteAttributeString("Type", type.FullName.Substring(15));
+				this.WriteAttributeString("Type", type.FullName.Substring(18));
 			}
 			else
 			{

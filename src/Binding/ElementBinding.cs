@@ -240,10 +240,18 @@ namespace Renvaren.UIElements.Binding
 			if (manager != m_bindingManager)
 			{
 				if (m_bindingManager != null)
+				{
 					m_bindingManager.CurrentItemChanged -= new EventHandler(OnCurrentItemChanged);
+					if (m_bindingManager is CurrencyManager)
+						((CurrencyManager)m_bindingManager).ListChanged -= new ListChangedEventHandler(OnListChanged);
+				}
 				m_bindingManager = manager;
 				if (m_bindingManager != null)
+				{
 					m_bindingManager.CurrentItemChanged += new EventHandler(OnCurrentItemChanged);
+					if (m_bindingManager is CurrencyManager)
+						((CurrencyManager)m_bindingManager).ListChanged += new ListChangedEventHandler(OnListChanged);
+				}
 			}
 			ReadValue();
 		}
@@ -251,6 +259,16 @@ namespace Renvaren.UIElements.Binding
 		private void OnCurrentItemChanged(object sender, EventArgs e)
 		{
 			ReadValue();
+		}
+
+		/// <summary>
+		/// A change inside the current item is not reported as a current item change by every
+		/// CurrencyManager, so it is taken from the list as well.
+		/// </summary>
+		private void OnListChanged(object sender, ListChangedEventArgs e)
+		{
+			if (e.ListChangedType == ListChangedType.ItemChanged && m_bindingManager != null && e.NewIndex == m_bindingManager.Position)
+				ReadValue();
 		}
 
 		private void OnElementPropertyChanged(object sender, EventArgs e)

@@ -1817,7 +1817,7 @@ namespace Renvaren.UIElements.Controls
         #region Serialization
         /// <summary>
         /// The name argument is replaced by the control's Name. A type name in the library
-        /// namespace loses its first 17 characters, the length of "Renvaren.UIElements".
+        /// namespace loses its first 20 characters, the length of "Renvaren.UIElements.".
         /// </summary>
         public void WriteXml(UIWriter writer, string name)
         {
@@ -1828,7 +1828,7 @@ namespace Renvaren.UIElements.Controls
             writer.WriteStartElement("ElementControl");
             if (ctrlName.StartsWith("Renvaren.UIElements."))
             {
-                ctrlName = ctrlName.Substring(17);
+                ctrlName = ctrlName.Substring(20);
             }
             writer.WriteAttributeString("Type", ctrlName);
             if (!string.IsNullOrEmpty(name))

@@ -782,12 +782,12 @@ namespace Renvaren.UIElements.Themes
 			if (name.StartsWith("Renvaren.UIElements."))
 			{
 				writer.WriteStartElement("Element");
-				writer.WriteAttributeString("Name", name.Substring(17));
+				writer.WriteAttributeString("Name", name.Substring(20));
 			}
 			else if (name.StartsWith("Renvaren.UICharts."))
 			{
 				writer.WriteStartElement("Chart");
-				writer.WriteAttributeString("Name", name.Substring(15));
+				writer.WriteAttributeString("Name", name.Substring(18));
 			}
 			else
 			{

@@ -144,17 +144,70 @@ namespace Renvaren.Drawing
 				return;
 			using (StringFormat sf = CreateFormat(alignment, options))
 			{
-				RectangleF layout = rect;
-				if ((options & DrawStringOptions.NoClip) != 0)
-					sf.FormatFlags |= StringFormatFlags.NoClip;
-				if (shadowBrush != null && shadowBrush.Color.A != 0)
+				bool noWrap = (sf.FormatFlags & StringFormatFlags.NoWrap) != 0;
+				if (noWrap && sf.Trimming != StringTrimming.None && sf.Trimming != StringTrimming.Character)
 				{
-					RectangleF shadow = layout;
-					shadow.Offset(1, 1);
-					g.DrawString(text, font, shadowBrush, shadow, sf);
+					// GDI+ of some platforms does not trim lines that don't wrap; cut them here.
+					text = CutLines(g, text, font, rect.Width, sf);
 				}
-				g.DrawString(text, font, brush, layout, sf);
+				Region oldClip = null;
+				if ((options & DrawStringOptions.NoClip) != 0)
+				{
+					sf.FormatFlags |= StringFormatFlags.NoClip;
+				}
+				else
+				{
+					oldClip = g.Clip;
+					g.IntersectClip(rect);
+				}
+				try
+				{
+					RectangleF layout = rect;
+					if (shadowBrush != null && shadowBrush.Color.A != 0)
+					{
+						RectangleF shadow = layout;
+						shadow.Offset(1, 1);
+						g.DrawString(text, font, shadowBrush, shadow, sf);
+					}
+					g.DrawString(text, font, brush, layout, sf);
+				}
+				finally
+				{
+					if (oldClip != null)
+					{
+						g.Clip = oldClip;
+						oldClip.Dispose();
+					}
+				}
 			}
+		}
+
+		/// <summary>
+		/// Cuts every line of text wider than width and ends it with "...", at a word end for
+		/// EllipsisWord trimming.
+		/// </summary>
+		private static string CutLines(Graphics g, string text, Font font, int width, StringFormat sf)
+		{
+			string[] lines = text.Split('\n');
+			for (int i = 0; i < lines.Length; i++)
+			{
+				string line = lines[i];
+				if (g.MeasureString(line, font, new PointF(0, 0), sf).Width <= width)
+					continue;
+				while (line.Length > 0 && g.MeasureString(line + "...", font, new PointF(0, 0), sf).Width > width)
+				{
+					int cut = line.Length - 1;
+					if (sf.Trimming == StringTrimming.EllipsisWord)
+					{
+						int space = line.LastIndexOf(' ', cut > 0 ? cut - 1 : 0);
+						if (space > 0)
+							cut = space;
+					}
+					line = line.Substring(0, cut);
+				}
+				lines[i] = line + "...";
+			}
+			return string.Join("\n", lines);
 		}
 
 		/// <summary>

@@ -114,7 +114,7 @@ namespace Renvaren.Drawing
 				Graphics.DrawImage(source, dest, src, GraphicsUnit.Pixel);
 				return;
 			}
-			using (Bitmap flipped = new Bitmap(source))
+			using (Bitmap flipped = (Bitmap)source.Clone())
 			{
 				switch (mirroring)
 				{
