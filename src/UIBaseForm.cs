@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Renvaren.UIElements.Themes;
 
 namespace Renvaren.UIElements
 {
@@ -237,6 +238,19 @@ namespace Renvaren.UIElements
 			base.OnVisibleChanged(e);
 			if (Visible && m_initialized)
 				Rearrange();
+		}
+
+		/// <summary>
+		/// A form paints the theme's pop-up background, so it covers what lies behind it.
+		/// </summary>
+		internal override void SetDefaultAppearance(UIElementAppearance p, UIStyle style)
+		{
+			base.SetDefaultAppearance(p, style);
+			if (style != null)
+			{
+				Colors colors = style.DefaultColors;
+				p.Set(colors.Popup, Color.Transparent, colors.Text);
+			}
 		}
 
 		/// <exclude/>

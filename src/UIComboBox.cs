@@ -252,11 +252,26 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
+		/// Measures the selected value with room for the drop-down arrow.
+		/// </summary>
+		protected internal override Size MeasureContentSize(Graphics gx, Size parentSize)
+		{
+			Size size = base.MeasureContentSize(gx, parentSize);
+			size.Width += ArrowWidth;
+			return size;
+		}
+
+		private static int ArrowWidth
+		{
+			get { return Constants.DPIScaleX(12); }
+		}
+
+		/// <summary>
 		/// Draws the selected value and the drop-down arrow at the right edge.
 		/// </summary>
 		protected override void OnPaint(UIPaintEventArgs e, Rectangle rect)
 		{
-			int arrowWidth = Constants.DPIScaleX(12);
+			int arrowWidth = ArrowWidth;
 			Rectangle textRect = new Rectangle(rect.Left, rect.Top, Math.Max(0, rect.Width - arrowWidth), rect.Height);
 			base.OnPaint(e, textRect);
 

@@ -504,6 +504,29 @@ namespace Renvaren.UIElements
 			ResetText(ElementState.Focused);
 		}
 
+		/// <summary>
+		/// Reads back the state texts that the element's own appearance writes next to its brushes.
+		/// </summary>
+		protected internal override bool OnReadDescendantElement(UIReader reader, string elementName)
+		{
+			if (elementName == "Text")
+			{
+				string name = reader["Name"];
+				for (ElementState state = ElementState.Normal; state <= ElementState.Focused; state++)
+				{
+					if (name == UIStyle.txtNames[(int)state])
+					{
+						UIText text = new UIText();
+						text.ReadXml(reader);
+						SetClonedText(state, text);
+						return true;
+					}
+				}
+				return reader.SetProperty(this, name);
+			}
+			return base.OnReadDescendantElement(reader, elementName);
+		}
+
 		#endregion
 
 		#region Background brush

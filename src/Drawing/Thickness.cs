@@ -215,10 +215,5 @@ namespace Renvaren.UIElements
 		{
 			return m_left ^ (m_top << 8) ^ (m_right << 16) ^ (m_bottom << 24);
 		}
-
-		public override string ToString()
-		{
-			return String.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", m_left, m_top, m_right, m_bottom);
-		}
 	}
 }

@@ -10,7 +10,7 @@ namespace Renvaren.Drawing
 	/// An off-screen bitmap shared by the controls that paint through it: a control paints into
 	/// GetGraphics and copies GetImage to the screen. The bitmap grows to the largest control.
 	/// </summary>
-	public class VirtualBackBuffer : IDisposable
+	public class VirtualBackBuffer
 	{
 		private Bitmap m_bitmap;
 		private Graphics m_graphics;
@@ -79,17 +79,6 @@ namespace Renvaren.Drawing
 			m_bitmap = bmp;
 			m_graphics = g;
 			m_virtualBitmap = new VirtualBitmap(m_bitmap, m_graphics);
-		}
-
-		public void Dispose()
-		{
-			if (m_graphics != null)
-				m_graphics.Dispose();
-			if (m_bitmap != null)
-				m_bitmap.Dispose();
-			m_graphics = null;
-			m_bitmap = null;
-			m_virtualBitmap = null;
 		}
 	}
 }

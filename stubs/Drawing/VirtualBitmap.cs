@@ -26,8 +26,7 @@ namespace Renvaren.Drawing
 
 		private Bitmap m_bitmap;
 		private Graphics m_graphics;
-		private bool m_ownsBitmap;
-		private bool m_ownsGraphics;
+		private bool m_owner;
 
 		/// <summary>
 		/// A bitmap of the given format; where GDI+ can't draw into that format (16 bit ones under
@@ -36,7 +35,7 @@ namespace Renvaren.Drawing
 		public VirtualBitmap(int width, int height, PixelFormat format)
 		{
 			m_bitmap = new Bitmap(width, height, format);
-			m_ownsBitmap = true;
+			m_owner = true;
 			try
 			{
 				m_graphics = Graphics.FromImage(m_bitmap);
@@ -47,7 +46,6 @@ namespace Renvaren.Drawing
 				m_bitmap = new Bitmap(width, height, PixelFormat.Format32bppPArgb);
 				m_graphics = Graphics.FromImage(m_bitmap);
 			}
-			m_ownsGraphics = true;
 		}
 
 		/// <summary>
@@ -72,14 +70,9 @@ namespace Renvaren.Drawing
 		/// <summary>
 		/// The bitmap holding the pixels.
 		/// </summary>
-		public Bitmap Bitmap
+		internal Bitmap Bitmap
 		{
 			get { return m_bitmap; }
-		}
-
-		private Graphics Graphics
-		{
-			get { return m_graphics; }
 		}
 
 		/// <summary>
@@ -91,7 +84,7 @@ namespace Renvaren.Drawing
 				return;
 			using (SolidBrush brush = new SolidBrush(color))
 			{
-				Graphics.FillRectangle(brush, rect);
+				m_graphics.FillRectangle(brush, rect);
 			}
 		}
 
@@ -111,7 +104,7 @@ namespace Renvaren.Drawing
 			Rectangle src = new Rectangle(srcX, srcY, dest.Width, dest.Height);
 			if (mirroring == BlendMirroring.NONE)
 			{
-				Graphics.DrawImage(source, dest, src, GraphicsUnit.Pixel);
+				m_graphics.DrawImage(source, dest, src, GraphicsUnit.Pixel);
 				return;
 			}
 			using (Bitmap flipped = (Bitmap)source.Clone())
@@ -128,7 +121,7 @@ namespace Renvaren.Drawing
 						flipped.RotateFlip(RotateFlipType.RotateNoneFlipXY);
 						break;
 				}
-				Graphics.DrawImage(flipped, dest, src, GraphicsUnit.Pixel);
+				m_graphics.DrawImage(flipped, dest, src, GraphicsUnit.Pixel);
 			}
 		}
 
@@ -145,34 +138,20 @@ namespace Renvaren.Drawing
 			Point[] pt = new Point[] { bounds.Location };
 			VirtualBackBufferManager.ToSurface(g, pt);
 			Rectangle src = new Rectangle(pt[0], bounds.Size);
-			Graphics dst = Graphics;
-			CompositingModeCopy(dst, delegate
-			{
-				dst.DrawImage(surface, new Rectangle(x, y, bounds.Width, bounds.Height), src, GraphicsUnit.Pixel);
-			});
-		}
-
-		private static void CompositingModeCopy(Graphics g, Action draw)
-		{
-			System.Drawing.Drawing2D.CompositingMode old = g.CompositingMode;
-			g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
-			try
-			{
-				draw();
-			}
-			finally
-			{
-				g.CompositingMode = old;
-			}
+			System.Drawing.Drawing2D.CompositingMode old = m_graphics.CompositingMode;
+			m_graphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
+			m_graphics.DrawImage(surface, new Rectangle(x, y, bounds.Width, bounds.Height), src, GraphicsUnit.Pixel);
+			m_graphics.CompositingMode = old;
 		}
 
 		public void Dispose()
 		{
-			if (m_ownsGraphics && m_graphics != null)
+			if (m_owner && m_graphics != null)
+			{
 				m_graphics.Dispose();
-			m_graphics = null;
-			if (m_ownsBitmap && m_bitmap != null)
 				m_bitmap.Dispose();
+			}
+			m_graphics = null;
 			m_bitmap = null;
 		}
 	}
