@@ -189,20 +189,14 @@ namespace Renvaren.UIElements
 			CloseDropDown();
 		}
 
-		/// <event cref="UIComboBox.SelectedIndexChanged">Is raised when the selection of the drop-down content changes.</event>
-		public event SelectedIndexChangedEventHandler SelectedIndexChanged;
-
 		/// <summary>
-		/// Called when the selection of the drop-down content changes; shows the selected value and
-		/// raises <see cref="SelectedIndexChanged"/>.
+		/// Called when the selection of the drop-down content changes; shows the selected value.
 		/// </summary>
 		protected virtual void OnSelectedIndexChanged(object sender, SelectedIndexChangedEventArgs e)
 		{
 			UIListView list = sender as UIListView;
 			if (list != null)
 				Text = GetItemText(list, GetSelectedItem(list));
-			if (SelectedIndexChanged != null)
-				SelectedIndexChanged(this, e);
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
-using System.Text;
 using System.Windows.Forms;
 
 namespace Renvaren.UIElements
@@ -489,7 +488,9 @@ namespace Renvaren.UIElements
 				hour = hour % 12 + (pm ? 12 : 0);
 			if (dayOfYear >= 0)
 			{
-				DateTime d = new DateTime(year, 1, 1).AddDays(Math.Min(dayOfYear, DateTime.IsLeapYear(year) ? 365 : 364));
+				// The merged items were made for the year of the current value, so a new year
+				// keeps the month and day, e.g. Feb 29 becomes Feb 28.
+				DateTime d = new DateTime(v.Year, 1, 1).AddDays(Math.Min(dayOfYear, DateTime.IsLeapYear(v.Year) ? 365 : 364));
 				month = d.Month;
 				day = d.Day;
 			}

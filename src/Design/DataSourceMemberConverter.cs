@@ -11,18 +11,8 @@ namespace Renvaren.UIElements.Design
 	/// Lists "(DataContext)" and the list members of the edited element's DataContext, the values
 	/// DataSourceMember can name; "(None)" stands for no member.
 	/// </summary>
-	public class DataSourceMemberConverter : StringConverter
+	public class DataSourceMemberConverter : DataMemberConverter
 	{
-		public override bool GetStandardValuesSupported(ITypeDescriptorContext context)
-		{
-			return true;
-		}
-
-		public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
-		{
-			return false;
-		}
-
 		public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
 		{
 			object dataContext = null;
@@ -44,13 +34,6 @@ namespace Renvaren.UIElements.Design
 			if (value is string && ElementBindingHelper.IsDataMemberNone((string)value))
 				return null;
 			return base.ConvertFrom(context, culture, value);
-		}
-
-		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
-		{
-			if (destinationType == typeof(string) && (value == null || (value is string && ((string)value).Length == 0)))
-				return ElementBindingHelper.NoneString;
-			return base.ConvertTo(context, culture, value, destinationType);
 		}
 	}
 }

@@ -102,7 +102,6 @@ namespace Renvaren.Drawing
 		public Color VistaColor
 		{
 			get { return m_vistaColor; }
-			set { m_vistaColor = value; OnPropertyChanged(); }
 		}
 
 		/// <summary>
