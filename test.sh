@@ -15,7 +15,7 @@ dotnet build example/Example.csproj -c Release
 dotnet build tests/Renvaren.UIElements.Tests.csproj -c Release -p:WithLibrary=true
 RUNNER="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 set +e
-MONO_IOMAP=all xvfb-run -a mono "$RUNNER" tests/bin/Release/net48/Renvaren.UIElements.Tests.dll -xml tests/bin/results.xml
+MONO_IOMAP=all xvfb-run -a mono "$RUNNER" tests/bin/Release/net48/Renvaren.UIElements.Tests.dll -parallel none -xml tests/bin/results.xml
 rc=$?
 set -e
 python3 -c "import xml.etree.ElementTree as E; a=E.parse('tests/bin/results.xml').getroot().find('assembly'); print('tests: %s passed, %s failed' % (a.get('passed'), int(a.get('failed')) + int(a.get('errors'))))"

@@ -9,6 +9,8 @@ namespace Renvaren.UIElements
 		Continuous,
 		/// <summary>A row of blocks shows the value.</summary>
 		ContinuousBlocks,
+		/// <summary>Whole equal-width blocks show the value.</summary>
+		Blocks,
 		/// <summary>A continuous bar moves to show activity.</summary>
 		MarqueeContinuous,
 		/// <summary>A group of blocks moves to show activity.</summary>

@@ -458,7 +458,7 @@ namespace Renvaren.UIElements
                 if (m_textSize.IsEmpty)
                 {
                     // measure text
-                    int maxSize = scrollHorizontally ? this.ContentSize.Width : int.MaxValue;
+                    int maxSize = !scrollHorizontally ? this.ContentSize.Width : int.MaxValue;
 					if (ElementContainer != null)
 					{
 						using (System.Drawing.Graphics gr = ElementContainer.CreateGraphics())
@@ -477,7 +477,7 @@ namespace Renvaren.UIElements
 					m_contentWidth = outer.Width;
                 }
                 Size inner = m_textSize;
-                if(scrollHorizontally)
+                if(!scrollHorizontally)
                 {
                     // The margin is added along the scroll axis. For example, 180-pixel text
                     // becomes a 200-pixel block.

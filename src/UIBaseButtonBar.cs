@@ -716,12 +716,12 @@ namespace Renvaren.UIElements
 			{
 				int itemIndex = this.GetItemAtPoint((Point)e.ContentLocation);
 
-				// Releasing outside the bar or over another item cancels the click; itemIndex may
-				// be -1 here.
+				// Releasing outside the bar or over another item cancels the click of the pressed
+				// item.
 				if( itemIndex < 0 || this.m_focusedButton != itemIndex )
 				{
 					e.UpEventCanceled = true;
-					this.OnItemChecked( itemIndex, CheckAction.Canceled);
+					this.OnItemChecked( m_focusedButton, CheckAction.Canceled);
 				}
 				else
 					this.OnItemChecked( itemIndex, CheckAction.MouseUp);

@@ -205,7 +205,7 @@ namespace Renvaren.UIElements
                     // When the current position lies past the new maximum, it is moved through
                     // Value, so ScrollPositionChanged fires before the property event.
                     if(this.m_value > this.m_maximum)
-                        this.Value = this.m_maximum - 1;
+                        this.Value = this.m_maximum;
                     this.OnScrollPropertyChanged(ScrollerPropery.Maximal);
                     this.InvalidateContent();
                 }

@@ -405,6 +405,16 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
+		/// An autosized element keeps its text height as a template: its owner measures it.
+		/// </summary>
+		internal override void OnRegisterAsTemplate(UIControl owner, bool bRegister)
+		{
+			if (bRegister && AutoSize)
+				SetAlignment(m_layout.HorizontalAlignment, VAlignment.Stretch);
+			base.OnRegisterAsTemplate(owner, bRegister);
+		}
+
+		/// <summary>
 		/// Gets the text of a state from the element's own appearance, cloning the shared
 		/// appearance and creating the text first when needed.
 		/// </summary>

@@ -416,6 +416,20 @@ namespace Renvaren.UIElements
 			return -1;
 		}
 
+		/// <summary>
+		/// The rollers bind their items again with a new binding context, which resets their
+		/// selection; the value is kept and selected on them again.
+		/// </summary>
+		protected internal override void OnBindingContextChanged(EventArgs e)
+		{
+			bool updating = m_updating;
+			m_updating = true;
+			base.OnBindingContextChanged(e);
+			m_updating = updating;
+			if (m_initialized)
+				SelectRollers(m_value, 0);
+		}
+
 		private void SelectRollers(DateTime value, int animationTimeout)
 		{
 			bool updating = m_updating;

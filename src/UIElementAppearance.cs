@@ -113,11 +113,14 @@ namespace Renvaren.UIElements
 			return a;
 		}
 
+		/// <summary>
+		/// Stores the brush object itself (not a copy), so a caller may still fill it afterwards.
+		/// </summary>
 		internal void SetBackground(ElementState state, UIBrush brush)
 		{
 			m_maxAvailableBorder = -1;
 			if (state == ElementState.Normal)
-				SetNotNull(brush);
+				SetBrushObject(brush);
 			else
 				ValidAppearance(state).SetBrushObject(brush);
 		}

@@ -920,9 +920,8 @@ namespace Renvaren.UIElements
 					int index = 0;
 					foreach(object o in list)
 					{
-						// Comparison is by reference (object ==), so boxed values or equal strings
-						// from different instances do not match.
-						if (value == o) 
+						// Comparison is by Equals, so boxed values and equal strings match.
+						if (value.Equals(o)) 
 							return index;
 						index++;
 					}
@@ -944,7 +943,7 @@ namespace Renvaren.UIElements
 					for(int i = 0; i < this.BindingManager.List.Count; i++) 
 					{
 						object val = propDesc.GetValue(this.BindingManager.List[i]);
-						if (value == val) 
+						if (value.Equals(val)) 
 						{
 							return i;
 						}
@@ -958,7 +957,7 @@ namespace Renvaren.UIElements
 				for(int i = 0; i < list.Count; i++) 
 				{
 					object o = GetPropertyValue(parts, list[i]);
-					if(value == o) 
+					if(value.Equals(o)) 
 					{
 						return i;
 					}

@@ -1246,10 +1246,10 @@ namespace Renvaren.UIElements
             }
             m_progressFill.SetCornerRound(radius, style);
 
-            if (this._barStyle == ProgressBarBarStyle.Continuous || this._barStyle == ProgressBarBarStyle.ContinuousBlocks)
+            if (this._barStyle == ProgressBarBarStyle.Blocks || this._barStyle == ProgressBarBarStyle.ContinuousBlocks)
             {
                 System.Drawing.Rectangle barRect = clientRect;
-                // Both Continuous and ContinuousBlocks go through the block layout. If there is no
+                // Both Blocks and ContinuousBlocks go through the block layout. If there is no
                 // progress to show, nothing is drawn.
                 if (this.CalculateBarRectangle(ref barRect, true))
                 {
@@ -1701,7 +1701,7 @@ namespace Renvaren.UIElements
 
         private bool GetBarRectangle(int pos, System.Drawing.Rectangle barRect, ref System.Drawing.Rectangle bar)
         {
-            if (this._barStyle == ProgressBarBarStyle.Continuous || this._barStyle == ProgressBarBarStyle.ContinuousBlocks)
+            if (this._barStyle == ProgressBarBarStyle.Blocks || this._barStyle == ProgressBarBarStyle.ContinuousBlocks)
             {
                 bar = barRect;
                 if (!CalculateBarRectangle(ref bar, true)) return false;

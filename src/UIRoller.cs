@@ -162,7 +162,7 @@ namespace Renvaren.UIElements
 				if (iCount > 0)
 				{
 					if (iIndex < 0)
-						iIndex += 10;
+						iIndex += iCount;
 					iIndex = iIndex % iCount;
 				}
 			}
@@ -180,7 +180,7 @@ namespace Renvaren.UIElements
 					if (ScrollPosition != scrollPoint)
 						SetScrollPosition(scrollPoint, (animationDelay < 0) ? AnimationDelay : animationDelay);
 				}
-				OnSelectedIndexChanged(new SelectedIndexChangedEventArgs(iIndex, iOldSelected, m_selectionAction));
+				OnSelectedIndexChanged(new SelectedIndexChangedEventArgs(m_selectedIndex, iOldSelected, m_selectionAction));
 				return true;
 			}
 			return false;

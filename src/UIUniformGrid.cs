@@ -55,7 +55,7 @@ namespace Renvaren.UIElements
 			{
 				if (m_firsColumn != value)
 				{
-					if (m_firsColumn < 0)
+					if (value < 0)
 						throw new ArgumentException("Value must be a positive number.");
 					m_firsColumn = value;
 					Rearrange();
@@ -73,7 +73,7 @@ namespace Renvaren.UIElements
 			{
 				if (m_columns != value)
 				{
-					if (m_columns < 1)
+					if (value < 1)
 						throw new ArgumentException("Value must be a positive number.");
 					m_columns = value;
 					// The cell width is refreshed at once from the current content size so
@@ -94,7 +94,7 @@ namespace Renvaren.UIElements
 			{
 				if (m_rows != value)
 				{
-					if (m_rows < 1)
+					if (value < 1)
 						throw new ArgumentException("Value must be a positive number.");
 					m_rows = value;
 					m_cellSize.Height = this.ContentSize.Height / m_rows;

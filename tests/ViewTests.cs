@@ -10,14 +10,14 @@ namespace Renvaren.UIElements.Tests
 	public class ViewTests
 	{
 		/// <summary>
-		/// A host control whose mouse input the tests can send.
+		/// A test host that can also type text.
 		/// </summary>
-		class InputHost : UIElementPanelControl
+		class InputHost : TestHost
 		{
-			public void Click(Point p)
+			public void Type(string text)
 			{
-				OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
-				OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+				foreach (char c in text)
+					OnKeyPress(new KeyPressEventArgs(c));
 			}
 		}
 
@@ -72,6 +72,67 @@ namespace Renvaren.UIElements.Tests
 		}
 
 		[Fact]
+		public void ProgressBarBlockStylesAndDirectionsPlaceTheFill()
+		{
+			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false, Value = 100 };
+				UIProgressBar tall = new UIProgressBar { Location = new Point(250, 10), Size = new Size(24, 200), ShowText = false,
+					Orientation = Orientation.Vertical, Value = 25 };
+				bar.ProgressFill.BackColor = Color.Red;
+				tall.ProgressFill.BackColor = Color.Red;
+				host.Children.Add(bar);
+				host.Children.Add(tall);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+
+				int[] full;
+				using (Bitmap bmp = Draw(host))
+				{
+					full = ColumnsOf(bmp, bar.Bounds, Color.Red);
+					// A vertical bar grows upwards from the bottom of its track.
+					Rectangle column = new Rectangle(tall.Bounds.X + 12, tall.Bounds.Y, 1, tall.Height);
+					int rows = 0, lowest = 0;
+					for (int y = column.Top; y < column.Bottom; y++)
+						if (bmp.GetPixel(column.X, y).ToArgb() == Color.Red.ToArgb())
+						{
+							rows++;
+							lowest = y;
+						}
+					Assert.InRange(rows, 45, 50);
+					Assert.InRange(tall.Bounds.Bottom - lowest, 1, 4);
+				}
+				int track = full.Length;
+				Assert.Equal(track, full[track - 1] - full[0] + 1);
+
+				// Blocks rounds the length up to whole 10 pixel blocks with 2 pixel gaps.
+				bar.BarStyle = ProgressBarBarStyle.Blocks;
+				bar.Value = 50;
+				int blocks = (track / 2 + 11) / 12;
+				using (Bitmap bmp = Draw(host))
+				{
+					int[] cols = ColumnsOf(bmp, bar.Bounds, Color.Red);
+					Assert.Equal(blocks * 10, cols.Length);
+					Assert.Equal(full[0], cols[0]);
+					Assert.Equal(blocks * 12 - 2, cols[cols.Length - 1] - cols[0] + 1);
+				}
+
+				// Right to left anchors the fill at the far end.
+				bar.BarStyle = ProgressBarBarStyle.Continuous;
+				bar.RightToLeft = true;
+				bar.Value = 25;
+				using (Bitmap bmp = Draw(host))
+				{
+					int[] cols = ColumnsOf(bmp, bar.Bounds, Color.Red);
+					Assert.Equal(full[track - 1], cols[cols.Length - 1]);
+					Assert.Equal(track / 4, cols.Length);
+				}
+			}
+		}
+
+		[Fact]
 		public void ProgressBarValueStaysWithinMinimumAndMaximum()
 		{
 			UIProgressBar bar = new UIProgressBar();
@@ -98,33 +159,421 @@ namespace Renvaren.UIElements.Tests
 		}
 
 		[Fact]
-		public void ProgressBarMarqueeMovesWithEachStepAndIgnoresIncrement()
+		public void ProgressBarMarqueeMovesWithEachStepAndBouncesInside()
 		{
 			using (Form form = new Form { ClientSize = new Size(300, 100) })
 			{
 				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false,
-					BarStyle = ProgressBarBarStyle.MarqueeContinuous, MarqueeWidth = 20, Step = 30 };
+				UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false, Value = 100 };
 				bar.ProgressFill.BackColor = Color.Red;
 				host.Children.Add(bar);
 				form.Controls.Add(host);
 				form.Show();
 				Application.DoEvents();
+				int[] track;
+				using (Bitmap bmp = Draw(host))
+					track = ColumnsOf(bmp, bar.Bounds, Color.Red);
 
+				bar.BarStyle = ProgressBarBarStyle.MarqueeContinuous;
+				bar.MarqueeWidth = 20;
+				bar.Step = 30;
 				int[] before;
 				using (Bitmap bmp = Draw(host))
 					before = ColumnsOf(bmp, bar.Bounds, Color.Red);
-				bar.Increment(50);
-				Assert.Equal(0, bar.Value);
+				bar.Increment(-50);
+				Assert.Equal(100, bar.Value);
 				bar.PerformStep();
 				bar.PerformStep();
 				int[] after;
 				using (Bitmap bmp = Draw(host))
 					after = ColumnsOf(bmp, bar.Bounds, Color.Red);
-
-				Assert.InRange(before.Length, 18, 20);
-				Assert.Equal(before.Length, after.Length);
+				Assert.Equal(track[0], before[0]);
+				Assert.Equal(20, before.Length);
+				Assert.Equal(20, after.Length);
 				Assert.Equal(60, after[0] - before[0]);
+
+				// BounceInside turns at the far end of the track and comes back, never leaving it.
+				bar.MarqueeStyle = ProgressBarMarqueeStyle.BounceInside;
+				bar.ResetMarquee();
+				int furthest = 0, turnedAt = -1, last = track[0];
+				for (int i = 0; i < 10; i++)
+				{
+					bar.PerformStep();
+					using (Bitmap bmp = Draw(host))
+					{
+						int[] cols = ColumnsOf(bmp, bar.Bounds, Color.Red);
+						Assert.Equal(20, cols.Length);
+						Assert.InRange(cols[0], track[0], track[track.Length - 1] - 19);
+						furthest = Math.Max(furthest, cols[19]);
+						if (turnedAt < 0 && cols[0] < last)
+							turnedAt = i;
+						last = cols[0];
+					}
+				}
+				Assert.Equal(track[track.Length - 1], furthest);
+				Assert.InRange(turnedAt, 5, 8);
+			}
+		}
+
+		[Fact]
+		public void PanelScrollPositionClampsToTheDocumentAndTheScrollBarFollows()
+		{
+			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIPanel panel = new UIPanel { Location = new Point(10, 10), Size = new Size(200, 150), ScrollBarsMode = ScrollBarsMode.InsideContent };
+				panel.Children.Add(new UIButton { Text = "Top", Location = new Point(10, 10), Size = new Size(100, 40) });
+				panel.Children.Add(new UIButton { Text = "Bottom", Location = new Point(10, 460), Size = new Size(100, 40) });
+				UIScrollBar bar = new UIScrollBar(Orientation.Vertical);
+				panel.VerticalScroller = bar;
+				host.Children.Add(panel);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+
+				int viewHeight = panel.ContentRectangle.Height;
+				Assert.Equal(500, panel.DocumentSize.Height);
+				panel.ScrollPosition = new Point(50, 1000);
+				Assert.Equal(new Point(0, 500 - viewHeight), panel.ScrollPosition);
+				Assert.Equal(panel.ScrollPosition.Y, bar.Value);
+				Draw(host).Dispose();
+				Assert.Equal(bar.ContentRectangle.Height, bar.Thumb.Bounds.Bottom);
+				panel.ScrollPosition = new Point(0, -20);
+				Assert.Equal(Point.Empty, panel.ScrollPosition);
+				Draw(host).Dispose();
+				Assert.Equal(0, bar.Thumb.Bounds.Top);
+
+				// Moving the scroll bar scrolls the view.
+				bar.Value = 100;
+				Assert.Equal(new Point(0, 100), panel.ScrollPosition);
+			}
+		}
+
+		[Fact]
+		public void PanelScrollsWhenDraggedAndToShowARectangle()
+		{
+			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIPanel panel = new UIPanel { Location = new Point(10, 10), Size = new Size(200, 150) };
+				panel.Children.Add(new UIButton { Text = "Top", Location = new Point(10, 10), Size = new Size(100, 40) });
+				panel.Children.Add(new UIButton { Text = "Bottom", Location = new Point(10, 460), Size = new Size(100, 40) });
+				host.Children.Add(panel);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+				string events = "";
+				panel.TouchScroll += (s, e) => { if (e.Type != ScrollType.Scroll) events += e.Type + ";"; };
+
+				// Dragging the content up by 80 pixels scrolls it down at least that much (a quick
+				// drag runs on after the release) and never past the end.
+				host.Drag(new Point(150, 140), new Point(150, 60));
+				PumpUntil(() => events.EndsWith("End;"));
+				Assert.Equal("Start;End;", events);
+				Assert.InRange(panel.ScrollPosition.Y, 60, 500 - panel.ContentRectangle.Height);
+				Assert.Equal(0, panel.ScrollPosition.X);
+
+				// EnsureVisible scrolls just enough: the bottom button ends at the bottom edge, the
+				// top one at the top edge.
+				Assert.True(panel.EnsureVisible(new Rectangle(10, 460, 100, 40)));
+				Assert.Equal(new Point(0, 500 - panel.ContentRectangle.Height), panel.ScrollPosition);
+				Assert.False(panel.EnsureVisible(new Rectangle(10, 400, 100, 40)));
+				Assert.True(panel.EnsureVisible(new Rectangle(10, 10, 100, 40)));
+				Assert.Equal(new Point(0, 10), panel.ScrollPosition);
+			}
+		}
+
+		[Fact]
+		public void ScrollBarTrackClickPagesOrJumpsAndValueStaysInRange()
+		{
+			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIScrollBar bar = new UIScrollBar(Orientation.Vertical) { LargeChange = 25 };
+				host.Children.Add(bar);
+				form.Controls.Add(host);
+				form.Show();
+				bar.Location = new Point(10, 10);
+				Application.DoEvents();
+				Point origin = bar.Bounds.Location;
+				Rectangle track = bar.ContentRectangle;
+				Assert.Equal(new Rectangle(0, 18, 20, bar.Height - 36), track);
+
+				// At 0 the thumb fills the start of the track; clicking below it pages down,
+				// clicking above it pages up.
+				host.Click(new Point(origin.X + 10, origin.Y + track.Bottom - 5));
+				host.Click(new Point(origin.X + 10, origin.Y + track.Bottom - 5));
+				Assert.Equal(50, bar.Value);
+				host.Click(new Point(origin.X + 10, origin.Y + track.Top + 2));
+				Assert.Equal(25, bar.Value);
+
+				// Jump centres the thumb on the clicked point.
+				bar.TrackClickBehavior = ScrollBarTrackClickBehavior.Jump;
+				bar.Value = 100;
+				Draw(host).Dispose();
+				int thumbLength = track.Height - 100;
+				host.Click(new Point(origin.X + 10, origin.Y + track.Top + thumbLength / 2 + 10));
+				Assert.Equal(10, bar.Value);
+
+				// Dragging the thumb by 30 pixels moves the value by 30 of the 100 pixel travel.
+				bar.TrackClickBehavior = ScrollBarTrackClickBehavior.Scroll;
+				Draw(host).Dispose();
+				Point thumb = new Point(origin.X + 10, origin.Y + track.Top + bar.Thumb.Bounds.Top + 20);
+				host.Drag(thumb, new Point(thumb.X, thumb.Y + 30));
+				Assert.Equal(40, bar.Value);
+
+				bar.Value = 80;
+				bar.Maximum = 60;
+				Assert.Equal(60, bar.Value);
+				bar.Value = -5;
+				Assert.Equal(0, bar.Value);
+			}
+		}
+
+		/// <summary>
+		/// Point in the host at x (in the view's content) on the middle line of the row of item.
+		/// </summary>
+		static Point RowPoint(UIOptionView view, OptionItem item, int x)
+		{
+			Rectangle r = view.ItemBounds(item);
+			Rectangle c = view.ContentRectangle;
+			return new Point(view.Bounds.X + c.X + x - view.ScrollPosition.X,
+				view.Bounds.Y + c.Y + r.Y + r.Height / 2 - view.ScrollPosition.Y);
+		}
+
+		static Point RowCentre(UIOptionView view, OptionItem item)
+		{
+			return RowPoint(view, item, view.ItemBounds(item).Width / 2);
+		}
+
+		[Fact]
+		public void OptionViewLaysOutRowsTogglesChecksAndOpensPages()
+		{
+			using (Form form = new Form { ClientSize = new Size(320, 420) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
+				OptionSection section = new OptionSection { Title = "General" };
+				OptionCheckBox wifi = new OptionCheckBox { Title = "Wifi" };
+				OptionSwitchButton sync = new OptionSwitchButton { Title = "Sync" };
+				OptionTextBox name = new OptionTextBox { Title = "Name" };
+				OptionPage more = new OptionPage("More");
+				OptionSection inner = new OptionSection { Title = "Inner" };
+				OptionCheckBox sub = new OptionCheckBox { Title = "Sub" };
+				inner.Items.Add(sub);
+				more.Sections.Add(inner);
+				section.Items.Add(wifi);
+				section.Items.Add(sync);
+				section.Items.Add(name);
+				section.Items.Add(more);
+				view.Sections.Add(section);
+				host.Children.Add(view);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+				Draw(host).Dispose();
+
+				// Rows follow each other downwards; neighbours share one border line.
+				OptionItem[] rows = { wifi, sync, name, more };
+				for (int i = 1; i < rows.Length; i++)
+				{
+					Rectangle above = view.ItemBounds(rows[i - 1]), below = view.ItemBounds(rows[i]);
+					Assert.True(above.Height > 0 && above.Width > 0, "row " + (i - 1) + " has a size");
+					Assert.True(below.Top == above.Bottom - 1, "row " + i + " is below row " + (i - 1));
+				}
+
+				string events = "";
+				view.ItemChanging += (s, e) => events += "changing " + e.Item.Title + ";";
+				view.ItemChanged += (s, e) => events += "changed " + e.Item.Title + ";";
+				view.OptionPageChanged += (s, e) => events += "page " + e.Item.Title + ";";
+				host.Click(RowCentre(view, wifi));
+				Assert.True(wifi.Checked);
+				Assert.Same(wifi, view.SelectedItem);
+				// A switch row toggles only when the switch itself is clicked.
+				host.Click(RowCentre(view, sync));
+				Assert.False(sync.Checked);
+				Rectangle switchBounds = sync.RightControl.Bounds;
+				Point onSwitch = RowPoint(view, sync, view.RowTemplate.Padding.Left + switchBounds.X + switchBounds.Width / 2);
+				host.Click(onSwitch);
+				Assert.True(sync.Checked);
+				host.Click(onSwitch);
+				Assert.False(sync.Checked);
+				Assert.Equal("changing Wifi;changed Wifi;changing Sync;changed Sync;changing Sync;changed Sync;", events);
+
+				events = "";
+				host.Click(RowCentre(view, more));
+				Assert.Same(more, view.CurrentPage);
+				Assert.Equal("page More;", events);
+				Draw(host).Dispose();
+				Assert.True(view.ItemBounds(sub).Height > 0, "the page's rows are laid out");
+				host.Click(RowCentre(view, sub));
+				Assert.True(sub.Checked);
+				Assert.True(view.BackToPreviousPage());
+				Assert.True(view.HomePageSelected);
+			}
+		}
+
+		[Fact]
+		public void OptionViewHonoursCancelDisabledRowsRadioGroupsAndTextEdits()
+		{
+			using (Form form = new Form { ClientSize = new Size(320, 420) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
+				OptionSection section = new OptionSection { Text = "General" };
+				OptionCheckBox locked = new OptionCheckBox { Text = "Locked" };
+				OptionCheckBox off = new OptionCheckBox { Text = "Off", Enabled = false };
+				OptionTextBox name = new OptionTextBox();
+				OptionPage size = new OptionPage("Size");
+				OptionSection sizes = new OptionSection();
+				OptionRadioBox small = new OptionRadioBox { Text = "Small" };
+				OptionRadioBox large = new OptionRadioBox { Text = "Large", AutoBackOnPrevPage = true, ModifyParentsLabel = true };
+				sizes.Items.Add(small);
+				sizes.Items.Add(large);
+				size.Sections.Add(sizes);
+				section.Items.Add(locked);
+				section.Items.Add(off);
+				section.Items.Add(name);
+				section.Items.Add(size);
+				view.Sections.Add(section);
+				// Set once the row is in the view: a text set earlier creates the editor before
+				// the row has a view, and the editor then never joins the view.
+				name.Text = "Ann";
+				host.Children.Add(view);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+				string changed = "";
+				view.ItemChanging += (s, e) => e.Cancel = e.Item == locked;
+				view.ItemChanged += (s, e) => changed += e.Item.Text + ";";
+
+				// A cancelled change and a disabled row leave the check boxes as they are.
+				host.Click(RowCentre(view, locked));
+				Assert.False(locked.Checked);
+				host.Click(RowCentre(view, off));
+				Assert.False(off.Checked);
+				Assert.Same(locked, view.SelectedItem);
+
+				// Selecting a text row edits it; the typed text is kept when another row is chosen.
+				host.Click(RowCentre(view, name));
+				Assert.True(name.EditMode);
+				host.Type("ie");
+				host.Click(RowCentre(view, locked));
+				Assert.False(name.EditMode);
+				Assert.Equal("Annie", name.Text);
+				Assert.Equal("Annie;", changed);
+
+				// Radio rows of a page exclude each other; an auto-back row returns to the home
+				// page and names the page row.
+				host.Click(RowCentre(view, size));
+				Draw(host).Dispose();
+				host.Click(RowCentre(view, small));
+				Assert.True(small.Checked);
+				Assert.Same(size, view.CurrentPage);
+				host.Click(RowCentre(view, large));
+				Assert.True(large.Checked);
+				Assert.False(small.Checked);
+				Assert.True(view.HomePageSelected);
+				Assert.Equal("Large", size.Label);
+			}
+		}
+
+		[Fact]
+		public void AnimatedLabelMovesItsTextOnItsTimer()
+		{
+			using (Form form = new Form { ClientSize = new Size(300, 100) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIAnimatedLabel label = new UIAnimatedLabel { Location = new Point(10, 10), Size = new Size(120, 30),
+					Text = "A text far too long to fit into the label at once", AnimationSpeed = 6000 };
+				host.Children.Add(label);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+
+				// The text scrolls from right to left, so the view moves right through the text.
+				Assert.True(label.DocumentSize.Width > label.ContentRectangle.Width);
+				Assert.True(label.DocumentSize.Height <= label.ContentRectangle.Height);
+				Assert.True(label.StartAnimation());
+				Assert.False(label.StartAnimation());
+				DateTime end = DateTime.Now.AddSeconds(2);
+				while (label.ScrollPosition.X < 10 && DateTime.Now < end)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(10);
+				}
+				Assert.InRange(label.ScrollPosition.X, 10, 30);
+				Assert.Equal(0, label.ScrollPosition.Y);
+
+				Assert.True(label.StopAnimation());
+				Point stopped = label.ScrollPosition;
+				for (int i = 0; i < 10; i++)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(10);
+				}
+				Assert.Equal(stopped, label.ScrollPosition);
+				label.ResetTextPosition();
+				Assert.Equal(Point.Empty, label.ScrollPosition);
+			}
+		}
+
+		/// <summary>
+		/// Pumps the message loop until done returns true or two seconds pass.
+		/// </summary>
+		static void PumpUntil(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(2);
+			while (!done() && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+
+		[Fact]
+		public void AnimatedLabelBouncesScrollsUpwardsAndStopsWhenTheTextFits()
+		{
+			using (Form form = new Form { ClientSize = new Size(300, 200) })
+			{
+				InputHost host = new InputHost { Dock = DockStyle.Fill };
+				UIAnimatedLabel bounce = new UIAnimatedLabel { Location = new Point(10, 10), Size = new Size(120, 30),
+					Text = "A long text that bounces", AnimationSpeed = 30000, AnimationType = AnimationType.FromRightToLeftToRight };
+				UIAnimatedLabel upwards = new UIAnimatedLabel { Location = new Point(10, 50), Size = new Size(120, 30),
+					Text = "A long text that wraps onto several lines and scrolls up", AnimationSpeed = 6000, AnimationType = AnimationType.FromDownToUp };
+				UIAnimatedLabel fits = new UIAnimatedLabel { Location = new Point(10, 100), Size = new Size(120, 30), Text = "Hi" };
+				host.Children.Add(bounce);
+				host.Children.Add(upwards);
+				host.Children.Add(fits);
+				form.Controls.Add(host);
+				form.Show();
+				Application.DoEvents();
+				Assert.Throws<ArgumentOutOfRangeException>(() => fits.AnimationSpeed = 0);
+
+				// A bouncing text stops at the end of the text and comes back.
+				int end = bounce.DocumentSize.Width - bounce.ContentRectangle.Width;
+				Assert.True(end > 0);
+				bounce.StartAnimation();
+				PumpUntil(() => bounce.ScrollPosition.X == end);
+				Assert.Equal(end, bounce.ScrollPosition.X);
+				PumpUntil(() => bounce.ScrollPosition.X < end - 5);
+				Assert.InRange(bounce.ScrollPosition.X, 0, end - 5);
+				bounce.StopAnimation();
+
+				// Text animated vertically wraps to the label's width and scrolls upwards.
+				Assert.True(upwards.DocumentSize.Width <= upwards.ContentRectangle.Width);
+				Assert.True(upwards.DocumentSize.Height > upwards.ContentRectangle.Height);
+				upwards.StartAnimation();
+				PumpUntil(() => upwards.ScrollPosition.Y >= 5);
+				Assert.InRange(upwards.ScrollPosition.Y, 5, 20);
+				Assert.Equal(0, upwards.ScrollPosition.X);
+				upwards.StopAnimation();
+
+				// Nothing to move: the animation ends on its first tick.
+				Assert.True(fits.StartAnimation());
+				PumpUntil(() => !fits.AnimationStarted);
+				Assert.False(fits.AnimationStarted);
+				Assert.Equal(Point.Empty, fits.ScrollPosition);
 			}
 		}
 	}
