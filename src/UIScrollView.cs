@@ -1730,7 +1730,7 @@ namespace Renvaren.UIElements
 						{
 							// Always-bounce accepts the gesture on that axis even at the document
 							// edge.
-							if ((m_bounceMode & BounceMode.AlwaysVertical) != 0 && (m_touchScrollDirection & ScrollDirection.Vertical) != 0)								
+							if ((m_bounceMode & BounceMode.AlwaysVertical) == BounceMode.AlwaysVertical && (m_touchScrollDirection & ScrollDirection.Vertical) != 0)								
 								return true;
 							{
 								// Otherwise a gesture is accepted only if the document is larger
@@ -1760,7 +1760,7 @@ namespace Renvaren.UIElements
 					{
 						if (!HasHorizontalScroller || m_horizontalScroller.Enabled)
 						{
-							if ((m_bounceMode & BounceMode.AlwaysHorizontal) != 0 && (m_touchScrollDirection & ScrollDirection.Horizontal) != 0)
+							if ((m_bounceMode & BounceMode.AlwaysHorizontal) == BounceMode.AlwaysHorizontal && (m_touchScrollDirection & ScrollDirection.Horizontal) != 0)
 								return true;
 							{
 								int offset = DocumentSize.Width - ContentSize.Width;
