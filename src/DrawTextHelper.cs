@@ -50,7 +50,7 @@ namespace Renvaren.UIElements
 		    return text.GetHashCode();
 		}
 
-		public static WrapTextData WrapText(Graphics gr, string text, Font font, int maxWidth, bool rtl, SizeF? scaleFactor)
+		public static WrapTextData WrapText(Graphics gr, string text, Font font, int maxWidth, bool rtl, SizeF? scaleFactor = null)
 		{
 			if (gr == null)
 			{

@@ -962,7 +962,7 @@ namespace Renvaren.UIElements
 						m_listFlags &= ~ListViewFlags.HeaderVisible;
 					// PostPaint draws the header and footer only while at least one of them is
 					// visible.
-					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : (PostPaintDescriptorHandler)null;
+					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : null;
 					UpdateLayout();
 				}
 			}
@@ -1048,7 +1048,7 @@ namespace Renvaren.UIElements
 						m_listFlags |= ListViewFlags.FooterVisible;
 					else
 						m_listFlags &= ~ListViewFlags.FooterVisible;
-					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : (PostPaintDescriptorHandler)null;
+					PostPaint = (m_listFlags & ListViewFlags.HeaderFooter) != 0 ? DrawHeaderFooter : null;
 					UpdateLayout();
 				}
 			}

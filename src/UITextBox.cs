@@ -288,7 +288,7 @@ namespace Renvaren.UIElements
                         wrap = DefaultSize.Width;
                     }
                     bool outStr = false;
-                    DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gx, text, this.Font, this.WordWrap ? wrap : Int32.MaxValue, outStr, null);
+                    DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gx, text, this.Font, this.WordWrap ? wrap : Int32.MaxValue, outStr);
                     width = wrapText.Width;
                     m_textHeight = wrapText.LineHeight;
                     lineCount = wrapText.Lines.Length;
@@ -1353,7 +1353,7 @@ namespace Renvaren.UIElements
                 using (UIGraphics gx = CreateGraphicsEx())
                 {
                     bool outStr = false;
-                    DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gx.Graphics, text, Font, WordWrap ? ContentRectangle.Width : Int32.MaxValue, outStr, null);
+                    DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gx.Graphics, text, Font, WordWrap ? ContentRectangle.Width : Int32.MaxValue, outStr);
                     int lineCount = wrapText.Lines.Length;
                     int endLine = -1;
                     for (int i = 0; i < lineCount; i++)
@@ -1716,7 +1716,7 @@ namespace Renvaren.UIElements
             {
                 // determine the line we are on
                 bool outStr = false;
-                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gr, text, font, WordWrap ? rect.Width : Int32.MaxValue, outStr, null);
+                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gr, text, font, WordWrap ? rect.Width : Int32.MaxValue, outStr);
 
                 int x = 0;
                 int lineAlignOffset = 0;
@@ -2653,7 +2653,7 @@ namespace Renvaren.UIElements
                 Font font = Font;
 
                 bool outStr = false;
-                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gxm.Graphics, text, font, WordWrap ? r.Width : Int32.MaxValue, outStr, null);
+                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gxm.Graphics, text, font, WordWrap ? r.Width : Int32.MaxValue, outStr);
                 int lineCount = wrapText.Lines.Length;
                 // Converts y to a wrapped line index in document space. For example, y = 30 with
                 // rect.Y = 2, a scroll of 16 and a line height of 14 gives (30 - 2 + 16) / 14 = 3.
@@ -2762,7 +2762,7 @@ namespace Renvaren.UIElements
             {
                 // determine the line we are on
                 bool outStr = false;
-                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gr, text, font, WordWrap ? size.Width : Int32.MaxValue, outStr, null);
+                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(gr, text, font, WordWrap ? size.Width : Int32.MaxValue, outStr);
                 int lines = wrapText.Lines.Length;
 
                 int y = 0;
@@ -2906,7 +2906,7 @@ namespace Renvaren.UIElements
                 int selectionEnd = SelectionStart + SelectionLength;
 
                 bool outStr = false;
-                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(e.Graphics, text, font, WordWrap ? trect.Width : Int32.MaxValue, outStr, null);
+                DrawTextHelper.WrapTextData wrapText = DrawTextHelper.WrapText(e.Graphics, text, font, WordWrap ? trect.Width : Int32.MaxValue, outStr);
                 int numLines = wrapText.Lines.Length;
 
                 // determine the line we are on
