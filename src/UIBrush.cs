@@ -370,7 +370,7 @@ namespace Renvaren.UIElements
 			// The flags are cleared last so no event handler running above sees a half-reset
 			// brush.
 			m_tmpFlags &= ~(BrushFlagsEx.IgnoreChangeEvent);
-			m_flags &= ~BrushFlags.BrushMask;
+			m_flags &= ~BrushFlags.FillMask;
 			return ntf;
 		}
 		/// <summary>

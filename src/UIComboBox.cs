@@ -27,6 +27,13 @@ namespace Renvaren.UIElements
 			IsFocusable = true;
 		}
 
+		internal override ElementInternalFlags DefaultFlags()
+		{
+			// Unlike the plain label, the element takes clicks (to drop down) and keeps the size it
+			// is given.
+			return ElementInternalFlags.IsFocusable | ElementInternalFlags.IsTabStop;
+		}
+
 		/// <exclude/>
 		protected override void Dispose(bool disposing)
 		{

@@ -955,7 +955,15 @@ namespace Renvaren.UIElements
 		[XmlIgnore]
 		public virtual object DataContext
 		{
-			get { return GetDataContext(); }
+			get
+			{
+				if (m_dataContext != null)
+					return m_dataContext;
+				UIControl parent = Parent;
+				if (parent != null)
+					return parent.GetDataContext();
+				return null;
+			}
 			set
 			{
 				if (m_dataContext != value)
@@ -967,16 +975,12 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Returns the own data context, else the parent's.
+		/// The data context the element gives its children; a list view gives its DataSource,
+		/// which is read from its own DataContext.
 		/// </summary>
 		protected virtual object GetDataContext()
 		{
-			if (m_dataContext != null)
-				return m_dataContext;
-			UIControl parent = Parent;
-			if (parent != null)
-				return parent.DataContext;
-			return null;
+			return DataContext;
 		}
 
 		/// <summary>

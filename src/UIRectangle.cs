@@ -1075,7 +1075,7 @@ namespace Renvaren.UIElements
 
 		[Category("Appearance")]
 		[Description("The radius of the rounded corners.")]
-		[XmlIgnore]
+		[XmlAttribute]
 		public int RoundedCornerRadius
 		{
 			get { return m_roundedCornerRadius; }
@@ -1116,7 +1116,7 @@ namespace Renvaren.UIElements
 
 		[Category("Appearance")]
 		[Description("The corners that are drawn rounded.")]
-		[XmlIgnore]
+		[XmlAttribute]
 		public RoundedCornerStyles RoundedCornerStyles
 		{
 			get { return m_roundedCornerStyles; }

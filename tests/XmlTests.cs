@@ -14,7 +14,7 @@ namespace Renvaren.UIElements.Tests
 		{
 			UIElementPanelControl host = new UIElementPanelControl { Size = new Size(300, 160), Name = "host" };
 			host.Children.Add(new UILabel { Text = "Label text", Location = new Point(10, 10) });
-			host.Children.Add(new UIButton { Text = "Press", Location = new Point(10, 60), Size = new Size(120, 40) });
+			host.Children.Add(new UIButton { Text = "Press", Location = new Point(10, 60), Size = new Size(120, 40), RoundedCornerRadius = 7 });
 			host.Children.Add(new UICheckBox { Text = "Check", Location = new Point(10, 110), Checked = true });
 
 			MemoryStream stream = new MemoryStream();
@@ -34,6 +34,7 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(new Point(10, 10), label.Location);
 				UIButton button = Assert.IsType<UIButton>(loaded.Children[1]);
 				Assert.Equal(new Rectangle(10, 60, 120, 40), button.Bounds);
+				Assert.Equal(7, button.RoundedCornerRadius);
 				Assert.True(Assert.IsType<UICheckBox>(loaded.Children[2]).Checked);
 			}
 		}

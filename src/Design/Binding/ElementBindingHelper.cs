@@ -67,9 +67,9 @@ namespace Renvaren.UIElements.Design.Binding
 					}
 					if (!isListMember)
 					{
-						// Strings and value types are leaves; other reference types are expanded
-						// through the BindingContext.
-						if ((pdc[i].PropertyType != typeof(string)) && !pdc[i].PropertyType.IsValueType)
+						// Strings, byte arrays and value types are leaves; other reference types are
+						// expanded through the BindingContext.
+						if ((pdc[i].PropertyType != typeof(string)) && (pdc[i].PropertyType != typeof(byte[])) && !pdc[i].PropertyType.IsValueType)
 						{
 							PropertyDescriptorCollection pdc2 = context[dataSource, bindingPath2].GetItemProperties();
 							if ((pdc2 != null) && (pdc2.Count > 0))
