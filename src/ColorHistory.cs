@@ -44,7 +44,7 @@ namespace Renvaren.UIElements
 					m_colors.RemoveAt(index);
 			}
 			m_colors.Add(col);
-			while (m_colors.Count > m_maxCount && m_colors.Count > 0)
+			if (m_colors.Count > m_maxCount)
 				m_colors.RemoveAt(0);
 		}
 

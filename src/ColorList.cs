@@ -23,13 +23,6 @@ namespace Renvaren.UIElements
 		};
 
 		/// <summary>
-		/// Initializes a new, empty instance of the <see cref="ColorList"/> class.
-		/// </summary>
-		public ColorList()
-		{
-		}
-
-		/// <summary>
 		/// Gets a new list with the default colors.
 		/// </summary>
 		public static ColorList DefaultColors

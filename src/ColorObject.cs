@@ -11,7 +11,7 @@ namespace Renvaren.UIElements
 		/// <summary>
 		/// The color object that stands for no color.
 		/// </summary>
-		public static readonly ColorObject Empty = new ColorObject(Color.Empty, String.Empty);
+		public static readonly ColorObject Empty = new ColorObject(Color.Empty);
 
 		private Color m_color;
 		private string m_name;
@@ -20,17 +20,9 @@ namespace Renvaren.UIElements
 		/// Initializes a new instance of the <see cref="ColorObject"/> class named after the color.
 		/// </summary>
 		public ColorObject(Color color)
-			: this(color, color.IsNamedColor ? color.Name : null)
-		{
-		}
-
-		/// <summary>
-		/// Initializes a new instance of the <see cref="ColorObject"/> class.
-		/// </summary>
-		public ColorObject(Color color, string name)
 		{
 			m_color = color;
-			m_name = name;
+			m_name = color.IsNamedColor ? color.Name : String.Empty;
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 namespace Renvaren.UIElements
 {
@@ -53,11 +52,9 @@ namespace Renvaren.UIElements
 	/// <summary>
 	/// Data of the SelectedIndexChanging event; setting Cancel keeps the old selection.
 	/// </summary>
-	public class SelectedIndexChangingEventArgs : CancelEventArgs
+	public class SelectedIndexChangingEventArgs : SelectedIndexChangedEventArgs
 	{
-		private int m_newIndex;
-		private int m_oldIndex;
-		private ChangeAction m_action;
+		private bool m_cancel;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SelectedIndexChangingEventArgs"/> class.
@@ -66,34 +63,17 @@ namespace Renvaren.UIElements
 		/// <param name="oldIndex">The current selected index.</param>
 		/// <param name="action">The action that causes the change.</param>
 		public SelectedIndexChangingEventArgs(int newIndex, int oldIndex, ChangeAction action)
+			: base(newIndex, oldIndex, action)
 		{
-			m_newIndex = newIndex;
-			m_oldIndex = oldIndex;
-			m_action = action;
 		}
 
 		/// <summary>
-		/// Gets the index about to be selected.
+		/// Gets or sets whether the change is cancelled.
 		/// </summary>
-		public int NewIndex
+		public bool Cancel
 		{
-			get { return m_newIndex; }
-		}
-
-		/// <summary>
-		/// Gets the current selected index.
-		/// </summary>
-		public int OldIndex
-		{
-			get { return m_oldIndex; }
-		}
-
-		/// <summary>
-		/// Gets the action that causes the change.
-		/// </summary>
-		public ChangeAction ChangeAction
-		{
-			get { return m_action; }
+			get { return m_cancel; }
+			set { m_cancel = value; }
 		}
 	}
 }

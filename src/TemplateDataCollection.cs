@@ -36,14 +36,6 @@ namespace Renvaren.UIElements
 			m_list = ArrayList.ReadOnly(new ArrayList());
 		}
 
-		/// <summary>
-		/// Gets the wrapped list.
-		/// </summary>
-		public IList List
-		{
-			get { return m_list; }
-		}
-
 		private void OnSourceListChanged(object sender, ListChangedEventArgs e)
 		{
 			OnListChanged(e);

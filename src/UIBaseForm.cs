@@ -100,7 +100,7 @@ namespace Renvaren.UIElements
 				m_title.TextAlignment = Renvaren.Drawing.Alignment.MiddleCenter;
 				m_title.IsFocusable = false;
 				m_title.Visible = Rows[TitleRow].Visible;
-				m_title.Layout = FillCell;
+				m_title.Layout = ElementLayout.Empty;
 				Children.Add(m_title);
 				m_title.GridLocation = new GridLocation(0, TitleRow, 1, 1);
 
@@ -112,7 +112,7 @@ namespace Renvaren.UIElements
 
 				m_buttonBar = new UIFormButtons(this);
 				m_buttonBar.Name = "ButtonBar";
-				m_buttonBar.Layout = FillCell;
+				m_buttonBar.Layout = ElementLayout.Empty;
 				Children.Add(m_buttonBar);
 				m_buttonBar.GridLocation = new GridLocation(0, ButtonRow, 1, 1);
 
@@ -135,16 +135,8 @@ namespace Renvaren.UIElements
 		protected virtual UIControl CreateContentElement()
 		{
 			UIPanel panel = new UIPanel();
-			panel.Layout = FillCell;
+			panel.Layout = ElementLayout.Empty;
 			return panel;
-		}
-
-		/// <summary>
-		/// Gets a layout that fills the grid cell of an element.
-		/// </summary>
-		private static ElementLayout FillCell
-		{
-			get { return new ElementLayout(HAlignment.Stretch, VAlignment.Stretch, Thickness.Empty, Size.Empty); }
 		}
 
 		/// <summary>

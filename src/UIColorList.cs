@@ -15,13 +15,6 @@ namespace Renvaren.UIElements
 		private Pen m_borderPen;
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="UIColorList"/> class.
-		/// </summary>
-		public UIColorList()
-		{
-		}
-
-		/// <summary>
 		/// Gets or sets how the colors are displayed.
 		/// </summary>
 		public ColorPickerMode ColorMode

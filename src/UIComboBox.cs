@@ -19,14 +19,6 @@ namespace Renvaren.UIElements
 		private int m_dropDownWidth;
 		private bool m_droppedDown;
 
-		/// <summary>
-		/// Initializes a new instance of the <see cref="UIComboBox"/> class.
-		/// </summary>
-		public UIComboBox()
-		{
-			IsFocusable = true;
-		}
-
 		internal override ElementInternalFlags DefaultFlags()
 		{
 			// Unlike the plain label, the element takes clicks (to drop down) and keeps the size it
@@ -220,23 +212,14 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Returns the text shown for an item: its DisplayMember property if the list names one,
-		/// otherwise the item itself as text.
+		/// Returns the text shown for an item: its DisplayMember value if the list names one, as
+		/// the list's rows show it, otherwise the item itself as text.
 		/// </summary>
 		private static string GetItemText(UIListView list, object item)
 		{
-			if (item == null)
-				return String.Empty;
 			if (!String.IsNullOrEmpty(list.DisplayMember))
-			{
-				PropertyDescriptor prop = TypeDescriptor.GetProperties(item).Find(list.DisplayMember, true);
-				if (prop != null)
-				{
-					object value = prop.GetValue(item);
-					return value != null ? value.ToString() : String.Empty;
-				}
-			}
-			return item.ToString();
+				item = Renvaren.UIElements.Binding.BindingHelper.GetPropertyValue(null, list.DisplayMember, item);
+			return item != null ? item.ToString() : String.Empty;
 		}
 
 		#endregion

@@ -189,7 +189,7 @@ namespace Renvaren.UIElements
 			return a;
 		}
 
-		internal void CopyFrom(UIElementAppearance src)
+		private void CopyFrom(UIElementAppearance src)
 		{
 			if (src.m_brush != null)
 				Brush.Copy(src.m_brush);

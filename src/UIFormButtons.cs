@@ -12,7 +12,7 @@ namespace Renvaren.UIElements
 	public class UIFormButtons : UIPanel
 	{
 		private UIBaseForm m_form;
-		private int m_buttonWidth = Constants.DPIScaleX(60);
+		private readonly int m_buttonWidth = Constants.DPIScaleX(60);
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="UIFormButtons"/> class.
@@ -27,19 +27,11 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Gets or sets the width of one button.
+		/// Gets the width of one button.
 		/// </summary>
 		public int ButtonWidth
 		{
 			get { return m_buttonWidth; }
-			set
-			{
-				if (m_buttonWidth != value)
-				{
-					m_buttonWidth = value;
-					Rearrange();
-				}
-			}
 		}
 
 		/// <summary>

@@ -113,13 +113,6 @@ namespace Renvaren.UIElements
 			}
 		}
 
-		internal void Copy(UIIcon src)
-		{
-			m_image = src.m_image;
-			m_imageIndex = src.m_imageIndex;
-			m_stateIcon = src.m_stateIcon;
-		}
-
 		private void OnChanged()
 		{
 			if (m_changed != null)

@@ -16,13 +16,6 @@ namespace Renvaren.UIElements
 		private static Pen m_circlePen;
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="UIRadioButton"/> class.
-		/// </summary>
-		public UIRadioButton()
-		{
-		}
-
-		/// <summary>
 		/// Get or set bitmap describing checked button state; null draws the button by hand.
 		/// </summary>
 		[Category("Appearance - State Images")]

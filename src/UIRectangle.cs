@@ -508,7 +508,7 @@ namespace Renvaren.UIElements
 		{
 			get
 			{
-				Rectangle r = m_padding.ToRectangle(new Rectangle(Point.Empty, Bounds.Size), BorderOffset);
+				Rectangle r = m_padding.ToRectangle(Bounds.Size, BorderOffset);
 				if (r.Width < 0)
 					r.Width = 0;
 				if (r.Height < 0)

@@ -50,16 +50,6 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="UIText"/> class with all values.
-		/// </summary>
-		public UIText(Color foreColor, Color foreShadow, Font font)
-		{
-			m_foreColor = foreColor;
-			m_foreShadow = foreShadow;
-			m_font = font;
-		}
-
-		/// <summary>
 		/// Gets or sets the fore colour.
 		/// </summary>
 		public Color ForeColor
@@ -180,11 +170,6 @@ namespace Renvaren.UIElements
 		{
 			if (PropertyChanged != null)
 				PropertyChanged(this, new UITextEventArgs(property));
-		}
-
-		internal bool HasPropertyChangedEvent
-		{
-			get { return PropertyChanged != null; }
 		}
 
 		/// <summary>

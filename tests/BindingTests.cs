@@ -7,11 +7,6 @@ namespace Renvaren.UIElements.Tests
 {
 	public class BindingTests
 	{
-		public class Person
-		{
-			public string Name { get; set; }
-		}
-
 		[Fact]
 		public void BoundTextFollowsTheCurrentItem()
 		{

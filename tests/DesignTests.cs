@@ -85,33 +85,20 @@ namespace Renvaren.UIElements.Tests
 		}
 
 		[Fact]
-		public void FilterHidesTheNestedToolbarPropertiesOfATabPanel()
+		public void FilterHidesTheNestedToolbarPropertiesOfATabPanelAndFollowsItsRegistration()
 		{
 			UITabPanel tabs = new UITabPanel();
 			UIToolBar toolbar = tabs.Toolbar;
 			Assert.True(TypeDescriptor.GetProperties(toolbar)["Items"].IsBrowsable);
-			using (FilterElement filter = new FilterElement())
-			{
-				filter.Initialize(tabs);
-				// Reading the panel's properties applies the filter its Toolbar property names.
-				Assert.True(TypeDescriptor.GetProperties(tabs)["Toolbar"].IsBrowsable);
-				PropertyDescriptorCollection props = TypeDescriptor.GetProperties(toolbar);
-				Assert.False(props["Items"].IsBrowsable);
-				Assert.Equal(DesignerSerializationVisibility.Hidden, props["Location"].SerializationVisibility);
-				Assert.True(props["ButtonSize"].IsBrowsable);
-			}
-		}
-
-		[Fact]
-		public void FilterFollowsItsElementAndItsRegistration()
-		{
-			// The toolbar's own ItemTemplate property names a filter too, so filtering recurses.
-			UITabPanel tabs = new UITabPanel();
-			UIToolBar toolbar = tabs.Toolbar;
 			FilterElement filter = new FilterElement();
 			filter.Initialize(tabs);
-			TypeDescriptor.GetProperties(tabs);
-			Assert.False(TypeDescriptor.GetProperties(toolbar)["Items"].IsBrowsable);
+			// Reading the panel's properties applies the filter its Toolbar property names; the
+			// toolbar's own ItemTemplate property names a filter too, so filtering recurses.
+			Assert.True(TypeDescriptor.GetProperties(tabs)["Toolbar"].IsBrowsable);
+			PropertyDescriptorCollection props = TypeDescriptor.GetProperties(toolbar);
+			Assert.False(props["Items"].IsBrowsable);
+			Assert.Equal(DesignerSerializationVisibility.Hidden, props["Location"].SerializationVisibility);
+			Assert.True(props["ButtonSize"].IsBrowsable);
 			Assert.False(TypeDescriptor.GetProperties(toolbar.ItemTemplate)["Text"].IsBrowsable);
 			// A nested filter lives as long as its element, not as long as the outer filter.
 			filter.Dispose();

@@ -40,20 +40,16 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void ColorFormPicksAColourFromItsListAndClosesWithOK()
 		{
-			using (Form window = new Form { ClientSize = new Size(260, 360) })
+			TestHost host = new TestHost();
+			UIColorForm form = new UIColorForm { CloseAction = ColorFormClose.CloseByOKCancel };
+			host.Children.Add(form);
+			form.InitializeComponent(new Size(240, 340));
+			ColorList colors = ColorList.DefaultColors;
+			form.InitColorPicker(colors, ColorPickerMode.SimpleList);
+			FormButtonsType pressed = FormButtonsType.ButtonCancel;
+			form.ButtonPressed += (s, e) => pressed = e.ButtonsType;
+			using (Form window = TestUtil.Show(host, new Size(260, 360)))
 			{
-				TestHost host = new TestHost { Dock = DockStyle.Fill };
-				UIColorForm form = new UIColorForm { CloseAction = ColorFormClose.CloseByOKCancel };
-				host.Children.Add(form);
-				form.InitializeComponent(new Size(240, 340));
-				ColorList colors = ColorList.DefaultColors;
-				form.InitColorPicker(colors, ColorPickerMode.SimpleList);
-				FormButtonsType pressed = FormButtonsType.ButtonCancel;
-				form.ButtonPressed += (s, e) => pressed = e.ButtonsType;
-				window.Controls.Add(host);
-				window.Show();
-				Application.DoEvents();
-
 				UIColorList list = form.ColorListElement;
 				Rectangle cell = list.GetCellBounds(2);
 				Assert.False(cell.IsEmpty);
@@ -72,18 +68,14 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void DateTimeFormTakesTheRolledDateOnOKOnly()
 		{
-			using (Form window = new Form { ClientSize = new Size(260, 300) })
+			TestHost host = new TestHost();
+			DateTime start = new DateTime(2020, 1, 15);
+			UIDateTimeForm form = new UIDateTimeForm { Format = DateTimePickerFormat.Custom, CustomFormat = "dd MM yyyy",
+				FormButtons = DateTimeButtons.Buttons_OKCancel, Value = start };
+			host.Children.Add(form);
+			form.InitializeComponent(new Size(240, 280));
+			using (Form window = TestUtil.Show(host, new Size(260, 300)))
 			{
-				TestHost host = new TestHost { Dock = DockStyle.Fill };
-				DateTime start = new DateTime(2020, 1, 15);
-				UIDateTimeForm form = new UIDateTimeForm { Format = DateTimePickerFormat.Custom, CustomFormat = "dd MM yyyy",
-					FormButtons = DateTimeButtons.Buttons_OKCancel, Value = start };
-				host.Children.Add(form);
-				form.InitializeComponent(new Size(240, 280));
-				window.Controls.Add(host);
-				window.Show();
-				Application.DoEvents();
-
 				UIDateTimeRoller rollers = form.DateTimeRoller;
 				Assert.Equal(start, rollers.Value);
 				UIRoller day = null, month = null;

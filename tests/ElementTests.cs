@@ -7,18 +7,12 @@ using Renvaren.Drawing;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
 using Xunit;
+using static Renvaren.UIElements.Tests.TestUtil;
 
 namespace Renvaren.UIElements.Tests
 {
 	public class ElementTests
 	{
-		static Bitmap Draw(Control host)
-		{
-			Bitmap bmp = new Bitmap(host.Width, host.Height);
-			host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
-			return bmp;
-		}
-
 		/// <summary>
 		/// Returns the smallest rectangle inside area that holds every pixel close to the colour c
 		/// (scaled images blend their edge pixels).
@@ -65,16 +59,6 @@ namespace Renvaren.UIElements.Tests
 		{
 			using (Bitmap bmp = Draw(host))
 				return BoxOf(bmp, area, c);
-		}
-
-		static void Pump(int milliseconds)
-		{
-			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-			while (DateTime.Now < end)
-			{
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(5);
-			}
 		}
 
 		[Fact]
@@ -223,22 +207,11 @@ namespace Renvaren.UIElements.Tests
 			}
 		}
 
-		/// <summary>
-		/// A test host that can also move the pointer with the button held.
-		/// </summary>
-		class MoveHost : TestHost
-		{
-			public void Move(Point p)
-			{
-				OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y, 0));
-			}
-		}
-
 		[Fact]
 		public void LinkLabelDragOffTheTextCancelsTheClickAndTheAreaFollowsTheAlignment()
 		{
 			// The link sits in a scrolled panel, so its text is found in host coordinates.
-			MoveHost host = new MoveHost();
+			TestHost host = new TestHost();
 			UIPanel panel = new UIPanel { Location = new Point(10, 20), Size = new Size(250, 150) };
 			UILinkLabel link = new UILinkLabel { Text = "Link", AutoSize = false, Location = new Point(0, 100), Size = new Size(200, 30), TextAlignment = Alignment.MiddleRight };
 			panel.Children.Add(link);
@@ -365,11 +338,6 @@ namespace Renvaren.UIElements.Tests
 			}
 		}
 
-		public class Person
-		{
-			public string Name { get; set; }
-		}
-
 		/// <summary>
 		/// A picker whose drop-down is prepared but kept closed (the pop-up window is native).
 		/// </summary>
@@ -457,8 +425,8 @@ namespace Renvaren.UIElements.Tests
 				{
 					Rectangle b = picker.Bounds;
 					Color background = bmp.GetPixel(b.X + 2, b.Bottom - 2);
-					Assert.True(ElementControlTests.InkPixels(bmp, new Rectangle(b.X, b.Y, b.Width / 2, b.Height), background) > 0, "text");
-					Assert.True(ElementControlTests.InkPixels(bmp, new Rectangle(b.Right - 14, b.Y, 14, b.Height), background) > 0, "arrow");
+					Assert.True(InkPixels(bmp, new Rectangle(b.X, b.Y, b.Width / 2, b.Height), background) > 0, "text");
+					Assert.True(InkPixels(bmp, new Rectangle(b.Right - 14, b.Y, 14, b.Height), background) > 0, "arrow");
 				}
 			}
 		}

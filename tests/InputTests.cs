@@ -4,28 +4,20 @@ using System.Windows.Forms;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
 using Xunit;
+using static Renvaren.UIElements.Tests.TestUtil;
 
 namespace Renvaren.UIElements.Tests
 {
 	public class InputTests
 	{
 		/// <summary>
-		/// A host panel whose protected input methods the tests call as the window would.
+		/// The test host, but its button is released where the pointer is, without a move first,
+		/// so a press and release make no drag.
 		/// </summary>
-		class Host : UIElementPanelControl
+		class Host : TestHost
 		{
-			public void Down(Point p) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0)); }
-			public void Move(Point p) { OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y, 0)); }
-			public void Up(Point p) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0)); }
-			public void Click(Point p) { Down(p); Up(p); }
-			public void KeyDown(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
-			public void KeyUp(Keys key) { OnKeyUp(new KeyEventArgs(key)); }
-			public void Key(Keys key) { KeyDown(key); KeyUp(key); }
-			public void Type(string text)
-			{
-				foreach (char c in text)
-					OnKeyPress(new KeyPressEventArgs(c));
-			}
+			public new void Up(Point p) { Release(p); }
+			public new void Click(Point p) { Down(p); Release(p); }
 			/// <summary>
 			/// Sends Tab as the WM_KEYDOWN message the control handles in its window procedure.
 			/// </summary>
@@ -36,29 +28,10 @@ namespace Renvaren.UIElements.Tests
 			}
 		}
 
-		static Form Show(Host host, params UIElement[] elements)
-		{
-			Form form = new Form { ClientSize = new Size(300, 200) };
-			host.Dock = DockStyle.Fill;
-			foreach (UIElement e in elements)
-				host.Children.Add(e);
-			form.Controls.Add(host);
-			form.Show();
-			Application.DoEvents();
-			return form;
-		}
-
 		static Point Center(UIElement e)
 		{
 			Rectangle r = e.Bounds;
 			return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
-		}
-
-		static Bitmap Draw(Control host)
-		{
-			Bitmap bmp = new Bitmap(host.Width, host.Height);
-			host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
-			return bmp;
 		}
 
 		/// <summary>
@@ -67,7 +40,7 @@ namespace Renvaren.UIElements.Tests
 		static int Ink(Control host, Rectangle r)
 		{
 			using (Bitmap bmp = Draw(host))
-				return ElementControlTests.InkPixels(bmp, r, bmp.GetPixel(host.Width - 2, host.Height - 2));
+				return InkPixels(bmp, r, bmp.GetPixel(host.Width - 2, host.Height - 2));
 		}
 
 		[Fact]

@@ -14,9 +14,8 @@ namespace Renvaren.UIElements.Tests
 		/// </summary>
 		private static int DarkPixels(Control host, Rectangle r)
 		{
-			using (Bitmap bmp = new Bitmap(host.Width, host.Height))
+			using (Bitmap bmp = TestUtil.Draw(host))
 			{
-				host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
 				int count = 0;
 				for (int y = r.Top; y < r.Bottom; y++)
 					for (int x = r.Left; x < r.Right; x++)
@@ -45,18 +44,17 @@ namespace Renvaren.UIElements.Tests
 				Assert.True(cells[0].Height > 0);
 				Assert.Equal(cells[0].Bottom, cells[1].Top);
 				Assert.Equal(cells[1].Bottom, cells[2].Top);
-				using (Bitmap bmp = new Bitmap(host.Width, host.Height))
+				using (Bitmap bmp = TestUtil.Draw(host))
 				{
-					host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
 					Color background = bmp.GetPixel(list.Bounds.Right - 6, list.Bounds.Bottom - 6);
 					foreach (Rectangle cell in cells)
 					{
 						Rectangle r = cell;
 						r.Offset(list.Bounds.Location);
-						Assert.True(ElementControlTests.InkPixels(bmp, r, background) > 0, "row text is drawn");
+						Assert.True(TestUtil.InkPixels(bmp, r, background) > 0, "row text is drawn");
 					}
 					Rectangle below = new Rectangle(list.Bounds.X + 5, list.Bounds.Y + cells[2].Bottom + 5, list.Width - 10, list.Height - cells[2].Bottom - 10);
-					Assert.Equal(0, ElementControlTests.InkPixels(bmp, below, background));
+					Assert.Equal(0, TestUtil.InkPixels(bmp, below, background));
 				}
 
 				List<string> log = new List<string>();
@@ -125,12 +123,6 @@ namespace Renvaren.UIElements.Tests
 				host.Click(Center(list, list.GetCellBounds(0)));
 				Assert.Equal(-1, list.SelectedIndex);
 			}
-		}
-
-		public class Person
-		{
-			public string Name { get; set; }
-			public int Id { get; set; }
 		}
 
 		[Fact]

@@ -187,13 +187,12 @@ namespace Renvaren.UIElements.Tests
 				Assert.False(pages[2].Visible);
 				Assert.Equal(new[] { "changing 0>1", "changed 1", "changing 1>2" }, log);
 
-				using (Bitmap bmp = new Bitmap(host.Width, host.Height))
+				using (Bitmap bmp = TestUtil.Draw(host))
 				{
-					host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
 					Rectangle page = pages[1].Bounds;
 					page.Offset(tabs.Bounds.Location);
 					Color background = bmp.GetPixel(page.Right - 5, page.Bottom - 5);
-					Assert.True(ElementControlTests.InkPixels(bmp, page, background) > 0, "page content is drawn");
+					Assert.True(TestUtil.InkPixels(bmp, page, background) > 0, "page content is drawn");
 				}
 			}
 		}
@@ -303,9 +302,8 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(new[] { "0>1", "1>2" }, log);
 
 				// The dot of the shown page is drawn dark, the others light.
-				using (Bitmap bmp = new Bitmap(host.Width, host.Height))
+				using (Bitmap bmp = TestUtil.Draw(host))
 				{
-					host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
 					Rectangle r = dots.Bounds;
 					r.Offset(pages.Bounds.Location);
 					int step = r.Height + dots.DotsPadding.Horizontal;

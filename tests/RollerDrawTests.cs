@@ -9,14 +9,6 @@ namespace Renvaren.UIElements.Tests
 {
 	public class RollerDrawTests
 	{
-		private static Bitmap Draw(Control host)
-		{
-			Application.DoEvents();
-			Bitmap bmp = new Bitmap(host.Width, host.Height);
-			host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
-			return bmp;
-		}
-
 		[Fact]
 		public void RollerDrawsItemTextsOverItsBackground()
 		{
@@ -29,13 +21,15 @@ namespace Renvaren.UIElements.Tests
 				// Blank items give the same roller, background and all, without texts.
 				roller.DataSource = new List<string> { "", "", "", "" };
 				roller.SelectedIndex = 2;
-				using (Bitmap blank = Draw(host))
+				Application.DoEvents();
+				using (Bitmap blank = TestUtil.Draw(host))
 				{
 					// The theme's roller font (17pt) is taller than a default 20 pixel row: the rows
 					// must follow the font, or no text line fits in them.
 					roller.DataSource = new List<string> { "one", "two", "three", "four" };
 					roller.SelectedIndex = 2;
-					using (Bitmap items = Draw(host))
+					Application.DoEvents();
+					using (Bitmap items = TestUtil.Draw(host))
 					{
 						Assert.Equal(blank.Size, items.Size);
 						Rectangle content = roller.ContentRectangle;

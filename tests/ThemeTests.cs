@@ -11,32 +11,16 @@ namespace Renvaren.UIElements.Tests
 {
 	public class ThemeTests
 	{
-		static int PixelsOf(Bitmap bmp, Rectangle r, Color c)
-		{
-			int count = 0;
-			for (int y = r.Top; y < r.Bottom; y++)
-				for (int x = r.Left; x < r.Right; x++)
-					if (bmp.GetPixel(x, y).ToArgb() == c.ToArgb())
-						count++;
-			return count;
-		}
-
 		[Fact]
 		public void ThemeSetOnTheHostRecoloursItsElements()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 160) })
+			UIElementPanelControl host = new UIElementPanelControl();
+			UILabel label = new UILabel { Text = "Label text", Location = new Point(10, 10) };
+			UIButton button = new UIButton { Text = "Press", Location = new Point(10, 10), Size = new Size(120, 40) };
+			UIPanel panel = new UIPanel { Location = new Point(10, 50), Size = new Size(200, 80) };
+			panel.Children.Add(button);
+			using (Form form = TestUtil.Show(host, new Size(300, 160), label, panel))
 			{
-				UIElementPanelControl host = new UIElementPanelControl { Dock = DockStyle.Fill };
-				UILabel label = new UILabel { Text = "Label text", Location = new Point(10, 10) };
-				UIButton button = new UIButton { Text = "Press", Location = new Point(10, 10), Size = new Size(120, 40) };
-				UIPanel panel = new UIPanel { Location = new Point(10, 50), Size = new Size(200, 80) };
-				panel.Children.Add(button);
-				host.Children.Add(label);
-				host.Children.Add(panel);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
-
 				// A base colour of average 150 gives text 128 darker than the base.
 				Color text = Color.FromArgb(0, 22, 72);
 				Assert.NotEqual(text.ToArgb(), label.ForeColor.ToArgb());
@@ -44,13 +28,12 @@ namespace Renvaren.UIElements.Tests
 
 				Assert.Equal(text.ToArgb(), label.ForeColor.ToArgb());
 				Assert.Equal(text.ToArgb(), button.ForeColor.ToArgb());
-				using (Bitmap bmp = new Bitmap(host.Width, host.Height))
+				using (Bitmap bmp = TestUtil.Draw(host))
 				{
-					host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
-					Assert.True(PixelsOf(bmp, label.Bounds, text) > 0, "the label text is drawn in the theme colour");
+					Assert.True(TestUtil.ColumnsOf(bmp, label.Bounds, text).Length > 0, "the label text is drawn in the theme colour");
 					Rectangle inPanel = button.Bounds;
 					inPanel.Offset(panel.Bounds.Location);
-					Assert.True(PixelsOf(bmp, inPanel, text) > 0, "the text of the button in the panel is drawn in the theme colour");
+					Assert.True(TestUtil.ColumnsOf(bmp, inPanel, text).Length > 0, "the text of the button in the panel is drawn in the theme colour");
 				}
 			}
 		}

@@ -4,59 +4,20 @@ using System.Windows.Forms;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
 using Xunit;
+using static Renvaren.UIElements.Tests.TestUtil;
 
 namespace Renvaren.UIElements.Tests
 {
 	public class ViewTests
 	{
-		/// <summary>
-		/// A test host that can also type text.
-		/// </summary>
-		class InputHost : TestHost
-		{
-			public void Type(string text)
-			{
-				foreach (char c in text)
-					OnKeyPress(new KeyPressEventArgs(c));
-			}
-		}
-
-		static Bitmap Draw(Control host)
-		{
-			Bitmap bmp = new Bitmap(host.Width, host.Height);
-			host.DrawToBitmap(bmp, new Rectangle(Point.Empty, host.Size));
-			return bmp;
-		}
-
-		/// <summary>
-		/// Returns the columns of r holding at least one pixel of the colour c.
-		/// </summary>
-		static int[] ColumnsOf(Bitmap bmp, Rectangle r, Color c)
-		{
-			System.Collections.Generic.List<int> cols = new System.Collections.Generic.List<int>();
-			for (int x = r.Left; x < r.Right; x++)
-				for (int y = r.Top; y < r.Bottom; y++)
-					if (bmp.GetPixel(x, y).ToArgb() == c.ToArgb())
-					{
-						cols.Add(x);
-						break;
-					}
-			return cols.ToArray();
-		}
-
 		[Fact]
 		public void ProgressBarFillGrowsWithTheValue()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 100) })
+			TestHost host = new TestHost();
+			UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false };
+			bar.ProgressFill.BackColor = Color.Red;
+			using (Form form = Show(host, new Size(300, 100), bar))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false };
-				bar.ProgressFill.BackColor = Color.Red;
-				host.Children.Add(bar);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
-
 				bar.Value = 25;
 				int quarter;
 				using (Bitmap bmp = Draw(host))
@@ -74,20 +35,14 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void ProgressBarBlockStylesAndDirectionsPlaceTheFill()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			TestHost host = new TestHost();
+			UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false, Value = 100 };
+			UIProgressBar tall = new UIProgressBar { Location = new Point(250, 10), Size = new Size(24, 200), ShowText = false,
+				Orientation = Orientation.Vertical, Value = 25 };
+			bar.ProgressFill.BackColor = Color.Red;
+			tall.ProgressFill.BackColor = Color.Red;
+			using (Form form = Show(host, new Size(300, 300), bar, tall))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false, Value = 100 };
-				UIProgressBar tall = new UIProgressBar { Location = new Point(250, 10), Size = new Size(24, 200), ShowText = false,
-					Orientation = Orientation.Vertical, Value = 25 };
-				bar.ProgressFill.BackColor = Color.Red;
-				tall.ProgressFill.BackColor = Color.Red;
-				host.Children.Add(bar);
-				host.Children.Add(tall);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
-
 				int[] full;
 				using (Bitmap bmp = Draw(host))
 				{
@@ -161,15 +116,11 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void ProgressBarMarqueeMovesWithEachStepAndBouncesInside()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 100) })
+			TestHost host = new TestHost();
+			UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false, Value = 100 };
+			bar.ProgressFill.BackColor = Color.Red;
+			using (Form form = Show(host, new Size(300, 100), bar))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false, Value = 100 };
-				bar.ProgressFill.BackColor = Color.Red;
-				host.Children.Add(bar);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
 				int[] track;
 				using (Bitmap bmp = Draw(host))
 					track = ColumnsOf(bmp, bar.Bounds, Color.Red);
@@ -218,19 +169,14 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void PanelScrollPositionClampsToTheDocumentAndTheScrollBarFollows()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			TestHost host = new TestHost();
+			UIPanel panel = new UIPanel { Location = new Point(10, 10), Size = new Size(200, 150), ScrollBarsMode = ScrollBarsMode.InsideContent };
+			panel.Children.Add(new UIButton { Text = "Top", Location = new Point(10, 10), Size = new Size(100, 40) });
+			panel.Children.Add(new UIButton { Text = "Bottom", Location = new Point(10, 460), Size = new Size(100, 40) });
+			UIScrollBar bar = new UIScrollBar(Orientation.Vertical);
+			panel.VerticalScroller = bar;
+			using (Form form = Show(host, new Size(300, 300), panel))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIPanel panel = new UIPanel { Location = new Point(10, 10), Size = new Size(200, 150), ScrollBarsMode = ScrollBarsMode.InsideContent };
-				panel.Children.Add(new UIButton { Text = "Top", Location = new Point(10, 10), Size = new Size(100, 40) });
-				panel.Children.Add(new UIButton { Text = "Bottom", Location = new Point(10, 460), Size = new Size(100, 40) });
-				UIScrollBar bar = new UIScrollBar(Orientation.Vertical);
-				panel.VerticalScroller = bar;
-				host.Children.Add(panel);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
-
 				int viewHeight = panel.ContentRectangle.Height;
 				Assert.Equal(500, panel.DocumentSize.Height);
 				panel.ScrollPosition = new Point(50, 1000);
@@ -252,16 +198,12 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void PanelScrollsWhenDraggedAndToShowARectangle()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			TestHost host = new TestHost();
+			UIPanel panel = new UIPanel { Location = new Point(10, 10), Size = new Size(200, 150) };
+			panel.Children.Add(new UIButton { Text = "Top", Location = new Point(10, 10), Size = new Size(100, 40) });
+			panel.Children.Add(new UIButton { Text = "Bottom", Location = new Point(10, 460), Size = new Size(100, 40) });
+			using (Form form = Show(host, new Size(300, 300), panel))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIPanel panel = new UIPanel { Location = new Point(10, 10), Size = new Size(200, 150) };
-				panel.Children.Add(new UIButton { Text = "Top", Location = new Point(10, 10), Size = new Size(100, 40) });
-				panel.Children.Add(new UIButton { Text = "Bottom", Location = new Point(10, 460), Size = new Size(100, 40) });
-				host.Children.Add(panel);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
 				string events = "";
 				panel.TouchScroll += (s, e) => { if (e.Type != ScrollType.Scroll) events += e.Type + ";"; };
 
@@ -286,13 +228,10 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void ScrollBarTrackClickPagesOrJumpsAndValueStaysInRange()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 300) })
+			TestHost host = new TestHost();
+			UIScrollBar bar = new UIScrollBar(Orientation.Vertical) { LargeChange = 25 };
+			using (Form form = Show(host, new Size(300, 300), bar))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIScrollBar bar = new UIScrollBar(Orientation.Vertical) { LargeChange = 25 };
-				host.Children.Add(bar);
-				form.Controls.Add(host);
-				form.Show();
 				bar.Location = new Point(10, 10);
 				Application.DoEvents();
 				Point origin = bar.Bounds.Location;
@@ -349,28 +288,24 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void OptionViewLaysOutRowsTogglesChecksAndOpensPages()
 		{
-			using (Form form = new Form { ClientSize = new Size(320, 420) })
+			TestHost host = new TestHost();
+			UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
+			OptionSection section = new OptionSection { Title = "General" };
+			OptionCheckBox wifi = new OptionCheckBox { Title = "Wifi" };
+			OptionSwitchButton sync = new OptionSwitchButton { Title = "Sync" };
+			OptionTextBox name = new OptionTextBox { Title = "Name" };
+			OptionPage more = new OptionPage("More");
+			OptionSection inner = new OptionSection { Title = "Inner" };
+			OptionCheckBox sub = new OptionCheckBox { Title = "Sub" };
+			inner.Items.Add(sub);
+			more.Sections.Add(inner);
+			section.Items.Add(wifi);
+			section.Items.Add(sync);
+			section.Items.Add(name);
+			section.Items.Add(more);
+			view.Sections.Add(section);
+			using (Form form = Show(host, new Size(320, 420), view))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
-				OptionSection section = new OptionSection { Title = "General" };
-				OptionCheckBox wifi = new OptionCheckBox { Title = "Wifi" };
-				OptionSwitchButton sync = new OptionSwitchButton { Title = "Sync" };
-				OptionTextBox name = new OptionTextBox { Title = "Name" };
-				OptionPage more = new OptionPage("More");
-				OptionSection inner = new OptionSection { Title = "Inner" };
-				OptionCheckBox sub = new OptionCheckBox { Title = "Sub" };
-				inner.Items.Add(sub);
-				more.Sections.Add(inner);
-				section.Items.Add(wifi);
-				section.Items.Add(sync);
-				section.Items.Add(name);
-				section.Items.Add(more);
-				view.Sections.Add(section);
-				host.Children.Add(view);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
 				Draw(host).Dispose();
 
 				// Rows follow each other downwards; neighbours share one border line.
@@ -416,33 +351,29 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void OptionViewHonoursCancelDisabledRowsRadioGroupsAndTextEdits()
 		{
-			using (Form form = new Form { ClientSize = new Size(320, 420) })
+			TestHost host = new TestHost();
+			UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
+			OptionSection section = new OptionSection { Text = "General" };
+			OptionCheckBox locked = new OptionCheckBox { Text = "Locked" };
+			OptionCheckBox off = new OptionCheckBox { Text = "Off", Enabled = false };
+			OptionTextBox name = new OptionTextBox();
+			OptionPage size = new OptionPage("Size");
+			OptionSection sizes = new OptionSection();
+			OptionRadioBox small = new OptionRadioBox { Text = "Small" };
+			OptionRadioBox large = new OptionRadioBox { Text = "Large", AutoBackOnPrevPage = true, ModifyParentsLabel = true };
+			sizes.Items.Add(small);
+			sizes.Items.Add(large);
+			size.Sections.Add(sizes);
+			section.Items.Add(locked);
+			section.Items.Add(off);
+			section.Items.Add(name);
+			section.Items.Add(size);
+			view.Sections.Add(section);
+			// Set once the row is in the view: a text set earlier creates the editor before
+			// the row has a view, and the editor then never joins the view.
+			name.Text = "Ann";
+			using (Form form = Show(host, new Size(320, 420), view))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
-				OptionSection section = new OptionSection { Text = "General" };
-				OptionCheckBox locked = new OptionCheckBox { Text = "Locked" };
-				OptionCheckBox off = new OptionCheckBox { Text = "Off", Enabled = false };
-				OptionTextBox name = new OptionTextBox();
-				OptionPage size = new OptionPage("Size");
-				OptionSection sizes = new OptionSection();
-				OptionRadioBox small = new OptionRadioBox { Text = "Small" };
-				OptionRadioBox large = new OptionRadioBox { Text = "Large", AutoBackOnPrevPage = true, ModifyParentsLabel = true };
-				sizes.Items.Add(small);
-				sizes.Items.Add(large);
-				size.Sections.Add(sizes);
-				section.Items.Add(locked);
-				section.Items.Add(off);
-				section.Items.Add(name);
-				section.Items.Add(size);
-				view.Sections.Add(section);
-				// Set once the row is in the view: a text set earlier creates the editor before
-				// the row has a view, and the editor then never joins the view.
-				name.Text = "Ann";
-				host.Children.Add(view);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
 				string changed = "";
 				view.ItemChanging += (s, e) => e.Cancel = e.Item == locked;
 				view.ItemChanged += (s, e) => changed += e.Item.Text + ";";
@@ -481,73 +412,40 @@ namespace Renvaren.UIElements.Tests
 		[Fact]
 		public void AnimatedLabelMovesItsTextOnItsTimer()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 100) })
+			TestHost host = new TestHost();
+			UIAnimatedLabel label = new UIAnimatedLabel { Location = new Point(10, 10), Size = new Size(120, 30),
+				Text = "A text far too long to fit into the label at once", AnimationSpeed = 6000 };
+			using (Form form = Show(host, new Size(300, 100), label))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIAnimatedLabel label = new UIAnimatedLabel { Location = new Point(10, 10), Size = new Size(120, 30),
-					Text = "A text far too long to fit into the label at once", AnimationSpeed = 6000 };
-				host.Children.Add(label);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
-
 				// The text scrolls from right to left, so the view moves right through the text.
 				Assert.True(label.DocumentSize.Width > label.ContentRectangle.Width);
 				Assert.True(label.DocumentSize.Height <= label.ContentRectangle.Height);
 				Assert.True(label.StartAnimation());
 				Assert.False(label.StartAnimation());
-				DateTime end = DateTime.Now.AddSeconds(2);
-				while (label.ScrollPosition.X < 10 && DateTime.Now < end)
-				{
-					Application.DoEvents();
-					System.Threading.Thread.Sleep(10);
-				}
+				PumpUntil(() => label.ScrollPosition.X >= 10);
 				Assert.InRange(label.ScrollPosition.X, 10, 30);
 				Assert.Equal(0, label.ScrollPosition.Y);
 
 				Assert.True(label.StopAnimation());
 				Point stopped = label.ScrollPosition;
-				for (int i = 0; i < 10; i++)
-				{
-					Application.DoEvents();
-					System.Threading.Thread.Sleep(10);
-				}
+				Pump(100);
 				Assert.Equal(stopped, label.ScrollPosition);
 				label.ResetTextPosition();
 				Assert.Equal(Point.Empty, label.ScrollPosition);
 			}
 		}
 
-		/// <summary>
-		/// Pumps the message loop until done returns true or two seconds pass.
-		/// </summary>
-		static void PumpUntil(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(2);
-			while (!done() && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(10);
-			}
-		}
-
 		[Fact]
 		public void AnimatedLabelBouncesScrollsUpwardsAndStopsWhenTheTextFits()
 		{
-			using (Form form = new Form { ClientSize = new Size(300, 200) })
+			TestHost host = new TestHost();
+			UIAnimatedLabel bounce = new UIAnimatedLabel { Location = new Point(10, 10), Size = new Size(120, 30),
+				Text = "A long text that bounces", AnimationSpeed = 30000, AnimationType = AnimationType.FromRightToLeftToRight };
+			UIAnimatedLabel upwards = new UIAnimatedLabel { Location = new Point(10, 50), Size = new Size(120, 30),
+				Text = "A long text that wraps onto several lines and scrolls up", AnimationSpeed = 6000, AnimationType = AnimationType.FromDownToUp };
+			UIAnimatedLabel fits = new UIAnimatedLabel { Location = new Point(10, 100), Size = new Size(120, 30), Text = "Hi" };
+			using (Form form = Show(host, new Size(300, 200), bounce, upwards, fits))
 			{
-				InputHost host = new InputHost { Dock = DockStyle.Fill };
-				UIAnimatedLabel bounce = new UIAnimatedLabel { Location = new Point(10, 10), Size = new Size(120, 30),
-					Text = "A long text that bounces", AnimationSpeed = 30000, AnimationType = AnimationType.FromRightToLeftToRight };
-				UIAnimatedLabel upwards = new UIAnimatedLabel { Location = new Point(10, 50), Size = new Size(120, 30),
-					Text = "A long text that wraps onto several lines and scrolls up", AnimationSpeed = 6000, AnimationType = AnimationType.FromDownToUp };
-				UIAnimatedLabel fits = new UIAnimatedLabel { Location = new Point(10, 100), Size = new Size(120, 30), Text = "Hi" };
-				host.Children.Add(bounce);
-				host.Children.Add(upwards);
-				host.Children.Add(fits);
-				form.Controls.Add(host);
-				form.Show();
-				Application.DoEvents();
 				Assert.Throws<ArgumentOutOfRangeException>(() => fits.AnimationSpeed = 0);
 
 				// A bouncing text stops at the end of the text and comes back.

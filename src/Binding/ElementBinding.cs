@@ -170,19 +170,9 @@ namespace Renvaren.UIElements.Binding
 		}
 
 		/// <summary>
-		/// The manager of the element's DataContext in the element's BindingContext.
-		/// </summary>
-		[Browsable(false)]
-		public BindingManagerBase BindingManagerBase
-		{
-			get { return m_bindingManager; }
-		}
-
-		/// <summary>
 		/// True while the binding is attached to an element and a data manager.
 		/// </summary>
-		[Browsable(false)]
-		public bool IsBinding
+		private bool IsBinding
 		{
 			get { return m_element != null && m_elementProperty != null && m_bindingManager != null; }
 		}

@@ -90,13 +90,6 @@ namespace Renvaren.UIElements.Binding
 			return binding;
 		}
 
-		public ElementBinding Add(string propertyName, string dataMember, bool formattingEnabled)
-		{
-			ElementBinding binding = new ElementBinding(propertyName, dataMember, DataSourceUpdateMode.OnValidation, formattingEnabled);
-			Add(binding);
-			return binding;
-		}
-
 		public void Remove(ElementBinding binding)
 		{
 			if (binding != null && m_list.Contains(binding))
@@ -113,11 +106,6 @@ namespace Renvaren.UIElements.Binding
 		public void Remove(string propertyName)
 		{
 			Remove(this[propertyName]);
-		}
-
-		public void RemoveAt(int index)
-		{
-			Remove(this[index]);
 		}
 
 		public void Clear()

@@ -124,15 +124,17 @@ namespace Renvaren.UIElements.Themes
 		}
 
 		/// <summary>
-		/// The key of a style read from XML: element names are written without their namespace, so
-		/// a bare name gets the element namespace back.
+		/// The key of a style read from XML, the reverse of UIStyle.WriteXml: a Chart lost the chart
+		/// namespace, an Element the element namespace when it named one of its types (the reader
+		/// resolves type names the same way); any other name was written whole.
 		/// </summary>
-		private static string StyleKey(string name)
+		private static string StyleKey(string nodeName, string name)
 		{
-			if (name.StartsWith("Renvaren."))
-				return name;
-			int i = name.LastIndexOf('.');
-			return "Renvaren.UIElements." + (i >= 0 ? name.Substring(i + 1) : name);
+			if (nodeName == "Chart")
+				return "Renvaren.UICharts." + name;
+			if (typeof(UITheme).Assembly.GetType("Renvaren.UIElements." + name) != null)
+				return "Renvaren.UIElements." + name;
+			return name;
 		}
 
 		#endregion
@@ -294,7 +296,7 @@ namespace Renvaren.UIElements.Themes
 						case "Chart":
 							string styleName = reader["Name"];
 							if (styleName != null)
-								GetOrCreateElementStyle(StyleKey(styleName)).ReadXml(reader);
+								GetOrCreateElementStyle(StyleKey(reader.Name, styleName)).ReadXml(reader);
 							break;
 					}
 				}

@@ -43,7 +43,7 @@ namespace Renvaren.Drawing
 		public VirtualBitmap GetImage(Graphics graphics)
 		{
 			EnsureSize(new Size(1, 1));
-			if (m_virtualBitmap == null || !ReferenceEquals(graphics, m_graphics))
+			if (!ReferenceEquals(graphics, m_graphics))
 				return new VirtualBitmap(m_bitmap, graphics);
 			return m_virtualBitmap;
 		}

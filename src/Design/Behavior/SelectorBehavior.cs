@@ -28,14 +28,6 @@ namespace Renvaren.UIElements.Design.Behavior
 		}
 
 		/// <summary>
-		/// The element this behavior selects and moves.
-		/// </summary>
-		public IComponent Component
-		{
-			get { return m_component; }
-		}
-
-		/// <summary>
 		/// Selects the element first, so the move started by the base class applies to it.
 		/// </summary>
 		public override bool OnMouseDown(Glyph g, MouseButtons button, Point mouseLoc)
