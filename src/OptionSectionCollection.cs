@@ -198,6 +198,10 @@ namespace Renvaren.UIElements
 				// The owner is set before the added event fires, so handlers see the section
 				// attached.
 				item.SetOwner(this);
+				// Items built before the section joined a view are re-attached, as SetOwner does.
+				if(this.m_owner != null)
+					foreach(OptionItem child in item.Items)
+						child.SetParentCollection(item.Items);
 				if(this.m_owner != null)
 					this.m_owner.OnSectionAdded(
 						new UIOptionSectionEventArgs((OptionSection)value));

@@ -2109,11 +2109,12 @@ namespace Renvaren.UIElements
                     else
                         AnimateForm(oldForm, newPage, oldPage, bBackDirection);
 				}
+                // A form is placed as the animated path places it; with no delay nothing animates.
+                else if (m_externForm != null || oldForm != null)
+                    AnimateForm(oldForm, newPage, oldPage, bBackDirection);
                 else
 		        {
                     DoPageChange(newPage, oldPage, bBackDirection);
-                    if (oldForm != null)
-                        oldForm.Visible = false;
                     Invalidate();
 		        }
 

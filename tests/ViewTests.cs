@@ -369,8 +369,6 @@ namespace Renvaren.UIElements.Tests
 			section.Items.Add(name);
 			section.Items.Add(size);
 			view.Sections.Add(section);
-			// Set once the row is in the view: a text set earlier creates the editor before
-			// the row has a view, and the editor then never joins the view.
 			name.Text = "Ann";
 			using (Form form = Show(host, new Size(320, 420), view))
 			{
@@ -472,6 +470,67 @@ namespace Renvaren.UIElements.Tests
 				PumpUntil(() => !fits.AnimationStarted);
 				Assert.False(fits.AnimationStarted);
 				Assert.Equal(Point.Empty, fits.ScrollPosition);
+			}
+		}
+
+		[Fact]
+		public void OptionSectionBuiltBeforeItJoinsTheViewEditsAndRaisesEvents()
+		{
+			TestHost host = new TestHost();
+			UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
+			OptionSection section = new OptionSection { Text = "General" };
+			OptionTextBox name = new OptionTextBox { Text = "Ann", DefaultText = "Name" };
+			OptionCheckBox wifi = new OptionCheckBox { Text = "Wifi" };
+			OptionPage more = new OptionPage("More");
+			OptionSection inner = new OptionSection();
+			OptionCheckBox sub = new OptionCheckBox { Text = "Sub" };
+			inner.Items.Add(sub);
+			more.Sections.Add(inner);
+			section.Items.Add(name);
+			section.Items.Add(wifi);
+			section.Items.Add(more);
+			view.Sections.Add(section);
+			using (Form form = Show(host, new Size(320, 420), view))
+			{
+				string changed = "";
+				view.ItemChanging += (s, e) => changed += "changing " + e.Item.Text + ";";
+				view.ItemChanged += (s, e) => changed += e.Item.Text + ";";
+				host.Click(RowCentre(view, name));
+				Assert.True(name.EditMode);
+				host.Type("ie");
+				host.Click(RowCentre(view, wifi));
+				Assert.Equal("Annie", name.Text);
+				Assert.True(wifi.Checked);
+				host.Click(RowCentre(view, more));
+				Draw(host).Dispose();
+				host.Click(RowCentre(view, sub));
+				Assert.True(sub.Checked);
+				Assert.Equal("changing Ann;Annie;changing Wifi;Wifi;changing Sub;Sub;", changed);
+			}
+		}
+
+		[Fact]
+		public void OptionDateTimeWithNoAnimationDelayShowsItsFormAtOnce()
+		{
+			TestHost host = new TestHost();
+			UIOptionView view = new UIOptionView { Location = new Point(10, 10), Size = new Size(300, 400), PageAnimationDelay = 0 };
+			OptionSection section = new OptionSection();
+			OptionDateTime date = new OptionDateTime("Date");
+			section.Items.Add(date);
+			view.Sections.Add(section);
+			using (Form form = Show(host, new Size(320, 420), view))
+			{
+				host.Click(RowCentre(view, date));
+				Assert.Same(date, view.CurrentPage);
+				// The calendar form fills the host at once, as the animated change puts it.
+				UIDateTimeForm calendar = (UIDateTimeForm)host.Children[1];
+				Assert.True(calendar.Visible);
+				Assert.False(view.Visible);
+				Assert.Equal(new Rectangle(Point.Empty, host.ClientSize), calendar.Bounds);
+				Assert.True(view.BackToPreviousPage());
+				Assert.False(calendar.Visible);
+				Assert.True(view.Visible);
+				Assert.Equal(1, host.Children.Count);
 			}
 		}
 	}
