@@ -16,6 +16,7 @@ namespace Renvaren.UIElements
 	/// brush properties of the normal state, data binding and the measuring and scaling hooks to
 	/// <see cref="UIElement"/>.
 	/// </summary>
+	[Designer(typeof(Renvaren.UIElements.Design.UIControlDesigner))]
 	public class UIControl : UIElement, IBindableElement
 	{
 		internal string m_text = string.Empty;
@@ -637,6 +638,16 @@ namespace Renvaren.UIElements
 			{
 				GetClonedBackground(m_baseAppearance, ElementState.Normal).ImageBrushProperties = value;
 			}
+		}
+
+		protected virtual bool ShouldSerializeBackgroundImageProperties()
+		{
+			return !BackgroundImageProperties.IsEmpty;
+		}
+
+		public virtual void ResetBackgroundImageProperties()
+		{
+			BackgroundImageProperties = ImageBrushProperties.Empty;
 		}
 
 		/// <summary>

@@ -1,4 +1,7 @@
 using System;
+using System.CodeDom;
+using System.CodeDom.Compiler;
+using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
@@ -8,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using Microsoft.CSharp;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
 using Renvaren.UIElements.Controls.Design;
@@ -343,6 +347,80 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(Color.FromArgb(128, 10, 20, 30).ToArgb(), button.BackColor.ToArgb());
 				Assert.Equal(Color.Red.ToArgb(), button.ForeColor.ToArgb());
 			}
+		}
+
+		[Fact]
+		public void ElementsGetTheControlDesignerBehindTheLicenceCheck()
+		{
+			UILabel label = new UILabel();
+			IDesigner designer = TypeDescriptor.CreateDesigner(label, typeof(IDesigner));
+			Assert.IsType<UIControlDesigner>(designer);
+			Assert.Throws<LicenseException>(() => designer.Initialize(label));
+		}
+
+		[Fact]
+		public void ThicknessIsEditedAsTextAndAsItsFourSides()
+		{
+			UIElementPanelControl host = new UIElementPanelControl();
+			PropertyDescriptor padding = TypeDescriptor.GetProperties(host)["Padding"];
+			padding.SetValue(host, padding.Converter.ConvertFromString("4,5,6,7"));
+			Assert.Equal("4,5,6,7", padding.Converter.ConvertToString(host.Padding));
+			PropertyDescriptorCollection sides = padding.Converter.GetProperties(host.Padding);
+			Assert.Equal(new[] { "Left", "Top", "Right", "Bottom" }, sides.Cast<PropertyDescriptor>().Select(p => p.Name));
+			// A side edited in its row gives a new value made from the four rows.
+			Hashtable rows = new Hashtable { { "Left", 4 }, { "Top", 5 }, { "Right", 9 }, { "Bottom", 7 } };
+			Assert.Equal(new Thickness(4, 5, 9, 7), padding.Converter.CreateInstance(rows));
+		}
+
+		[Fact]
+		public void FormWrittenToCodeCompilesAndRestoresPaddingAndCells()
+		{
+			Container form = new Container();
+			UIElementPanelControl panelControl = new UIElementPanelControl { Padding = new Thickness(3, 4, 3, 4) };
+			UIElementPanelControl gridHost = new UIElementPanelControl { PanelType = PanelType.Grid };
+			UIGridPanel gridPanel = new UIGridPanel();
+			form.Add(panelControl, "panelControl1");
+			form.Add(gridHost, "gridHost1");
+			form.Add(gridPanel, "gridPanel1");
+			form.Add(new UILabel(), "gridLabel");
+			form.Add(new UILabel(), "hostLabel");
+			panelControl.Children.Add(gridPanel);
+			((UIGridPanel.UIGridElementCollection)gridPanel.Children).Add((UIElement)form.Components["gridLabel"], 0, 1, 2, 1);
+			((UIGridPanel.UIGridElementCollection)gridHost.Children).Add((UIElement)form.Components["hostLabel"], 1, 0);
+
+			// The components are written as a designer writes InitializeComponent: created first, then set up.
+			DesignerSerializationManager manager = new DesignerSerializationManager();
+			((IDesignerSerializationManager)manager).AddSerializationProvider((IDesignerSerializationProvider)Activator.CreateInstance(
+				typeof(CodeDomSerializer).Assembly.GetType("System.ComponentModel.Design.Serialization.CodeDomSerializationProvider"), true));
+			CodeStatementCollection statements = new CodeStatementCollection();
+			using (manager.CreateSession())
+			{
+				foreach (IComponent component in form.Components)
+					statements.AddRange((CodeStatementCollection)((CodeDomSerializer)manager.GetSerializer(component.GetType(), typeof(CodeDomSerializer))).Serialize(manager, component));
+				Assert.Empty(manager.Errors);
+			}
+			StringWriter code = new StringWriter();
+			code.WriteLine("public class Form1 {");
+			foreach (IComponent component in form.Components)
+				code.WriteLine("public " + component.GetType().FullName + " " + component.Site.Name + ";");
+			code.WriteLine("public void InitializeComponent() {");
+			CSharpCodeProvider provider = new CSharpCodeProvider();
+			foreach (CodeStatement statement in statements.Cast<CodeStatement>().OrderBy(st => st is CodeAssignStatement && ((CodeAssignStatement)st).Right is CodeObjectCreateExpression ? 0 : 1))
+				provider.GenerateCodeFromStatement(statement, code, new CodeGeneratorOptions());
+			code.WriteLine("}}");
+
+			CompilerResults compiled = provider.CompileAssemblyFromSource(new CompilerParameters(new[] { "System.dll", "System.Drawing.dll", "System.Windows.Forms.dll",
+				typeof(UIElement).Assembly.Location, typeof(Renvaren.Drawing.Alignment).Assembly.Location }) { GenerateInMemory = true }, code.ToString());
+			Assert.Empty(compiled.Errors.Cast<CompilerError>().Where(e => !e.IsWarning));
+			Type type = compiled.CompiledAssembly.GetType("Form1");
+			object loaded = Activator.CreateInstance(type);
+			type.GetMethod("InitializeComponent").Invoke(loaded, null);
+			Func<string, object> field = name => type.GetField(name).GetValue(loaded);
+			Assert.Equal(new Thickness(3, 4, 3, 4), ((UIElementPanelControl)field("panelControl1")).Padding);
+			UIGridPanel grid = (UIGridPanel)((UIElementPanelControl)field("panelControl1")).Children[0];
+			Assert.Equal("0,1,2,1", ((UIGridPanel.UIGridElementCollection)grid.Children).GetGridPosition((UIElement)field("gridLabel")).ToString());
+			UIElementPanelControl host = (UIElementPanelControl)field("gridHost1");
+			Assert.Equal("1,0,1,1", ((UIGridPanel.UIGridElementCollection)host.Children).GetGridPosition((UIElement)field("hostLabel")).ToString());
 		}
 	}
 }

@@ -98,25 +98,6 @@ namespace Renvaren.UIElements.Controls
 
 
         /// <summary>
-        /// Gets the collection of child UIElements.
-        /// </summary>
-        [Browsable(false)]
-        [DesignerSerializationVisibility( DesignerSerializationVisibility.Content)]
-        public UIElement.UIElementCollection Children
-        { 
-            get
-            {
-                // Returns null rather than throwing while no panel is attached, so designer
-                // serialization of Children can run before a panel exists.
-                if (m_panel == null)
-                {
-                    return null;
-                }
-                return m_panel.Children;
-            }
-        }
-
-        /// <summary>
         /// Returns or set encapsulated UIPanel.
         /// </summary>
         [Browsable(false)]
@@ -239,6 +220,27 @@ namespace Renvaren.UIElements.Controls
             }
         }
 
+
+        /// <summary>
+        /// Gets the collection of child UIElements.
+        /// </summary>
+        // Declared after PanelType, so the designer's code sets the panel type before it adds the
+        // children.
+        [Browsable(false)]
+        [DesignerSerializationVisibility( DesignerSerializationVisibility.Content)]
+        public UIElement.UIElementCollection Children
+        { 
+            get
+            {
+                // Returns null rather than throwing while no panel is attached, so designer
+                // serialization of Children can run before a panel exists.
+                if (m_panel == null)
+                {
+                    return null;
+                }
+                return m_panel.Children;
+            }
+        }
 
         /// <summary> 
         /// Gets or sets a value indicating physical friction applied to content movement. 

@@ -17,7 +17,9 @@ namespace Renvaren.UIElements.Design
             // An empty collection produces an empty statement list.
             CodeStatementCollection statements = new CodeStatementCollection();
 
-            CodeMethodReferenceExpression addMethod = new CodeMethodReferenceExpression(targetExpression, "Add");
+            // Children is typed as the base collection, which has no cell overloads of Add, so the
+            // target is cast to the collection's own type.
+            CodeMethodReferenceExpression addMethod = new CodeMethodReferenceExpression(originalCollection != null ? new CodeCastExpression(originalCollection.GetType(), targetExpression) : targetExpression, "Add");
             // here we will have all the items
             if (valuesToSerialize.Count > 0)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 
@@ -7,6 +8,7 @@ namespace Renvaren.UIElements
 	/// <summary>
 	/// Widths of the four sides of a frame (padding, margin), in pixels.
 	/// </summary>
+	[TypeConverter(typeof(Renvaren.UIElements.Design.ThicknessConverter))]
 	public struct Thickness
 	{
 		public static readonly Thickness Empty = new Thickness(0);
