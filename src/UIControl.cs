@@ -1053,13 +1053,15 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// A new parent can give a new inherited data and binding context, so the bindings attach
-		/// again.
+		/// A new parent can give a new inherited data and binding context, so the bindings of the
+		/// element and its children attach again.
 		/// </summary>
 		protected override void OnParentChanged(EventArgs e)
 		{
 			base.OnParentChanged(e);
-			if (m_dataBindings != null && m_dataBindings.Count > 0)
+			if (m_bindingContext == null)
+				OnBindingContextChanged(e);
+			else if (m_dataBindings != null && m_dataBindings.Count > 0)
 				m_dataBindings.UpdateBindings();
 		}
 

@@ -24,6 +24,8 @@ namespace Renvaren.UIElements.Binding
 		private IBindableElement m_element;
 		private PropertyDescriptor m_elementProperty;
 		private BindingManagerBase m_bindingManager;
+		private object m_item;
+		private PropertyDescriptor m_itemProperty;
 		private bool m_transferring;
 
 		public ElementBinding(string propertyName, string dataMember)
@@ -243,10 +245,40 @@ namespace Renvaren.UIElements.Binding
 						((CurrencyManager)m_bindingManager).ListChanged += new ListChangedEventHandler(OnListChanged);
 				}
 			}
+			HookItem();
 			ReadValue();
 		}
 
 		private void OnCurrentItemChanged(object sender, EventArgs e)
+		{
+			HookItem();
+			ReadValue();
+		}
+
+		/// <summary>
+		/// Follows value changes of the bound member on the current item, as a PropertyManager
+		/// raises no event for them; the previous item is let go.
+		/// </summary>
+		private void HookItem()
+		{
+			if (m_itemProperty != null)
+				m_itemProperty.RemoveValueChanged(m_item, new EventHandler(OnItemValueChanged));
+			m_item = null;
+			m_itemProperty = null;
+			if (m_bindingManager == null || m_bindingManager.Position < 0 || m_bindingManager.Count == 0 || string.IsNullOrEmpty(m_dataMember))
+				return;
+			// The last part of a dotted member belongs to the value of the parts before it.
+			m_item = m_bindingManager.Current;
+			int dot = m_dataMember.LastIndexOf('.');
+			if (dot >= 0)
+				m_item = BindingHelper.GetPropertyValue(m_bindingManager, m_dataMember.Substring(0, dot), m_item);
+			if (m_item != null)
+				m_itemProperty = TypeDescriptor.GetProperties(m_item).Find(m_dataMember.Substring(dot + 1), true);
+			if (m_itemProperty != null)
+				m_itemProperty.AddValueChanged(m_item, new EventHandler(OnItemValueChanged));
+		}
+
+		private void OnItemValueChanged(object sender, EventArgs e)
 		{
 			ReadValue();
 		}

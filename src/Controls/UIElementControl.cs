@@ -152,6 +152,7 @@ namespace Renvaren.UIElements.Controls
                     // already has it.
                     m_elementCtrl.SetFlags(ElementInternalFlags.ClipRoundedBounds);
                     m_elementCtrl.SetContainer(this, null);
+                    m_elementCtrl.OnParentBindingContextChanged(EventArgs.Empty);
                     if (m_elementCtrl.Enabled != Enabled)
                         m_elementCtrl.Enabled = Enabled;
                     if (Focused)

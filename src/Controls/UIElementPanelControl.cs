@@ -136,6 +136,7 @@ namespace Renvaren.UIElements.Controls
                 // The new panel is attached to this control first and then rearranged, so its
                 // layout uses this control as its container.
                 m_panel.SetContainer(this, null);
+                m_panel.OnParentBindingContextChanged(EventArgs.Empty);
                 m_panel.Rearrange();
             }
         }
