@@ -6,10 +6,6 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
 	apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete xvfb xauth
 fi
 dotnet build stubs/Renvaren.Stubs.csproj -c Release
-if [ "$LIBRARY" = "partial" ]; then
-	# The library does not compile yet: only the stubs are built.
-	exit 0
-fi
 dotnet build src/Renvaren.UIElements.csproj -c Release
 dotnet build example/Example.csproj -c Release
 dotnet build tests/Renvaren.UIElements.Tests.csproj -c Release -p:WithLibrary=true

@@ -2139,7 +2139,7 @@ namespace Renvaren.UIElements
 			Rectangle rc = ContentRectangle;
 			int border = BorderOffset;
 			Size size = Size;
-			if (scroller == Orientation.Vertical)
+			if (scroller == Orientation.Horizontal)
 			{
 				int height = this.HasBothScrollers ? this.VerticalScroller.Size.Width : 0;
 				if (this.ScrollBarsMode == ScrollBarsMode.OutOfContent ||

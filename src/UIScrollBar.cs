@@ -725,12 +725,12 @@ namespace Renvaren.UIElements
                     }
                     if (m_buttonType == ButtonType.UpButton)
                     {
-                        m_scrollUnits = -1;
+                        m_scrollUnits = -((UIScrollBar)m_scroller).SmallChange;
                         m_timer = new System.Windows.Forms.Timer();
                     }
                     else if (m_buttonType == ButtonType.DownButton)
                     {
-                        m_scrollUnits = 1;
+                        m_scrollUnits = ((UIScrollBar)m_scroller).SmallChange;
                         m_timer = new System.Windows.Forms.Timer();
                     }
                     else 

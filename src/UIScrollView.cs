@@ -2430,7 +2430,7 @@ namespace Renvaren.UIElements
 		{
 			int o = this.BorderOffset;
 			Size size = this.Size;
-			if (scroller == System.Windows.Forms.Orientation.Vertical)
+			if (scroller == System.Windows.Forms.Orientation.Horizontal)
 			{
 				int vScrollerSize = 0;
 				// With both scrollers visible, each track stops short of the other to leave the

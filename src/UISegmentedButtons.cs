@@ -136,13 +136,14 @@ namespace Renvaren.UIElements
                     {
                         // In radio mode the pressed item simply stays checked. Toggle mode sets
                         // the opposite of the state saved on MouseDown, e.g. false becomes true,
-                        // regardless of the temporary true set on press.
+                        // regardless of the temporary true set on press. Default mode restores the
+                        // saved state, as a cancel does.
                         if (m_buttonMode != ButtonMode.SegmentedRadioButton)
                         {
                             if (m_buttonMode == ButtonMode.SegmentedCheckBox)
                                 this.Items[itemIndex].Check = !m_bOldCheck;
                             else
-                                base.OnItemChecked(itemIndex, action);
+                                this.Items[itemIndex].Check = m_bOldCheck;
                         }
                         break;
                     }

@@ -856,5 +856,23 @@ namespace Renvaren.UIElements.Tests
 				Assert.InRange(text.Bottom, 170, 180);
 			}
 		}
+
+		[Fact]
+		public void ScrollBarArrowButtonsStepBySmallChange()
+		{
+			TestHost host = new TestHost();
+			UIScrollBar bar = new UIScrollBar(Orientation.Horizontal) { Maximum = 100, SmallChange = 5 };
+			using (Form form = TestUtil.Show(host, bar))
+			{
+				bar.Layout = new ElementLayout(new Rectangle(10, 10, 200, 20));
+				bar.Value = 50;
+				Application.DoEvents();
+				host.Click(new Point(205, 20));
+				host.Click(new Point(205, 20));
+				Assert.Equal(60, bar.Value);
+				host.Click(new Point(15, 20));
+				Assert.Equal(55, bar.Value);
+			}
+		}
 	}
 }

@@ -336,5 +336,46 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(new[] { false, false, false }, Checks(bar));
 			}
 		}
+
+		[Fact]
+		public void RollerDragReachesTheLastItem()
+		{
+			TestHost host = new TestHost();
+			UIRollerPanel panel = new UIRollerPanel { Location = new Point(10, 10) };
+			UIRoller roller = new UIRoller { StringData = new[] { "0", "1", "2", "3", "4", "5", "6" } };
+			panel.Rollers.Add(roller);
+			using (Form form = TestUtil.Show(host, panel))
+			{
+				roller.SelectedIndex = 4;
+				string events = "";
+				roller.TouchScroll += (s, e) => { if (e.Type == ScrollType.End) events += "End;"; };
+				Rectangle r = roller.Bounds;
+				r.Offset(panel.Bounds.Location);
+				Point middle = new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+
+				// Dragged up by two rows from item 4, the roller rests on item 6, its last.
+				host.Drag(middle, new Point(middle.X, middle.Y - 2 * roller.CellSize.Height));
+				TestUtil.PumpUntil(() => events == "End;");
+				Assert.Equal(6, roller.SelectedIndex);
+				Assert.Equal(6 * roller.CellSize.Height, roller.ScrollPosition.Y);
+			}
+		}
+
+		[Fact]
+		public void PlainSegmentedButtonsAreCheckedOnlyWhileHeld()
+		{
+			TestHost host = new TestHost();
+			UISegmentedButtons bar = new UISegmentedButtons { Layout = new ElementLayout(new Rectangle(10, 10, 300, 40)), ButtonMode = ButtonMode.Default };
+			foreach (string text in new[] { "Day", "Week", "Month" })
+				bar.Items.Add(new UIBarItem { Text = text });
+			using (Form form = TestUtil.Show(host, bar))
+			{
+				host.Click(ItemPoint(bar, 0, 3));
+				host.Down(ItemPoint(bar, 2, 3));
+				Assert.Equal(new[] { false, false, true }, Checks(bar));
+				host.Up(ItemPoint(bar, 2, 3));
+				Assert.Equal(new[] { false, false, false }, Checks(bar));
+			}
+		}
 	}
 }

@@ -354,5 +354,19 @@ namespace Renvaren.UIElements.Tests
 				Assert.IsType<UIPageIndicator>(pages.VerticalScroller);
 			}
 		}
+
+		[Fact]
+		public void HostKeepsThePanelTypeItWasMadeWith()
+		{
+			TestHost host = new TestHost(PanelType.StackPanel);
+			UIPanel stack = host.Panel;
+
+			// Setting the type it already has keeps the panel; going back to a plain panel
+			// replaces it.
+			host.PanelType = PanelType.StackPanel;
+			Assert.Same(stack, host.Panel);
+			host.PanelType = PanelType.Panel;
+			Assert.IsType<UIPanel>(host.Panel);
+		}
 	}
 }

@@ -533,5 +533,31 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(1, host.Children.Count);
 			}
 		}
+
+		[Fact]
+		public void BothScrollBarsLeaveTheCornerFreeInAPanelAndAListView()
+		{
+			TestHost host = new TestHost();
+			UIPanel panel = new UIPanel { Size = new Size(200, 150), ScrollBarsMode = ScrollBarsMode.InsideContent };
+			panel.Children.Add(new UIButton { Text = "End", Location = new Point(0, 435), Size = new Size(400, 40) });
+			UIScrollBar v = new UIScrollBar(Orientation.Vertical), h = new UIScrollBar(Orientation.Horizontal);
+			panel.VerticalScroller = v;
+			panel.HorizontalScroller = h;
+			UIListView list = new UIListView { Location = new Point(0, 160), Size = new Size(200, 150), CellSize = new Size(400, 24), ScrollBarsMode = ScrollBarsMode.InsideContent };
+			list.DataSource = new System.Collections.Generic.List<string> { "A", "B", "C", "D", "E", "F", "G", "H" };
+			UIScrollBar lv = new UIScrollBar(Orientation.Vertical), lh = new UIScrollBar(Orientation.Horizontal);
+			list.VerticalScroller = lv;
+			list.HorizontalScroller = lh;
+			using (Form form = Show(host, new Size(300, 320), panel, list))
+			{
+				// The vertical bar runs down the right edge, the horizontal one along the bottom,
+				// each stopping at the other.
+				Draw(host).Dispose();
+				Assert.Equal(new Rectangle(180, 0, 20, 130), v.Bounds);
+				Assert.Equal(new Rectangle(0, 130, 180, 20), h.Bounds);
+				Assert.Equal(new Rectangle(178, 2, 20, 126), lv.Bounds);
+				Assert.Equal(new Rectangle(2, 128, 176, 20), lh.Bounds);
+			}
+		}
 	}
 }

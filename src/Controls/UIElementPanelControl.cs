@@ -69,9 +69,10 @@ namespace Renvaren.UIElements.Controls
         public UIElementPanelControl(PanelType panelType)
             : base(CreatePanel(panelType))
         {
-            // CreatePanel has already applied any theme defaults, so only the size is taken from
-            // the panel here.
+            // CreatePanel has already applied any theme defaults, so only the type is stored and
+            // the size is taken from the panel here.
             m_panel = (UIPanel)UIControl;
+            m_panelType = panelType;
             Size = m_panel.DefaultSize;
         }
 

@@ -45,7 +45,9 @@ namespace Renvaren.UIElements.Internals
 			EnableLoopScroll = view.CanScrollInLoop();
 			ScrollDirection axis = horizontal ? ScrollDirection.Horizontal : ScrollDirection.Vertical;
 			m_axisEnabled = (view.TouchScrollDirection & axis) == axis;
-			MaxScrollPos = horizontal ? view.CalculateHorizontalMaxScrollPos() : view.CalculateVerticalMaxScrollPos();
+			// The drag limit is the one the view checks scroll positions against; a loop has none.
+			Point end = view.ValidateScrollPosition(new Point(int.MaxValue, int.MaxValue));
+			MaxScrollPos = EnableLoopScroll ? 0 : (horizontal ? end.X : end.Y);
 			if (MaxScrollPos < 0)
 				MaxScrollPos = 0;
 			BounceMode bounce = view.BounceMode;
