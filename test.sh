@@ -8,7 +8,7 @@ fi
 dotnet build stubs/Renvaren.Stubs.csproj -c Release
 dotnet build src/Renvaren.UIElements.csproj -c Release
 dotnet build example/Example.csproj -c Release
-dotnet build tests/Renvaren.UIElements.Tests.csproj -c Release -p:WithLibrary=true
+dotnet build tests/Renvaren.UIElements.Tests.csproj -c Release
 RUNNER="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 set +e
 MONO_IOMAP=all xvfb-run -a mono "$RUNNER" tests/bin/Release/net48/Renvaren.UIElements.Tests.dll -parallel none -xml tests/bin/results.xml

@@ -1762,7 +1762,9 @@ namespace Renvaren.UIElements
 			m_Bounds = src.m_Bounds;
 			m_layout = src.m_layout;
 			m_padding = src.m_padding;
-			m_privateFlags = src.m_privateFlags;
+			// The own appearance flag stays until DisposeAppearance, so a shared style appearance is
+			// never disposed for the source's flag.
+			m_privateFlags = (src.m_privateFlags & ~ElementInternalFlags.AppearanceCloned) | (m_privateFlags & ElementInternalFlags.AppearanceCloned);
 			m_control = src.m_control;
 			m_roundedCornerRadius = src.m_roundedCornerRadius;
 			m_roundedCornerStyles = src.m_roundedCornerStyles;
