@@ -184,14 +184,15 @@ namespace Renvaren.UIElements
 			Bitmap bmp = m_bitmap != null ? UncheckedBoxImage : null;
 			// With no bitmap the box is drawn by hand at 15 logical pixels, matching OnPaint.
 			Size bmpSize = bmp != null ? bmp.Size : new Size(Constants.DPIScaleX(15), Constants.DPIScaleX(15));
-			// Left and right alignments put the box beside the text; top and bottom center stack
-			// it. Any other alignment, such as MiddleCenter, overlays the text and only the clamps
-			// below apply.
+			// Left and right alignments, and VCenter (a switch, at the right), put the box beside
+			// the text; top and bottom center stack it. Any other alignment, such as MiddleCenter,
+			// overlays the text and only the clamps below apply.
 			switch (m_boxAlignment)
 			{
 				case Renvaren.Drawing.Alignment.MiddleLeft:
 				case Renvaren.Drawing.Alignment.TopLeft:
 				case Renvaren.Drawing.Alignment.BottomLeft:
+				case Renvaren.Drawing.Alignment.VCenter:
 				case Renvaren.Drawing.Alignment.MiddleRight:
 				case Renvaren.Drawing.Alignment.TopRight:
 				case Renvaren.Drawing.Alignment.BottomRight:

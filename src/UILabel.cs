@@ -1009,6 +1009,7 @@ namespace Renvaren.UIElements
 					p.X = rect.X + (rect.Width - sz.Width) / 2;
 					p.Y = rect.Y + (rect.Height - sz.Height) / 2;
 					return p;
+				case Alignment.VCenter:
 				case Alignment.MiddleRight:
 					p.X = rect.Right - sz.Width;
 					p.Y = rect.Y + (rect.Height - sz.Height) / 2;

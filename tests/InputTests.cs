@@ -430,5 +430,35 @@ namespace Renvaren.UIElements.Tests
 				Assert.Same(inner1, host.FocusedElement);
 			}
 		}
+
+		[Fact]
+		public void SwitchDrawsItsOnAndOffImagesBesideItsFullText()
+		{
+			Host host = new Host();
+			UISwitchButton sw = new UISwitchButton { Text = "Wi-Fi", Checked = true, Location = new Point(10, 10) };
+			using (Show(host, sw))
+			{
+				// The theme's images: the track of the on image at its left, of the off image at its right.
+				Bitmap on = sw.CheckedBoxImage, off = sw.UncheckedBoxImage;
+				Color onTrack = on.GetPixel(on.Height / 2, on.Height / 2), offTrack = off.GetPixel(off.Width - off.Height / 2, off.Height / 2);
+				int textWidth;
+				using (Graphics g = host.CreateGraphics())
+					textWidth = (int)g.MeasureString(sw.Text, sw.Font, int.MaxValue, StringFormat.GenericTypographic).Width;
+				using (Bitmap bmp = Draw(host))
+				{
+					int[] cols = ColumnsOf(bmp, sw.Bounds, onTrack);
+					Assert.True(cols.Length > on.Width / 2, "the on image is drawn: " + cols.Length + " columns");
+					Assert.True(cols[0] - sw.Bounds.X >= textWidth, "the image is right of the text: " + (cols[0] - sw.Bounds.X) + " < " + textWidth);
+					Assert.True(Ink(host, new Rectangle(sw.Bounds.X, sw.Bounds.Y, textWidth, sw.Bounds.Height)) > 10, "the text is drawn");
+				}
+				host.Click(Center(sw));
+				Assert.False(sw.Checked);
+				using (Bitmap bmp = Draw(host))
+				{
+					Assert.Empty(ColumnsOf(bmp, sw.Bounds, onTrack));
+					Assert.True(ColumnsOf(bmp, sw.Bounds, offTrack).Length > off.Width / 2, "the off image is drawn");
+				}
+			}
+		}
 	}
 }

@@ -44,5 +44,25 @@ namespace Renvaren.UIElements.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void RollerDrawsItsTitleInTheThemesTitleStyle()
+		{
+			UIRoller roller = new UIRoller { ShowRollerTitles = true, Title = "Hours", Location = new Point(10, 10), StringData = new[] { "1", "2", "3" } };
+			TestHost host = new TestHost();
+			using (Form form = TestUtil.Show(host, roller))
+			using (Bitmap bmp = TestUtil.Draw(host))
+			{
+				// A panel without rollers reports the theme's title look.
+				UIRollerPanel theme = new UIRollerPanel();
+				UILabel title = roller.TitleTemplate;
+				Assert.Equal(theme.TitleFont, title.Font);
+				Assert.Equal(theme.TitleForeColor, title.ForeColor);
+				Assert.Equal(theme.TitleBackColor, title.BackColor);
+				Rectangle band = new Rectangle(roller.Bounds.X, roller.Bounds.Y, roller.Bounds.Width, title.FontHeight);
+				Assert.Equal(band.Width, TestUtil.ColumnsOf(bmp, band, theme.TitleBackColor).Length);
+				Assert.True(TestUtil.InkPixels(bmp, band, theme.TitleBackColor) > 20, "the title text is drawn on the band");
+			}
+		}
 	}
 }

@@ -35,6 +35,11 @@ namespace Renvaren.UIElements.Themes
 			m_colors = new Colors();
 			m_fonts = Fonts.Default;
 			m_roller = new UIRollerStyle(0, 239);
+			m_switchButtonBitmaps.SetSource(CheckBoxType.Checked, "Controls.SwitchOn");
+			m_switchButtonBitmaps.SetSource(CheckBoxType.Unchecked, "Controls.SwitchOff");
+			m_switchButtonBitmaps.SetSource(CheckBoxType.Disabled, "Controls.SwitchDisabled");
+			// A roller's "Title" element style styles its title label.
+			m_styledProperties["Title"] = new UIStyledProperty(delegate(object c) { return c is UIRoller ? ((UIRoller)c).TitleTemplate : null; }, null);
 		}
 
 		/// <summary>

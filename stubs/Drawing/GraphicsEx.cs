@@ -216,7 +216,8 @@ namespace Renvaren.Drawing
 		private static StringFormat CreateFormat(Alignment alignment, DrawStringOptions options)
 		{
 			StringFormat sf = new StringFormat(StringFormat.GenericTypographic);
-			sf.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+			// Without LineLimit: libgdiplus drops a line in a box exactly as tall as the line.
+			sf.FormatFlags = (sf.FormatFlags & ~StringFormatFlags.LineLimit) | StringFormatFlags.MeasureTrailingSpaces;
 			sf.HotkeyPrefix = HotkeyPrefix.None;
 
 			if ((alignment & Alignment.Left) != 0)
