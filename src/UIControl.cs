@@ -35,13 +35,11 @@ namespace Renvaren.UIElements
 
 		public UIControl()
 		{
-			m_layout.Size = DefaultSize;
 		}
 
 		internal UIControl(UIStyle style, string name)
 			: base(style, name)
 		{
-			m_layout.Size = DefaultSize;
 		}
 
 		/// <summary>
@@ -58,7 +56,8 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Gets the size the element gets when it is created.
+		/// Gets the size a host control or the designer gives a new element, which itself starts
+		/// with no size and fills its parent.
 		/// </summary>
 		protected internal virtual Size DefaultSize
 		{

@@ -43,7 +43,7 @@ namespace Renvaren.UIElements
 		internal UIRectangle(UIStyle style, string name)
 		{
 			m_privateFlags = DefaultFlags() | ElementInternalFlags.RecalculateBounds;
-			m_layout = new ElementLayout(HAlignment.Left, VAlignment.Top, Thickness.Empty, Size.Empty);
+			m_layout = ElementLayout.Empty;
 			InitializeStyle(style, name);
 		}
 
@@ -319,8 +319,9 @@ namespace Renvaren.UIElements
 				if (dx == 0 && dy == 0)
 					return;
 				// The margins that anchor the element on each axis move with it: Left only the
-				// left one, Right only the right one, Center and Stretch both.
-				ElementLayout layout = m_layout;
+				// left one, Right only the right one, Center and Stretch both. An element with no
+				// layout of its own is fixed at its bounds first.
+				ElementLayout layout = m_layout == ElementLayout.Empty ? new ElementLayout(Bounds) : m_layout;
 				Thickness margin = layout.Margin;
 				if (layout.HorizontalAlignment != HAlignment.Right)
 					margin.Left += dx;
@@ -336,7 +337,8 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Gets the current size or sets the layout size.
+		/// Gets the current size or sets the layout size; an element with no layout of its own is
+		/// fixed at its location first.
 		/// </summary>
 		[Category("Layout")]
 		[Description("The size of the element.")]
@@ -345,7 +347,12 @@ namespace Renvaren.UIElements
 		public Size Size
 		{
 			get { return Bounds.Size; }
-			set { Resize(value); }
+			set
+			{
+				if (m_layout == ElementLayout.Empty)
+					m_layout = new ElementLayout(Bounds);
+				Resize(value);
+			}
 		}
 
 		[Browsable(false)]

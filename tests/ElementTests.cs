@@ -874,5 +874,25 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(55, bar.Value);
 			}
 		}
+
+		[Fact]
+		public void PickerWidensItsRollerToTheLongestItem()
+		{
+			TestHost host = new TestHost();
+			ClosedPicker picker = new ClosedPicker { Location = new Point(10, 10), Size = new Size(60, 30) };
+			using (Form form = Show(host, picker))
+			{
+				UIRoller roller = (UIRoller)picker.ListView;
+				roller.DataSource = new List<string> { "Small" };
+				picker.PrepareDropDown();
+				int narrow = roller.Width;
+				roller.DataSource = new List<string> { "Small", "Extra large" };
+				picker.PrepareDropDown();
+				Assert.True(roller.Width > narrow, roller.Width + " > " + narrow);
+				// The rows are drawn across the roller.
+				Draw(roller.ElementContainer).Dispose();
+				Assert.Equal(roller.ContentRectangle.Width, roller.DataTemplate.Bounds.Width);
+			}
+		}
 	}
 }

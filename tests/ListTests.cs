@@ -377,5 +377,42 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(new[] { false, false, false }, Checks(bar));
 			}
 		}
+
+		[Fact]
+		public void ListViewHighlightSpansTheWholeRow()
+		{
+			TestHost host = new TestHost();
+			UIListView list = new UIListView { Location = new Point(10, 10), Size = new Size(200, 200) };
+			list.DataSource = new List<string> { "Alpha", "Beta", "Gamma", "Delta" };
+			using (Form form = TestUtil.Show(host, list))
+			{
+				list.SelectedIndex = 1;
+				Rectangle cell = list.GetCellBounds(1);
+				Rectangle row = new Rectangle(list.Bounds.X, list.Bounds.Y + list.ContentLocation.Y + cell.Y + 1, list.Width, 1);
+				using (Bitmap bmp = TestUtil.Draw(host))
+					Assert.Equal(cell.Width, TestUtil.ColumnsOf(bmp, row, list.SelectedBackColor).Length);
+			}
+		}
+
+		[Fact]
+		public void ToolBarDrawsTheSelectedItemOverItsWholeSlot()
+		{
+			TestHost host = new TestHost();
+			UIToolBar bar = new UIToolBar { Layout = new ElementLayout(new Rectangle(10, 10, 300, 44)) };
+			for (int i = 0; i < 6; i++)
+				bar.Items.Add(new UIBarItem { Text = "It" + i });
+			using (Form form = TestUtil.Show(host, bar))
+			{
+				bar.SelectedIndex = 2;
+				using (Bitmap bmp = TestUtil.Draw(host))
+				{
+					// Near the bottom of the bar, the selected background fills slot 2 (50 pixels) in one piece.
+					Rectangle line = new Rectangle(bar.Bounds.X, bar.Bounds.Bottom - 4, bar.Width, 1);
+					int[] cols = TestUtil.ColumnsOf(bmp, line, bmp.GetPixel(bar.Bounds.X + 125, line.Y));
+					Assert.InRange(cols.Length, 45, 55);
+					Assert.Equal(cols.Length, cols[cols.Length - 1] - cols[0] + 1);
+				}
+			}
+		}
 	}
 }

@@ -14,7 +14,8 @@ namespace Renvaren.UIElements.Tests
 		{
 			using (Form form = new Form { ClientSize = new Size(200, 200) })
 			{
-				UIRoller roller = new UIRoller();
+				// Not autosized: the roller fills the host whatever the width of its texts.
+				UIRoller roller = new UIRoller { AutoSize = false };
 				UIElementControl host = new UIElementControl(roller) { Size = new Size(120, 200) };
 				form.Controls.Add(host);
 				form.Show();
