@@ -1504,9 +1504,10 @@ namespace Renvaren.UIElements
                     continue;
                 }
                 Size buttonSize = button.Size;
+                // A button with no size of its own takes its default size.
                 if (buttonSize.IsEmpty)
                 {
-                    buttonSize = button.DefaultSize;
+                    button.Size = buttonSize = button.DefaultSize;
                 }
                 // Each button takes its width plus ButtonSpace; the last gap on a side is then
                 // swapped for ButtonTextSpace. For example, two 20px buttons with spacing 5 and

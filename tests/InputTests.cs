@@ -297,7 +297,7 @@ namespace Renvaren.UIElements.Tests
 		{
 			Host host = new Host();
 			UITextBox box = new UITextBox { Text = "some text", Location = new Point(10, 10), Size = new Size(200, 30) };
-			UITextBoxButton clear = new UITextBoxButton { Action = TextBoxAction.Clear, HorizontalAlignment = HAlignment.Right, Size = new Size(16, 16), VisibleMode = UITextBoxButtonVisibleMode.WhileEditing };
+			UITextBoxButton clear = new UITextBoxButton { Action = TextBoxAction.Clear, HorizontalAlignment = HAlignment.Right, VisibleMode = UITextBoxButtonVisibleMode.WhileEditing };
 			box.Buttons.Add(clear);
 			using (Show(host, box))
 			{
