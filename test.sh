@@ -3,7 +3,7 @@
 set -e
 cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
-	apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete xvfb xauth
+	apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete xvfb xauth libxtst6
 fi
 dotnet build stubs/Renvaren.Stubs.csproj -c Release
 dotnet build src/Renvaren.UIElements.csproj -c Release

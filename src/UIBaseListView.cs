@@ -685,7 +685,14 @@ namespace Renvaren.UIElements
 				if (container.m_bSuspendLayout == 0)
 					UpdateLayout();
 			}
+			if (DataSourceChanged != null)
+				DataSourceChanged(this, e);
 		}
+
+		/// <summary>
+		/// Occurs when the data source is bound.
+		/// </summary>
+		public event EventHandler DataSourceChanged;
 
 		private void HookBindingManager(CurrencyManager cm, bool bHook)
 		{

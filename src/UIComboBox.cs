@@ -60,6 +60,10 @@ namespace Renvaren.UIElements
 				if (m_dropDownContent == null)
 				{
 					m_dropDownContent = CreateDropDownContent();
+					UIListView list = m_dropDownContent as UIListView;
+					// Once the data binds, the text shows the selection the content already has.
+					if (list != null)
+						list.DataSourceChanged += delegate { OnSelectedIndexChanged(list, new SelectedIndexChangedEventArgs(list.SelectedIndex, list.SelectedIndex, ChangeAction.None)); };
 					// Hosting the content right away gives it a binding context, so its data and
 					// selection can be set before the first drop-down.
 					EnsurePopup();
@@ -141,8 +145,8 @@ namespace Renvaren.UIElements
 			EnsurePopup();
 			m_dropDownControl.Size = size;
 			m_popup.Bounds = new Rectangle(location, size);
-			m_droppedDown = true;
 			m_popup.Show();
+			m_droppedDown = true;
 			m_popup.Focus();
 			Invalidate();
 		}

@@ -48,6 +48,9 @@ namespace Renvaren.UIElements
 			private IntPtr m_pBits = IntPtr.Zero;
 			private Size m_size = Size.Empty;
 			private IntPtr m_hOldObj = IntPtr.Zero;
+			// Under Unix the bits are memory of their own with this palette, drawn on through m_surface.
+			private NativeMethods.RGBQUAD[] m_palette;
+			private Bitmap m_surface;
 			#endregion
 
 			#region Constructors
@@ -80,14 +83,23 @@ namespace Renvaren.UIElements
 			private void Init(BITMAPINFO info)
 			{
 				m_bmpInfo = info;
-				m_hDC = NativeMethods.CreateCompatibleDC(IntPtr.Zero);
-				m_pBits = IntPtr.Zero;
-				IntPtr pBmpInfo = Marshal.AllocHGlobal(Marshal.SizeOf(info));
-				Marshal.StructureToPtr(info, pBmpInfo, false);
-				m_hBitmap = NativeMethods.CreateDIBSection(m_hDC, pBmpInfo, 0, ref m_pBits, IntPtr.Zero, 0);
-				m_hOldObj = NativeMethods.SelectObject(m_hDC, m_hBitmap);
+				if (NativeMethods.UnderUnix)
+				{
+					int size = GetStride(Math.Abs(info.bmiHeader.biWidth), info.bmiHeader.biBitCount) * Math.Abs(info.bmiHeader.biHeight);
+					m_pBits = Marshal.AllocHGlobal(size);
+					Marshal.Copy(new byte[size], 0, m_pBits, size);
+				}
+				else
+				{
+					m_hDC = NativeMethods.CreateCompatibleDC(IntPtr.Zero);
+					m_pBits = IntPtr.Zero;
+					IntPtr pBmpInfo = Marshal.AllocHGlobal(Marshal.SizeOf(info));
+					Marshal.StructureToPtr(info, pBmpInfo, false);
+					m_hBitmap = NativeMethods.CreateDIBSection(m_hDC, pBmpInfo, 0, ref m_pBits, IntPtr.Zero, 0);
+					m_hOldObj = NativeMethods.SelectObject(m_hDC, m_hBitmap);
 
-				Marshal.FreeHGlobal(pBmpInfo);
+					Marshal.FreeHGlobal(pBmpInfo);
+				}
 				m_size = new Size(info.bmiHeader.biWidth, info.bmiHeader.biHeight);
 				m_bitCount = info.bmiHeader.biBitCount;
 				m_sizeImage = 0;
@@ -111,6 +123,11 @@ namespace Renvaren.UIElements
 					}
 					NativeMethods.DeleteDC(m_hDC);
 				}
+				else if (NativeMethods.UnderUnix && m_pBits != IntPtr.Zero)
+					Marshal.FreeHGlobal(m_pBits);
+				if (disposing && m_surface != null)
+					m_surface.Dispose();
+				m_surface = null;
 				m_image = null;
 				m_hDC = IntPtr.Zero;
 				m_hBitmap = IntPtr.Zero;
@@ -131,6 +148,12 @@ namespace Renvaren.UIElements
 					return Graphics.FromHdc(m_hDC);
 				else if (m_image != null)
 					return Graphics.FromImage(m_image);
+				else if (m_pBits != IntPtr.Zero)
+				{
+					if (m_surface == null)
+						CopyBits(m_surface = new Bitmap(Size.Width, Size.Height), false);
+					return Graphics.FromImage(m_surface);
+				}
 				return null;
 			}
 
@@ -148,13 +171,18 @@ namespace Renvaren.UIElements
 					gr.ReleaseHdc(hDC);
 				
 				}
-				else if (m_image != null)
+				else if (m_image != null || m_pBits != IntPtr.Zero)
 				{
+					Image image = m_image;
+					if (image == null)
+						CopyBits((Bitmap)(image = new Bitmap(Size.Width, Size.Height)), false);
 					using (ImageAttributes imageAttributes = new ImageAttributes())
 					{
 						imageAttributes.SetColorKey(transparentColor, transparentColor);
-						gr.DrawImage(m_image, new Rectangle(x, y, width, height), 0, 0, m_image.Width, m_image.Height, GraphicsUnit.Pixel, imageAttributes);
+						gr.DrawImage(image, new Rectangle(x, y, width, height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, imageAttributes);
 					}
+					if (image != m_image)
+						image.Dispose();
 				}
 			}
 
@@ -163,16 +191,22 @@ namespace Renvaren.UIElements
 				if ((backColor.R + backColor.G + backColor.B) / 3 < 128)
 					return;
 
+				if (m_surface != null)
+					CopyBits(m_surface, true);
 				for (int i = 0; i < m_sizeImage; i++)
 				{
 					byte val = Marshal.ReadByte(m_pBits, i);
 					Marshal.WriteByte(m_pBits, i, unchecked((byte)~val));
 				}
+				if (m_surface != null)
+					CopyBits(m_surface, false);
 			}
 
 			private void SetPalette(ushort bitCount, NativeMethods.RGBQUAD[] palette)
 			{
-				if (m_hDC != IntPtr.Zero && bitCount <= 8 && palette != null)
+				if (NativeMethods.UnderUnix)
+					m_palette = palette;
+				else if (m_hDC != IntPtr.Zero && bitCount <= 8 && palette != null)
 				{
 					NativeMethods.SetDIBColorTable(m_hDC, 0, (uint)Math.Min(1 << bitCount, palette.Length), palette);
 				}
@@ -180,13 +214,16 @@ namespace Renvaren.UIElements
 
 			public void SetPalette(Color backColor, Color foreColor)
 			{
-				if (m_bitCount == 1 && m_hDC != IntPtr.Zero)
+				if (m_bitCount == 1 && (m_hDC != IntPtr.Zero || NativeMethods.UnderUnix))
 				{
 					NativeMethods.RGBQUAD[] bmiColors = new NativeMethods.RGBQUAD[2];
 					bmiColors[0] = new NativeMethods.RGBQUAD(m_inverted ? foreColor : backColor);
 					bmiColors[1] = new NativeMethods.RGBQUAD(m_inverted ? backColor : foreColor);
 
-					NativeMethods.SetDIBColorTable(m_hDC, 0, 2, bmiColors);
+					if (NativeMethods.UnderUnix)
+						m_palette = bmiColors;
+					else
+						NativeMethods.SetDIBColorTable(m_hDC, 0, 2, bmiColors);
 				}
 			}
 
@@ -195,6 +232,8 @@ namespace Renvaren.UIElements
 				if (m_pBits != IntPtr.Zero)
 				{
 					Marshal.Copy(bits, startIndex, m_pBits, Math.Min(length, m_sizeImage));
+					if (m_surface != null)
+						CopyBits(m_surface, false);
 				}
 			}
 
@@ -203,6 +242,8 @@ namespace Renvaren.UIElements
 				byte[] pBits = null;
 				if (m_pBits != IntPtr.Zero)
 				{
+					if (m_surface != null)
+						CopyBits(m_surface, true);
 					pBits = new byte[length];
 					Marshal.Copy(m_pBits, pBits, startIndex, Math.Min(length, m_sizeImage));
 				}
@@ -219,6 +260,8 @@ namespace Renvaren.UIElements
 				{
 					if (m_pBits == IntPtr.Zero)
 						return;
+					if (m_surface != null)
+						CopyBits(m_surface, true);
 					Size origSize = m_size;
 					int origWidth = Math.Abs(origSize.Width);
 					int origHeight = Math.Abs(origSize.Height);
@@ -356,6 +399,45 @@ namespace Renvaren.UIElements
 					stride += (4 - stride % 4);
 
 				return stride;
+			}
+
+			/// <summary>
+			/// Under Unix: copies the bits into bmp in the palette's colours or, with toBits, bmp into
+			/// the bits, a pixel of 8 bits or fewer as the nearest palette colour, as GDI does.
+			/// </summary>
+			private unsafe void CopyBits(Bitmap bmp, bool toBits)
+			{
+				Size size = this.Size;
+				int stride = GetStride(size.Width, m_bitCount), mask = (1 << m_bitCount) - 1;
+				BitmapData data = bmp.LockBits(new Rectangle(Point.Empty, size), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+				for (int y = 0; y < size.Height; y++)
+				{
+					// A positive height keeps the rows bottom-up.
+					byte* row = (byte*)m_pBits + (m_size.Height > 0 ? size.Height - 1 - y : y) * stride;
+					byte* pix = (byte*)data.Scan0 + y * data.Stride;
+					for (int x = 0; x < size.Width; x++, pix += 4)
+					{
+						byte* p = row + x * m_bitCount / 8;
+						int shift = 8 - m_bitCount - x * m_bitCount % 8, best = 0;
+						for (int k = 0; m_bitCount > 8 && k < 3 && k < m_bitCount / 8; k++)
+							if (toBits) p[k] = pix[k]; else pix[k] = p[k];
+						for (int i = 0, dist = int.MaxValue; m_bitCount <= 8 && toBits && i <= mask; i++)
+						{
+							int b = m_palette[i].rgbBlue - pix[0], g = m_palette[i].rgbGreen - pix[1], r = m_palette[i].rgbRed - pix[2];
+							if (b * b + g * g + r * r < dist) { dist = b * b + g * g + r * r; best = i; }
+						}
+						if (m_bitCount <= 8 && toBits)
+							*p = (byte)(*p & ~(mask << shift) | best << shift);
+						else if (m_bitCount <= 8)
+						{
+							NativeMethods.RGBQUAD c = m_palette[(*p >> shift) & mask];
+							pix[0] = c.rgbBlue; pix[1] = c.rgbGreen; pix[2] = c.rgbRed;
+						}
+						if (!toBits)
+							pix[3] = 255;
+					}
+				}
+				bmp.UnlockBits(data);
 			}
 
 

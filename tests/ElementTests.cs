@@ -339,7 +339,7 @@ namespace Renvaren.UIElements.Tests
 		}
 
 		/// <summary>
-		/// A picker whose drop-down is prepared but kept closed (the pop-up window is native).
+		/// A picker whose drop-down is prepared but kept closed.
 		/// </summary>
 		class ClosedPicker : UIRollerPicker
 		{
@@ -892,6 +892,51 @@ namespace Renvaren.UIElements.Tests
 				// The rows are drawn across the roller.
 				Draw(roller.ElementContainer).Dispose();
 				Assert.Equal(roller.ContentRectangle.Width, roller.DataTemplate.Bounds.Width);
+			}
+		}
+
+		[Fact]
+		public void ComboAndPickerDropDownOnAClickAndCloseOnARowOrOutside()
+		{
+			TestHost host = new TestHost();
+			UIComboBox combo = new UIComboBox { Location = new Point(10, 10), Size = new Size(120, 30) };
+			UIRollerPicker picker = new UIRollerPicker { Location = new Point(180, 10), Size = new Size(120, 30) };
+			using (Form form = TestUtil.Show(host, combo, picker))
+			{
+				UIListView list = (UIListView)combo.ListView;
+				list.DataSource = new List<string> { "One", "Two", "Three" };
+				UIRoller roller = (UIRoller)picker.ListView;
+				roller.DataSource = new List<string> { "Small", "Medium", "Large" };
+				// The picker shows the row its roller holds as soon as the data binds.
+				Assert.Equal("Small", picker.Text);
+
+				// A click opens the rows below the combo; a click on a row picks it and closes.
+				ScreenClick(host.PointToScreen(new Point(50, 25)));
+				Control drop = list.ElementContainer;
+				Assert.True(combo.DroppedDown && drop.Visible);
+				Assert.Equal(host.PointToScreen(new Point(10, 40)), drop.PointToScreen(Point.Empty));
+				using (Bitmap bmp = Draw(drop))
+					for (int row = 0; row < 3; row++)
+						Assert.True(InkPixels(bmp, new Rectangle(0, row * list.CellSize.Height, drop.Width, list.CellSize.Height), Color.White) > 20, "row " + row);
+				ScreenClick(drop.PointToScreen(new Point(20, list.CellSize.Height * 3 / 2)));
+				Assert.Equal("Two", combo.Text);
+				Assert.False(combo.DroppedDown || drop.Visible);
+				// A click outside closes it.
+				ScreenClick(host.PointToScreen(new Point(50, 25)));
+				Assert.True(combo.DroppedDown);
+				ScreenClick(host.PointToScreen(new Point(150, 200)));
+				Assert.False(combo.DroppedDown || drop.Visible);
+
+				// The picker: the row below the centre of its roller is the next one.
+				ScreenClick(host.PointToScreen(new Point(220, 25)));
+				Assert.True(picker.DroppedDown);
+				ScreenClick(roller.ElementContainer.PointToScreen(new Point(30, roller.Height / 2 + roller.CellSize.Height)));
+				Assert.Equal("Medium", picker.Text);
+				Assert.False(picker.DroppedDown);
+				ScreenClick(host.PointToScreen(new Point(220, 25)));
+				Assert.True(picker.DroppedDown);
+				ScreenClick(host.PointToScreen(new Point(50, 200)));
+				Assert.False(picker.DroppedDown || roller.ElementContainer.Visible);
 			}
 		}
 	}

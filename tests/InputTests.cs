@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
@@ -457,6 +459,40 @@ namespace Renvaren.UIElements.Tests
 				{
 					Assert.Empty(ColumnsOf(bmp, sw.Bounds, onTrack));
 					Assert.True(ColumnsOf(bmp, sw.Bounds, offTrack).Length > off.Width / 2, "the off image is drawn");
+			}
+		}
+
+		[Fact]
+		public void InkBoxSavesOneBitImagesAndLoadsThemBack()
+		{
+			Host host = new Host();
+			UIInkBox ink = new UIInkBox { Location = new Point(10, 10), Size = new Size(140, 100), PenWidth = 3, PenColor = Color.Red };
+			UIInkBox loaded = new UIInkBox { Location = new Point(160, 10), Size = new Size(140, 100) };
+			using (Show(host, ink, loaded))
+			{
+				host.Down(new Point(20, 20));
+				host.Move(new Point(140, 100));
+				host.Up(new Point(140, 100));
+				host.Down(new Point(20, 100));
+				host.Move(new Point(140, 20));
+				host.Up(new Point(140, 20));
+				MemoryStream bmp1 = new MemoryStream(), binary = new MemoryStream();
+				ink.Save(bmp1, UIInkBox.BitmapType.Bmp1);
+				ink.Save(binary, UIInkBox.BitmapType.Binary);
+				// Both hold the same 1-bit rows (20 bytes each) after their headers, strokes set.
+				byte[] rows = bmp1.ToArray().Skip(62).ToArray();
+				Assert.Equal(20 * 100, rows.Length);
+				Assert.Equal(rows, binary.ToArray().Skip(16).ToArray());
+				Assert.Contains(rows, b => b != 0);
+
+				bmp1.Position = 0;
+				loaded.Load(bmp1, UIInkBox.BitmapType.Bmp1);
+				Assert.Equal(Color.Red.ToArgb(), loaded.PenColor.ToArgb());
+				using (Bitmap drawn = Draw(host))
+				{
+					int strokes = ColumnsOf(drawn, ink.Bounds, Color.Red).Length;
+					Assert.True(strokes > 100);
+					Assert.Equal(strokes, ColumnsOf(drawn, loaded.Bounds, Color.Red).Length);
 				}
 			}
 		}

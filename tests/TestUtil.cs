@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
@@ -188,6 +189,31 @@ namespace Renvaren.UIElements.Tests
 		public static void Pump(int milliseconds)
 		{
 			PumpUntil(() => false, milliseconds);
+		}
+
+		[DllImport("libX11.so.6")]
+		static extern IntPtr XOpenDisplay(IntPtr name);
+		[DllImport("libX11.so.6")]
+		static extern int XFlush(IntPtr display);
+		[DllImport("libXtst.so.6")]
+		static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, ulong delay);
+		[DllImport("libXtst.so.6")]
+		static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, ulong delay);
+		static IntPtr display;
+
+		/// <summary>
+		/// Clicks the left button at the screen point p through the X server, as a user does, and
+		/// pumps the message loop.
+		/// </summary>
+		public static void ScreenClick(Point p)
+		{
+			if (display == IntPtr.Zero)
+				display = XOpenDisplay(IntPtr.Zero);
+			XTestFakeMotionEvent(display, -1, p.X, p.Y, 0);
+			XTestFakeButtonEvent(display, 1, true, 0);
+			XTestFakeButtonEvent(display, 1, false, 0);
+			XFlush(display);
+			Pump(300);
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace Renvaren.UIElements.Internals
     /// Hosts a control inside a raw native window that hides itself and raises Deactivated when
     /// activation, capture or modal state moves away from it.
     /// </summary>
-    internal class PopupWindow : IDisposable
+    internal class PopupWindow : IDisposable, IMessageFilter
     {
         #region Private fields
 
@@ -26,6 +26,8 @@ namespace Renvaren.UIElements.Internals
         /// </summary>
         private GCHandle _WndProcHandle;
         private IntPtr _OldWndProc;    
+        // Under Unix the pop-up is this Windows Forms window instead of a native one.
+        private Form _Form;
 
         private delegate IntPtr WndProcDelegate(IntPtr hWnd, NativeMethods.WM msg, IntPtr wParam, IntPtr lParam);
 
@@ -62,12 +64,18 @@ namespace Renvaren.UIElements.Internals
 
                 if (_hWnd != IntPtr.Zero)
                     NativeMethods.DestroyWindow(_hWnd);
+                if (_Form != null)
+                {
+                    Application.RemoveMessageFilter(this);
+                    _Form.Dispose();
+                }
 
                 if (_WndProcHandle.IsAllocated)
                     _WndProcHandle.Free();
 			}
 			_ChildCtrl = null;
 			_hWnd = IntPtr.Zero;
+			_Form = null;
 		}
 
         #endregion
@@ -102,6 +110,8 @@ namespace Renvaren.UIElements.Internals
 
 			if (_hWnd != IntPtr.Zero)
                 NativeMethods.SetParent(_ChildCtrl.Handle, _hWnd);
+			else if (_Form != null)
+				_Form.Controls.Add(_ChildCtrl);
 		}
 
         public Rectangle Bounds
@@ -120,6 +130,8 @@ namespace Renvaren.UIElements.Internals
                         NativeMethods.SetWindowPosFlags moveFlags = (_Bounds.Size == newBound.Size) ? NativeMethods.SetWindowPosFlags.SWP_NOSIZE : (_Bounds.Location == newBound.Location) ? NativeMethods.SetWindowPosFlags.SWP_NOMOVE : NativeMethods.SetWindowPosFlags.None;
                         NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, newBound.X, newBound.Y, newBound.Width, newBound.Height, moveFlags);
                     }
+                    else if (_Form != null)
+                        _Form.Bounds = newBound;
                     _Bounds = newBound;
                 }
             }
@@ -137,6 +149,8 @@ namespace Renvaren.UIElements.Internals
                     Point newLocation = (Point)value;
                     if (_hWnd != IntPtr.Zero)
                         NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, newLocation.X, newLocation.Y, 0, 0, NativeMethods.SetWindowPosFlags.SWP_NOSIZE | NativeMethods.SetWindowPosFlags.SWP_NOZORDER );
+                    else if (_Form != null)
+                        _Form.Location = newLocation;
 
                     _Bounds.X = newLocation.X;
                     _Bounds.Y = newLocation.Y;
@@ -154,6 +168,8 @@ namespace Renvaren.UIElements.Internals
                     Size newSize = (Size)value;
                     if (_hWnd != IntPtr.Zero)
                         NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, 0, 0, newSize.Width, newSize.Height, NativeMethods.SetWindowPosFlags.SWP_NOMOVE | NativeMethods.SetWindowPosFlags.SWP_NOZORDER );
+                    else if (_Form != null)
+                        _Form.Size = newSize;
 
                     _Bounds.Width = newSize.Width;
                     _Bounds.Height = newSize.Height;
@@ -181,7 +197,22 @@ namespace Renvaren.UIElements.Internals
 
 		public void Show()
 		{
-            if (_hWnd == IntPtr.Zero)
+            if (NativeMethods.UnderUnix)
+            {
+                // A borderless, top-most form without a taskbar entry at Bounds holds the child.
+                if (_Form == null)
+                {
+                    _Form = new Form { FormBorderStyle = FormBorderStyle.None, TopMost = true, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual, Bounds = _Bounds };
+                    _Form.Controls.Add(_ChildCtrl);
+                    _Form.Deactivate += delegate { if (Visible) Deactivate(); };
+                }
+                if (!_Visible)
+                    Application.AddMessageFilter(this);
+                _Visible = true;
+                _ChildCtrl.Show();
+                _Form.Show();
+            }
+            else if (_hWnd == IntPtr.Zero)
             {
                 // The owner handle picks WS_CHILD, otherwise WS_POPUP; the window is then detached
                 // from any parent right after creation.
@@ -237,6 +268,11 @@ namespace Renvaren.UIElements.Internals
                 _Visible = false;
                 if (_hWnd != IntPtr.Zero)
                     NativeMethods.ShowWindow( _hWnd, NativeMethods.ShowWindowFlags.SW_HIDE );
+                else if (_Form != null)
+                {
+                    _Form.Hide();
+                    Application.RemoveMessageFilter(this);
+                }
 
 				if (_ChildCtrl != null)
 					_ChildCtrl.Hide();
@@ -247,7 +283,9 @@ namespace Renvaren.UIElements.Internals
         #region Focus
         public void Focus()
 		{
-			if (_ChildCtrl != null)
+			if (_ChildCtrl != null && NativeMethods.UnderUnix)
+				_ChildCtrl.Focus();
+			else if (_ChildCtrl != null)
                 NativeMethods.SetFocus(_ChildCtrl.Handle);
 		}
 
@@ -256,6 +294,8 @@ namespace Renvaren.UIElements.Internals
 		{
 			get
 			{
+                if (NativeMethods.UnderUnix)
+                    return _Form != null && _Form.ContainsFocus;
                 IntPtr hFocus = NativeMethods.GetFocus();
 				return (hFocus == _hWnd) || (_ChildCtrl != null) && (hFocus == _ChildCtrl.Handle);
 			}
@@ -277,6 +317,19 @@ namespace Renvaren.UIElements.Internals
             // afterwards.
             OnDeactivated(EventArgs.Empty);
             Hide();
+        }
+
+        /// <summary>
+        /// Under Unix, where no window manager may move the activation, a left press on any other
+        /// window deactivates the pop-up; the press is used up.
+        /// </summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            Control ctrl = Control.FromHandle(m.HWnd);
+            if (!Visible || (NativeMethods.WM)m.Msg != NativeMethods.WM.WM_MOUSEFIRSTMSG || (ctrl != null && ctrl.TopLevelControl == _Form))
+                return false;
+            Deactivate();
+            return true;
         }
 
 		private IntPtr NativeWndProc( IntPtr hWnd, NativeMethods.WM msg, IntPtr wParam, IntPtr lParam )
