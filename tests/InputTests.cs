@@ -459,6 +459,7 @@ namespace Renvaren.UIElements.Tests
 				{
 					Assert.Empty(ColumnsOf(bmp, sw.Bounds, onTrack));
 					Assert.True(ColumnsOf(bmp, sw.Bounds, offTrack).Length > off.Width / 2, "the off image is drawn");
+				}
 			}
 		}
 
