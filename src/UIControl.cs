@@ -55,15 +55,6 @@ namespace Renvaren.UIElements
 			}
 		}
 
-		/// <summary>
-		/// Gets the size a host control or the designer gives a new element, which itself starts
-		/// with no size and fills its parent.
-		/// </summary>
-		protected internal virtual Size DefaultSize
-		{
-			get { return new Size(100, 20); }
-		}
-
 		#region Text
 
 		/// <summary>

@@ -320,8 +320,8 @@ namespace Renvaren.UIElements
 					return;
 				// The margins that anchor the element on each axis move with it: Left only the
 				// left one, Right only the right one, Center and Stretch both. An element with no
-				// layout of its own is fixed at its bounds first.
-				ElementLayout layout = m_layout == ElementLayout.Empty ? new ElementLayout(Bounds) : m_layout;
+				// layout of its own is fixed first, at its default size while it has no size.
+				ElementLayout layout = m_layout == ElementLayout.Empty ? new ElementLayout(new Rectangle(location, Bounds.Size.IsEmpty ? DefaultSize : Bounds.Size)) : m_layout;
 				Thickness margin = layout.Margin;
 				if (layout.HorizontalAlignment != HAlignment.Right)
 					margin.Left += dx;
@@ -353,6 +353,15 @@ namespace Renvaren.UIElements
 					m_layout = new ElementLayout(Bounds);
 				Resize(value);
 			}
+		}
+
+		/// <summary>
+		/// Gets the size a host control or the designer gives a new element, and an element placed
+		/// by its location alone; a new element itself starts with no size and fills its parent.
+		/// </summary>
+		protected internal virtual Size DefaultSize
+		{
+			get { return new Size(100, 20); }
 		}
 
 		[Browsable(false)]

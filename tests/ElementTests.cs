@@ -939,5 +939,14 @@ namespace Renvaren.UIElements.Tests
 				Assert.False(picker.DroppedDown || roller.ElementContainer.Visible);
 			}
 		}
+
+		[Fact]
+		public void ElementPlacedByItsLocationAloneKeepsItsDefaultSize()
+		{
+			TestHost host = new TestHost();
+			UIButton button = new UIButton { Text = "OK", Location = new Point(10, 40) };
+			using (Form form = Show(host, button))
+				Assert.Equal(new Rectangle(10, 40, 75, 22), button.Bounds);
+		}
 	}
 }
