@@ -408,7 +408,8 @@ namespace Renvaren.UIElements
 			private unsafe void CopyBits(Bitmap bmp, bool toBits)
 			{
 				Size size = this.Size;
-				int stride = GetStride(size.Width, m_bitCount), mask = (1 << m_bitCount) - 1;
+				int stride = GetStride(size.Width, m_bitCount);
+				int mask = (1 << m_bitCount) - 1;
 				BitmapData data = bmp.LockBits(new Rectangle(Point.Empty, size), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 				for (int y = 0; y < size.Height; y++)
 				{
@@ -418,26 +419,52 @@ namespace Renvaren.UIElements
 					for (int x = 0; x < size.Width; x++, pix += 4)
 					{
 						byte* p = row + x * m_bitCount / 8;
-						int shift = 8 - m_bitCount - x * m_bitCount % 8, best = 0;
-						for (int k = 0; m_bitCount > 8 && k < 3 && k < m_bitCount / 8; k++)
-							if (toBits) p[k] = pix[k]; else pix[k] = p[k];
-						for (int i = 0, dist = int.MaxValue; m_bitCount <= 8 && toBits && i <= mask; i++)
+						if (m_bitCount > 8)
 						{
-							int b = m_palette[i].rgbBlue - pix[0], g = m_palette[i].rgbGreen - pix[1], r = m_palette[i].rgbRed - pix[2];
-							if (b * b + g * g + r * r < dist) { dist = b * b + g * g + r * r; best = i; }
+							// Blue, green and red, in the same order as the bitmap's pixel.
+							for (int k = 0; k < 3; k++)
+							{
+								if (toBits)
+									p[k] = pix[k];
+								else
+									pix[k] = p[k];
+							}
 						}
-						if (m_bitCount <= 8 && toBits)
-							*p = (byte)(*p & ~(mask << shift) | best << shift);
-						else if (m_bitCount <= 8)
+						else
 						{
-							NativeMethods.RGBQUAD c = m_palette[(*p >> shift) & mask];
-							pix[0] = c.rgbBlue; pix[1] = c.rgbGreen; pix[2] = c.rgbRed;
+							int shift = 8 - m_bitCount - x * m_bitCount % 8;
+							if (toBits)
+								*p = (byte)(*p & ~(mask << shift) | NearestPaletteIndex(pix, mask) << shift);
+							else
+							{
+								NativeMethods.RGBQUAD c = m_palette[(*p >> shift) & mask];
+								pix[0] = c.rgbBlue;
+								pix[1] = c.rgbGreen;
+								pix[2] = c.rgbRed;
+							}
 						}
 						if (!toBits)
 							pix[3] = 255;
 					}
 				}
 				bmp.UnlockBits(data);
+			}
+
+			private unsafe int NearestPaletteIndex(byte* pix, int mask)
+			{
+				int best = 0;
+				int bestDistance = int.MaxValue;
+				for (int i = 0; i <= mask; i++)
+				{
+					int b = m_palette[i].rgbBlue - pix[0], g = m_palette[i].rgbGreen - pix[1], r = m_palette[i].rgbRed - pix[2];
+					int distance = b * b + g * g + r * r;
+					if (distance < bestDistance)
+					{
+						bestDistance = distance;
+						best = i;
+					}
+				}
+				return best;
 			}
 
 
