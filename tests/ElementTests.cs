@@ -921,6 +921,9 @@ namespace Renvaren.UIElements.Tests
 				ScreenClick(drop.PointToScreen(new Point(20, list.CellSize.Height * 3 / 2)));
 				Assert.Equal("Two", combo.Text);
 				Assert.False(combo.DroppedDown || drop.Visible);
+				// The focus goes back to the host and the element it had.
+				Assert.True(host.Focused && form.ContainsFocus && !drop.Focused);
+				Assert.Same(combo, host.FocusedElement);
 				// A click outside closes it.
 				ScreenClick(host.PointToScreen(new Point(50, 25)));
 				Assert.True(combo.DroppedDown);
@@ -933,6 +936,8 @@ namespace Renvaren.UIElements.Tests
 				ScreenClick(roller.ElementContainer.PointToScreen(new Point(30, roller.Height / 2 + roller.CellSize.Height)));
 				Assert.Equal("Medium", picker.Text);
 				Assert.False(picker.DroppedDown);
+				Assert.True(host.Focused && !roller.ElementContainer.Focused);
+				Assert.Same(picker, host.FocusedElement);
 				ScreenClick(host.PointToScreen(new Point(220, 25)));
 				Assert.True(picker.DroppedDown);
 				ScreenClick(host.PointToScreen(new Point(50, 200)));

@@ -272,6 +272,15 @@ namespace Renvaren.UIElements.Internals
                 {
                     _Form.Hide();
                     Application.RemoveMessageFilter(this);
+                    // As hiding the native window does, the activation and the focus go back to
+                    // the owner window.
+                    Form owner = Control.FromHandle(_hOwnerWnd) as Form;
+                    if (owner != null)
+                    {
+                        owner.Activate();
+                        if (owner.ActiveControl != null)
+                            owner.ActiveControl.Focus();
+                    }
                 }
 
 				if (_ChildCtrl != null)
