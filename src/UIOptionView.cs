@@ -1809,7 +1809,7 @@ namespace Renvaren.UIElements
 		{
 			// An embedded row control gets its row's bounds as its area, and the row is marked to
 			// place the control again.
-			if (ctrl.HasFlags(ElementInternalFlags.CanInvalidateTemplate))
+			if (ctrl.IsTemplate && ctrl.HasFlags(ElementInternalFlags.CanInvalidateTemplate))
 			{
 				OptionLabel item = FindControl(ctrl);
 				if (item != null)
