@@ -231,13 +231,14 @@ namespace Renvaren.UIElements
 			bool parentChanged = m_parent != parent;
 			m_control = control;
 			m_parent = parent;
+			ResetActualDrawObjects(DrawObjects.Flags.DrawChanged);
 			// The bounds stand in the parent's coordinates: only a new parent places the element
 			// again, so an editor that gets its host control keeps the row it was given.
 			if (parentChanged)
+			{
 				m_privateFlags |= ElementInternalFlags.RecalculateBounds;
-			ResetActualDrawObjects(DrawObjects.Flags.DrawChanged);
-			if (parentChanged)
 				OnParentChanged(EventArgs.Empty);
+			}
 		}
 
 		protected abstract void OnParentChanged(EventArgs e);
