@@ -278,9 +278,9 @@ namespace Renvaren.UIElements
                     {
                         r = child.Bounds;
                         r.Offset(location.X, location.Y);
-                        // Without a Graphics, a child is kept only if fully inside the clip
+                        // Without a Graphics, a child is kept only if it overlaps the clip
                         // rectangle.
-                        if (!clip.Contains(r))
+                        if (!clip.IntersectsWith(r))
                         {
                             r = Rectangle.Empty;
                         }
