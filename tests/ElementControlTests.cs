@@ -31,5 +31,21 @@ namespace Renvaren.UIElements.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void HostTextFollowsItsElementAlsoAfterTheElementIsReplaced()
+		{
+			UIElementControl host = new UIElementControl(new UITextBox());
+			UITextBox box = new UITextBox();
+			host.UIControl = box;
+			UIElementPanelControl panelHost = new UIElementPanelControl();
+			int changed = 0, panelChanged = 0;
+			host.TextChanged += delegate { changed++; };
+			panelHost.TextChanged += delegate { panelChanged++; };
+			box.Text = "two";
+			panelHost.Panel.Text = "three";
+			Assert.Equal(1, changed);
+			Assert.Equal(1, panelChanged);
+		}
 	}
 }

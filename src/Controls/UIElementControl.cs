@@ -73,7 +73,6 @@ namespace Renvaren.UIElements.Controls
             // logic while the element is being attached.
             m_bSuspendLayout++;
             UIControl = ctrl;
-            UIControl.TextChanged += new EventHandler(OnUIControlTextChanged);
             Size = ctrl.DefaultSize;
             m_bSuspendLayout--;
         }
@@ -144,9 +143,12 @@ namespace Renvaren.UIElements.Controls
             }
             set
             {
+                if (m_elementCtrl != null)
+                    m_elementCtrl.TextChanged -= new EventHandler(OnUIControlTextChanged);
                 m_elementCtrl = value;
                 if (m_elementCtrl != null)
                 {
+                    m_elementCtrl.TextChanged += new EventHandler(OnUIControlTextChanged);
                     // The root element is clipped to rounded bounds and gets this control as its
                     // container; its Enabled state is synced here, and it takes focus if the host
                     // already has it.
@@ -1794,7 +1796,7 @@ namespace Renvaren.UIElements.Controls
             }
         }
 
-        private void OnUIControlTextChanged(object sender, EventArgs e)
+        internal void OnUIControlTextChanged(object sender, EventArgs e)
         {
             // Copies the element's text into base.Text so Control.TextChanged and data binding see
             // it; the flag keeps a Text read from this path on base.Text.

@@ -133,7 +133,10 @@ namespace Renvaren.UIElements.Controls
 
                 // The base element reference must point at the same object as m_panel, or
                 // UIControl and Panel would return different panels.
+                if (m_elementCtrl != null)
+                    m_elementCtrl.TextChanged -= new EventHandler(OnUIControlTextChanged);
                 m_elementCtrl = m_panel;
+                m_panel.TextChanged += new EventHandler(OnUIControlTextChanged);
                 // The new panel is attached to this control first and then rearranged, so its
                 // layout uses this control as its container.
                 m_panel.SetContainer(this, null);
