@@ -221,6 +221,9 @@ namespace Renvaren.UIElements.Design.Behavior
 					// transaction and changing layout.
 					if (Math.Abs(m_initialPoint.X - mouseLoc.X) <= Utils.MinDragSize.Width && Math.Abs(m_initialPoint.Y - mouseLoc.Y) <= Utils.MinDragSize.Height)
 						return false;
+
+					if (this.m_resizeComponents == null)
+						return false;
 					
 					BeginResize();
 					m_dragging = true;
