@@ -527,7 +527,7 @@ namespace Renvaren.UIElements.Design.Behavior
                 // Thumb length is the page's share of the range. LargeChange 16, range 100 and 200
                 // px of track give 16 * 200 / 100 = 32 px. It is then held between 16 px and the
                 // whole track.
-                int thumbSize = (int)((this.LargeChange * remainingSpace) / range);
+                int thumbSize = range > 0 ? (int)((this.LargeChange * remainingSpace) / range) : remainingSpace;
 
                 if (thumbSize < MinimumThumbSize)
                     thumbSize = MinimumThumbSize;
@@ -549,7 +549,7 @@ namespace Renvaren.UIElements.Design.Behavior
                     if (ScrollbarHitRegion == ScrollbarHitRegion.Thumb)
                         thumbPos = m_thumbPos;
                     else
-                        thumbPos = (int)(((remainingSpace - thumbSize) * Value) / trackRange);
+                        thumbPos = (int)(((remainingSpace - thumbSize) * (Value - Minimum)) / trackRange);
                 }
                 // crop thumb to fit in scrollbar
                 if (thumbPos + thumbSize > remainingSpace)
@@ -794,7 +794,7 @@ namespace Renvaren.UIElements.Design.Behavior
 					// rounds instead of truncating. trackRange 168 and maxValue 84 give 1, so an
 					// offset of 83 px yields (83 + 1) * 84 / 168 = 42.
 					int availableRange = trackRange / maxValue / 2;
-					Value = (m_thumbPos + availableRange) * maxValue / trackRange;
+					Value = Minimum + (m_thumbPos + availableRange) * maxValue / trackRange;
 				}
 				else
 				{
