@@ -53,6 +53,7 @@ namespace Renvaren.UIElements.Design
                     }
                     else
                     {
+                        m_activeDragPanelDesigner = null;
                         UIElementDesigner elementDesigner = host.GetDesigner(element) as UIElementDesigner;
 						if (elementDesigner != null)
 						{
