@@ -267,7 +267,7 @@ namespace Renvaren.UIElements.Design
 
                     // A guide snaps only when strictly less than SnapLineSize pixels away, so with
                     // a limit of 5 a distance of 4 or -4 snaps and 5 does not.
-                    if (Math.Abs(smallDistance) < dx)
+                    if (Math.Abs(smallDistance) < Math.Abs(dx))
                     {
                         dx = smallDistance;
                         snapLineX = snapLine;
@@ -277,7 +277,7 @@ namespace Renvaren.UIElements.Design
                 {
                     int smallDistance = GetSmallerDistance(snapLine, newBounds, bMove, bTopSizeable, bBottomSizeable);
 
-                    if (Math.Abs(smallDistance) < dy)
+                    if (Math.Abs(smallDistance) < Math.Abs(dy))
                     {
                         dy = smallDistance;
                         snapLineY = snapLine;
