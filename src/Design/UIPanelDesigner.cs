@@ -180,9 +180,10 @@ namespace Renvaren.UIElements.Design
 		{
 			IComponentChangeService changeService = (IComponentChangeService)GetService(typeof(IComponentChangeService));
 
-			// Must pick the same owner as AddElement; unlike AddElement, this does not treat the
-			// root designer as its own owner.
-			IComponent component = (ParentElement != null) ? Component : ElementContainer;
+			// Must pick the same owner as AddElement, including treating the root designer as its
+			// own owner.
+			bool isDesignMode = DesignerHost != null && DesignerHost.RootComponent == Component;
+			IComponent component = (ParentElement != null || isDesignMode) ? Component : ElementContainer;
 			PropertyDescriptor property = TypeDescriptor.GetProperties(component)["Children"];
 			if (property != null)
 			{
