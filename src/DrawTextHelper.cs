@@ -509,6 +509,7 @@ namespace Renvaren.UIElements
 					{
 						font = new Font(font.Name, font.Size * scaleFactor.Value.Height / 96, font.Style);
 						fdispose = true;
+						dt = new DesktopDrawText(gr, font, shadowBrush);
 					}
 				}
 
