@@ -239,13 +239,13 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Only recomputes the offset when the element differs; m_element itself is not changed
-		/// here.
+		/// Only switches to the element and recomputes the offset when the element differs.
 		/// </summary>
 		internal void Set(UIElement element)
 		{
 			if (element != m_element)
 			{
+				m_element = element;
 				m_containerOffset = element.ElementToContainer().Location;
 			}
 		}
