@@ -227,7 +227,7 @@ namespace System.ComponentModel
 			{
 				double[] values = new double[n];
 				for (int i = 0; i < n; i++)
-					values[i] = Convert.ToDouble(items[i]);
+					values[i] = Convert.ToDouble(items[i], CultureInfo.InvariantCulture);
 				return values;
 			}
 			else if (type == typeof(int[]))
@@ -259,7 +259,7 @@ namespace System.ComponentModel
 			int n = items.Length;
 			double[] array = new double[n];
 			for (int i = 0; i < n; i++)
-				array[i] = Convert.ToDouble(items[i]);
+				array[i] = Convert.ToDouble(items[i], CultureInfo.InvariantCulture);
 			return array;
 		}
 
@@ -346,10 +346,10 @@ namespace System.ComponentModel
 					int i = 0;
 					for (; i < n - 1; i++)
 					{
-						strBuilder.Append(items[i].ToString());
+						strBuilder.Append(Convert.ToString(items[i], CultureInfo.InvariantCulture));
 						strBuilder.Append(',');
 					}
-					strBuilder.Append(items[i].ToString());
+					strBuilder.Append(Convert.ToString(items[i], CultureInfo.InvariantCulture));
 					return strBuilder.ToString();
 				}
 				else
