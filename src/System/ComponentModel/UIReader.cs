@@ -77,7 +77,7 @@ namespace System.ComponentModel
 			else if (type.IsSubclassOf(typeof(Enum)))
 			{
 				value = value.Trim();
-				return (Enum)type.GetField(value).GetValue(null);
+				return (Enum)Enum.Parse(type, value);
 			}
 			return null;
 		}
