@@ -550,9 +550,9 @@ namespace Renvaren.UIElements.Themes
 			PropertyInfo[] theProperties = this.GetType().GetProperties() ;
 			foreach( PropertyInfo pInfo in theProperties )
 			{
-				// HighlightColorMask is also a public Color property, so it is written and read
-				// back. Its setter also assigns FocusedBorder, PressedBorder, Highlight and
-				// HighlightText.
+				// HighlightColorMask is also a public Color property, so it is written. Its setter
+				// also assigns FocusedBorder, PressedBorder, Highlight and HighlightText, so
+				// ReadXml does not apply it.
 				if( pInfo.PropertyType != typeof(System.Drawing.Color) )
 					continue;
 				MethodInfo method;
@@ -588,7 +588,7 @@ namespace Renvaren.UIElements.Themes
 						if( (obj = TypeConverterEx.ToColor(reader["Value"]) ) != null)
 						{
 							PropertyInfo property;
-							if( (property = type.GetProperty(reader["Name"])) != null)
+							if( (property = type.GetProperty(reader["Name"])) != null && property.Name != "HighlightColorMask" )
 								property.SetValue(this,obj, null );
 						}
 					}
