@@ -1,7 +1,10 @@
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
+using Renvaren.Drawing;
 using Renvaren.UIElements;
 using Renvaren.UIElements.Controls;
 using Renvaren.UIElements.Themes;
@@ -48,24 +51,46 @@ namespace Renvaren.UIElements.Tests
 			Assert.Same(theme, style.Theme);
 			style.AddBrushStyle("NormalBackground").Brush.BackColor = Color.Red;
 			style.AddTextStyle("NormalText").Text.ForeColor = Color.Blue;
+			// A value of the property's own enum type is taken as it is.
+			UIStyle aligned = new UIStyle(theme);
+			aligned.Set("ImageAlignment", Alignment.TopLeft);
+			UIButton same = new UIButton();
+			aligned.ApplyStyle(same);
+			Assert.Equal(Alignment.TopLeft, same.ImageAlignment);
+			style.Set("Weights", new double[] { 1.5, 2.5 });
 
+			// A decimal comma in the current culture does not change what is written or read.
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 			MemoryStream stream = new MemoryStream();
-			using (UIWriter writer = new UIWriter(stream, Encoding.UTF8))
+			try
 			{
-				writer.Save(theme);
-				stream.Position = 0;
-				UIResources images;
-				UITheme loaded = Assert.IsType<UITheme>(UIReader.Load(stream, out images));
+				using (UIWriter writer = new UIWriter(stream, Encoding.UTF8))
+				{
+					writer.Save(theme);
+					stream.Position = 0;
+					UIResources images;
+					UITheme loaded = Assert.IsType<UITheme>(UIReader.Load(stream, out images));
 
-				Assert.Equal(5, loaded.DefaultCornerRadius);
-				UIButton other = new UIButton();
-				loaded.ApplyStyle(other);
-				Assert.Equal(Color.Red.ToArgb(), other.BackColor.ToArgb());
-				Assert.Equal(Color.Blue.ToArgb(), other.ForeColor.ToArgb());
-				Assert.Equal(5, other.RoundedCornerRadius);
-				UILabel label = new UILabel();
-				loaded.ApplyStyle(label);
-				Assert.Equal(Color.FromArgb(0, 22, 72).ToArgb(), label.ForeColor.ToArgb());
+					Assert.Equal(5, loaded.DefaultCornerRadius);
+					UIButton other = new UIButton();
+					loaded.ApplyStyle(other);
+					Assert.Equal(Color.Red.ToArgb(), other.BackColor.ToArgb());
+					Assert.Equal(Color.Blue.ToArgb(), other.ForeColor.ToArgb());
+					Assert.Equal(5, other.RoundedCornerRadius);
+					UILabel label = new UILabel();
+					loaded.ApplyStyle(label);
+					Assert.Equal(Color.FromArgb(0, 22, 72).ToArgb(), label.ForeColor.ToArgb());
+					UITextBox original = new UITextBox(), box = new UITextBox();
+					theme.ApplyStyle(original);
+					loaded.ApplyStyle(box);
+					Assert.Equal(original.FocusedBackground.BorderColor.ToArgb(), box.FocusedBackground.BorderColor.ToArgb());
+					Assert.Equal(new double[] { 1.5, 2.5 }, other.Style.Get("Weights"));
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 

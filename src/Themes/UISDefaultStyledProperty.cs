@@ -27,7 +27,7 @@ namespace Renvaren.UIElements.Themes
 			{
 				// Enum values are parsed from strings, ignoring case; any other value is assigned
 				// as it is.
-				if (pd.PropertyType.IsEnum)
+				if (pd.PropertyType.IsEnum && value is string)
 					value = Enum.Parse(pd.PropertyType, value as string, true);
 
 				pd.SetValue(component, value);
