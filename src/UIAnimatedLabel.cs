@@ -135,6 +135,7 @@ namespace Renvaren.UIElements
 					// is what paused it.
 					bool running = Pause(true);
 					m_animationType = value;
+					CalculateTimerInterval();
 					EnableScrollInLoop((m_animationType & ~AnimationType.ReverseFlags) != 0);
 					UpdateLayout();
 					if (running)
