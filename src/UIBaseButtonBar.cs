@@ -728,6 +728,7 @@ namespace Renvaren.UIElements
 
 				// After the click, keyboard focus returns to the selected item.
 				this.m_focusedButton = this.m_selectedIndex;
+				this.m_activeItem = null;
 				Update();
 			}
 			base.OnMouseUp (e);
@@ -880,6 +881,7 @@ namespace Renvaren.UIElements
 					}
 				}
 				base.OnClear ();
+				this.InnerList.Clear();
 			}
 			public void ReadXml(UIReader reader)
 			{
