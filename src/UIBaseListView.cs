@@ -1886,7 +1886,7 @@ namespace Renvaren.UIElements
 						startX = 0;
 
 					pos.Y = y;
-					for (int row = startY; pos.Y < drawY.EndClipPos && row < m_rows; row++)
+					for (int row = startY; pos.Y < drawY.EndClipPos && row < m_rows && ToIndex(row, startX) < DataObjectCount; row++)
 					{
 						int index = ToIndex(row, startX);
 						bool bCellSelected = m_selectedIndex == index;
@@ -2529,7 +2529,7 @@ namespace Renvaren.UIElements
 						m_rows = size.Height / height;
 						if (m_rows <= 0)
 							m_rows = 1;
-						m_columns = DataObjectCount / m_rows;
+						m_columns = (DataObjectCount + m_rows - 1) / m_rows;
 					}
 				}
 				else
@@ -2737,7 +2737,7 @@ namespace Renvaren.UIElements
 		{
 			int row = 0;
 			int col = 0;
-			return GetCellAtPoint(p, ref row, ref col) ? ToIndex(row, col) : -1;
+			return GetCellAtPoint(p, ref row, ref col) && ToIndex(row, col) < DataObjectCount ? ToIndex(row, col) : -1;
 		}
 		protected virtual bool GetCellAtPoint(Point p, ref int row, ref int column)
 		{

@@ -72,6 +72,34 @@ namespace Renvaren.UIElements.Tests
 		}
 
 		[Fact]
+		public void HorizontalListViewShowsAndSelectsTheItemsOfItsLastPartColumn()
+		{
+			TestHost host = new TestHost();
+			UIListView list = new UIListView { Location = new Point(10, 10), Size = new Size(200, 100), Orientation = Orientation.Horizontal, CellSize = new Size(60, 30) };
+			list.DataSource = new List<string> { "Alpha", "Beta", "Gamma", "Delta", "Eps" };
+			using (Form form = TestUtil.Show(host, list))
+			{
+				// Three rows fit, so five items take two columns; the last cell stays empty.
+				Rectangle last = list.GetCellBounds(4), empty = last;
+				empty.Offset(0, last.Height);
+				Assert.Equal(last.Right, list.DocumentSize.Width);
+				using (Bitmap bmp = TestUtil.Draw(host))
+				{
+					Color background = bmp.GetPixel(list.Bounds.Right - 6, list.Bounds.Bottom - 6);
+					Rectangle r = last;
+					r.Offset(list.Bounds.Location);
+					Assert.True(TestUtil.InkPixels(bmp, r, background) > 0, "item 4 is drawn");
+					r.Offset(0, last.Height);
+					Assert.Equal(0, TestUtil.InkPixels(bmp, r, background));
+				}
+				host.Click(Center(list, empty));
+				Assert.Equal(-1, list.SelectedIndex);
+				host.Click(Center(list, last));
+				Assert.Equal(4, list.SelectedIndex);
+			}
+		}
+
+		[Fact]
 		public void ListViewSelectionFollowsKeysDataAndModes()
 		{
 			TestHost host = new TestHost();
