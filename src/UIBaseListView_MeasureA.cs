@@ -142,12 +142,13 @@ namespace Renvaren.UIElements
 		}
 		void OnHeightChanged (int row, int newSize, int oldSize)
 		{
-			// The flags are stripped before the delta, so the later test on oldSize & Mask is
-			// always true and every nonzero delta takes the adjusting branch.
+			// The old flags are read before the delta, so a row whose old size was unknown takes
+			// the unknown-size branch.
+			bool bKnownSize = (oldSize & Mask) != 0;
 			newSize &= ~Mask;
 			oldSize &= ~Mask;
 			int delta = newSize - oldSize;
-			if ((oldSize & Mask) == 0 && delta != 0)
+			if (bKnownSize && delta != 0)
 			{
 				// A row above the first visible row moves both cached anchors by the delta. A
 				// change at or inside the visible range moves only the anchors below it, or
@@ -368,7 +369,7 @@ namespace Renvaren.UIElements
 		public bool IsVisible (int index, int posY, int ctrlHeight)
 		{
 			// fast row size estimation by checking estimated row position
-			if (index < this.m_firstVisibleRow.Position || this.m_firstVisibleRow.Position < posY)
+			if (index < this.m_firstVisibleRow.Index || this.m_firstVisibleRow.Position < posY)
 				return false;
 
 			posY +=  ctrlHeight;
@@ -477,9 +478,9 @@ namespace Renvaren.UIElements
 			if (count > (iVar = m_listView.DataObjectCount))
 				count = iVar;
 
-			// Fewer visible data rows than cached heights means the cache is stale, so it is
-			// rebuilt before any lookup.
-			if (count < this.m_height.Length)
+			// A visible data row count that differs from the cached heights means the cache is
+			// stale, so it is rebuilt before any lookup.
+			if (count != this.m_height.Length)
 				ResetAllRows ();
 			if(scrollPos < viewOffset)
 			{
