@@ -793,9 +793,9 @@ namespace Renvaren.UIElements
 		static internal void Write(UIWriter writer, GradientColor g)
 		{
 			writer.WriteStartElement("Gradient");
-			// Only Vertical is written because LeftBottom is the default on load; any other
-			// direction is lost on save.
-			if (g.FillDirection == FillDirection.Vertical)
+			// LeftBottom is left out because it is the default on load; every other direction is
+			// written.
+			if (g.FillDirection != FillDirection.LeftBottom)
 				writer.WriteAttributeString("FillDirection", g.FillDirection.ToString());
 			if (g.VistaColor.A != 0)
 				writer.WriteAttributeString("VistaColor", String.Format("#{0:X}", g.VistaColor.ToArgb()));
