@@ -661,8 +661,8 @@ namespace Renvaren.UIElements
 				fillColor = Color.Transparent;
 				bDrawFill = false;
 			}
-			else if (innerBorder <= 0)
-				fillColor = Color.Transparent;
+			else if (innerBorder < 0)
+				innerBorder = 0;
 			// When the fill is not wanted, the fill colour keeps its RGB but gets alpha 0. The
 			// corner bitmap then shows an empty interior rather than painting over content.
 			if (fillColor.A == 0)
