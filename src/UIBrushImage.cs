@@ -12,8 +12,8 @@ namespace Renvaren.UIElements
 		public UIBrush(Image image)
 		{
 			// The ImageBrush accessor is assumed to create the image holder. The image is stored
-			// directly, without going through SetImage or setting the HasImage flag.
-			ImageBrush.m_image = image;
+			// through SetImage, which also updates the image bits in m_flags.
+			ImageBrush.SetImage(image, ref m_flags);
 		}
 
 		static public bool IsImageBrush(UIBrush b)
