@@ -18,7 +18,7 @@ namespace Renvaren.UIElements
         /// Initializes a new instance of the <see cref="UIButton"/> class.
         /// </summary>
 		public UIButton()
-			: base(null, null)
+			: this(null, null)
 		{ }
 
         /// <summary>
