@@ -461,7 +461,7 @@ namespace Renvaren.UIElements
 				this.Title.Text = this.TitleText;
 			// With OK/Cancel buttons, m_value is committed only when OK is pressed. With any other
 			// buttons, every roller change commits it and clears IsNone.
-			if (this.m_btnType != DateTimeButtons.Buttons_OKCancel && this.m_btnType != DateTimeButtons.Buttons_OKTodayCancel)
+			if (this.m_btnType != DateTimeButtons.Buttons_OKCancel && this.m_btnType != DateTimeButtons.Buttons_OKTodayCancel && this.m_btnType != DateTimeButtons.Buttons_OKNoneCancel)
 			{
 				m_IsNone = false;
 				m_value = DateTimeRoller.Value;
@@ -521,7 +521,7 @@ namespace Renvaren.UIElements
 		{
 			// A click on a non-focusable element counts as a click outside. Without OK/Cancel
 			// buttons, it commits the roller's current value.
-			if (this.m_btnType != DateTimeButtons.Buttons_OKTodayCancel && this.m_btnType != DateTimeButtons.Buttons_OKCancel && !e.m_element.IsFocusable)
+			if (this.m_btnType != DateTimeButtons.Buttons_OKTodayCancel && this.m_btnType != DateTimeButtons.Buttons_OKCancel && this.m_btnType != DateTimeButtons.Buttons_OKNoneCancel && !e.m_element.IsFocusable)
 			{
 				this.OnClickOuside(EventArgs.Empty);
 			}
@@ -529,7 +529,7 @@ namespace Renvaren.UIElements
 		}
 		internal void OnClickOuside(EventArgs e)
 		{
-			if (this.m_btnType != DateTimeButtons.Buttons_OKTodayCancel && this.m_btnType != DateTimeButtons.Buttons_OKCancel)
+			if (this.m_btnType != DateTimeButtons.Buttons_OKTodayCancel && this.m_btnType != DateTimeButtons.Buttons_OKCancel && this.m_btnType != DateTimeButtons.Buttons_OKNoneCancel)
 			{
 				// Scrolling is stopped before reading, so the committed value is the one the
 				// roller settles on.

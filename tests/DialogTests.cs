@@ -65,13 +65,15 @@ namespace Renvaren.UIElements.Tests
 			}
 		}
 
-		[Fact]
-		public void DateTimeFormTakesTheRolledDateOnOKOnly()
+		[Theory]
+		[InlineData(DateTimeButtons.Buttons_OKCancel)]
+		[InlineData(DateTimeButtons.Buttons_OKNoneCancel)]
+		public void DateTimeFormTakesTheRolledDateOnOKOnly(DateTimeButtons buttons)
 		{
 			TestHost host = new TestHost();
 			DateTime start = new DateTime(2020, 1, 15);
 			UIDateTimeForm form = new UIDateTimeForm { Format = DateTimePickerFormat.Custom, CustomFormat = "dd MM yyyy",
-				FormButtons = DateTimeButtons.Buttons_OKCancel, Value = start };
+				FormButtons = buttons, Value = start };
 			host.Children.Add(form);
 			form.InitializeComponent(new Size(240, 280));
 			using (Form window = TestUtil.Show(host, new Size(260, 300)))
@@ -88,11 +90,12 @@ namespace Renvaren.UIElements.Tests
 				Assert.NotNull(month);
 
 				// Rolling the day and the month changes the rollers' date, but the form keeps its
-				// value until OK is pressed.
+				// value until OK is pressed, also through a click on its title.
 				day.Select(day.SelectedIndex + 5, false, 0);
 				month.Select(month.SelectedIndex + 2, false, 0);
 				DateTime rolled = new DateTime(2020, 3, 20);
 				Assert.Equal(rolled, rollers.Value);
+				host.Click(Centre(form.Title));
 				Assert.Equal(start, form.Value);
 				host.Click(Centre(Button(form, FormButtonsType.ButtonOK)));
 				Assert.False(form.Visible);
