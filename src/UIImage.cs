@@ -35,6 +35,9 @@ namespace Renvaren.UIElements
 			set
 			{
 				if (object.Equals(this._Image, value)) return;
+				if (this._Image != null && _DisposeImage)
+					this._Image.Dispose();
+				_DisposeImage = false;
 				this._Image = value;
 				if (AutoSize)
 					SetAutoSizeInvalid();
@@ -186,8 +189,8 @@ namespace Renvaren.UIElements
 						case ImageSourceType.Stream:
 							if (source is Stream)
 							{
-								_DisposeImage = true;
 								this.Image = new Bitmap((Stream)source); 
+								_DisposeImage = true;
 							}
 							else goto default;
 							break;
@@ -199,8 +202,8 @@ namespace Renvaren.UIElements
 								{
 									if (File.Exists(imageFilePath))
 									{
-										_DisposeImage = true;
 										this.Image = new Bitmap(imageFilePath);
+										_DisposeImage = true;
 									}
 									else
 									{

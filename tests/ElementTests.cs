@@ -177,6 +177,17 @@ namespace Renvaren.UIElements.Tests
 			Assert.Throws<ArgumentException>(() => image.ImageSource = png);
 			// The default image was not the control's own, so it is not disposed.
 			Assert.Equal(5, fallback.Width);
+
+			// An image given after a decoded one replaces and disposes that one, and stays its
+			// giver's when the control is disposed.
+			image.ImageSourceType = ImageSourceType.ByteArray;
+			image.ImageSource = png;
+			decoded = image.Image;
+			Bitmap own = Solid(5, 5, Color.Green);
+			image.Image = own;
+			Assert.Throws<ArgumentException>(() => decoded.Width);
+			image.Dispose();
+			Assert.Equal(5, own.Width);
 		}
 
 		[Fact]
