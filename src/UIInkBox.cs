@@ -273,6 +273,9 @@ namespace Renvaren.UIElements
 					if (destBits == null)
 						return;
 
+					// The routines turn bottom-up rows; the rows of a top-down image turn the other way.
+					if (origSize.Height < 0 && angle != RotateAngle.Angle180)
+						angle = angle == RotateAngle.Angle90 ? RotateAngle.Angle270 : RotateAngle.Angle90;
 					if (angle == RotateAngle.Angle180)
 					{
 						switch (m_bitCount)
@@ -330,8 +333,8 @@ namespace Renvaren.UIElements
 						this.Dispose();
 						BITMAPINFO info = m_bmpInfo;
 
-						info.bmiHeader.biWidth = origSize.Height;
-						info.bmiHeader.biHeight = origSize.Width;
+						info.bmiHeader.biWidth = origHeight;
+						info.bmiHeader.biHeight = origSize.Height < 0 ? -origWidth : origWidth;
 						info.bmiHeader.biSizeImage = (uint)sizeImage;
 						this.Init(info);
 					}

@@ -497,5 +497,34 @@ namespace Renvaren.UIElements.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void InkBoxRotatesALoadedTopDownImageClockwise()
+		{
+			Host host = new Host();
+			UIInkBox ink = new UIInkBox { Location = new Point(10, 10), Size = new Size(120, 120), PenWidth = 3, PenColor = Color.Red };
+			UIInkBox loaded = new UIInkBox { Location = new Point(160, 10), Size = new Size(120, 120) };
+			using (Show(host, new Size(320, 160), ink, loaded))
+			{
+				host.Down(new Point(20, 25));
+				host.Move(new Point(60, 25));
+				host.Up(new Point(60, 25));
+				MemoryStream strict = new MemoryStream();
+				ink.Save(strict, UIInkBox.BitmapType.BinaryStrict);
+				strict.Position = 0;
+				loaded.Load(strict, UIInkBox.BitmapType.BinaryStrict);
+				loaded.RotateCW();
+				using (Bitmap drawn = Draw(host))
+				{
+					// Turned clockwise, the stroke at the top left stands upright at the top right.
+					Rectangle b = loaded.Bounds;
+					Color background = drawn.GetPixel(b.Right - 3, b.Bottom - 3);
+					int half = b.Width / 2;
+					Assert.True(InkPixels(drawn, new Rectangle(b.X + half, b.Y + 2, half - 2, half - 2), background) > 0, "top right");
+					Assert.Equal(0, InkPixels(drawn, new Rectangle(b.X + 2, b.Y + 2, half - 2, b.Height - 4), background));
+					Assert.Equal(0, InkPixels(drawn, new Rectangle(b.X + half, b.Y + half, half - 2, half - 2), background));
+				}
+			}
+		}
 	}
 }
