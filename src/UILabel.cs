@@ -186,7 +186,8 @@ namespace Renvaren.UIElements
 				if (m_textPadding != value)
 				{
 					m_textPadding = value;
-					// Padding changes the measured size, yet only a repaint is requested here.
+					// Padding changes the measured size, so auto-size is recomputed before the repaint.
+					this.SetAutoSizeInvalid();
 					Invalidate();
 				}
 			}

@@ -29,6 +29,12 @@ namespace Renvaren.UIElements.Tests
 					inside.Inflate(-10, -10);
 					Assert.True(TestUtil.InkPixels(bmp, inside, bmp.GetPixel(inside.Left, inside.Top)) > 0, "button text is drawn");
 				}
+
+				// Text padding widens the auto-sized label.
+				int width = label.Width;
+				label.TextPadding = new Thickness(10);
+				TestUtil.Draw(host).Dispose();
+				Assert.Equal(width + 20, label.Width);
 			}
 		}
 
