@@ -1918,7 +1918,7 @@ namespace Renvaren.UIElements
 
             if (!e.Cancel)
             {
-                OptionLabel item = e.NewSelection;
+                OptionLabel item = m_selectedItem;
                 if (item != null)
                 {
                     UIElement formCtrl = item.RightControl;

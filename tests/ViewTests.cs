@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Renvaren.UIElements;
+using Renvaren.UIElements.Binding;
 using Renvaren.UIElements.Controls;
 using Xunit;
 using static Renvaren.UIElements.Tests.TestUtil;
@@ -370,6 +371,10 @@ namespace Renvaren.UIElements.Tests
 			section.Items.Add(size);
 			view.Sections.Add(section);
 			name.Text = "Ann";
+			Person ann = new Person { Name = "Ann" };
+			name.TextBoxElement.BindingContext = new BindingContext();
+			name.TextBoxElement.DataContext = ann;
+			name.TextBoxElement.DataBindings.Add(new ElementBinding("Text", "Name", DataSourceUpdateMode.OnValidation, false));
 			using (Form form = Show(host, new Size(320, 420), view))
 			{
 				string changed = "";
@@ -383,13 +388,15 @@ namespace Renvaren.UIElements.Tests
 				Assert.False(off.Checked);
 				Assert.Same(locked, view.SelectedItem);
 
-				// Selecting a text row edits it; the typed text is kept when another row is chosen.
+				// Selecting a text row edits it; the typed text is kept and validated into its
+				// data source when another row is chosen.
 				host.Click(RowCentre(view, name));
 				Assert.True(name.EditMode);
 				host.Type("ie");
 				host.Click(RowCentre(view, locked));
 				Assert.False(name.EditMode);
 				Assert.Equal("Annie", name.Text);
+				Assert.Equal("Annie", ann.Name);
 				Assert.Equal("Annie;", changed);
 
 				// Radio rows of a page exclude each other; an auto-back row returns to the home
