@@ -72,7 +72,7 @@ namespace Renvaren.UIElements
 			{
 				// Switching orientation resets the scroll to the origin and forces a rearrange,
 				// because page offsets lie on a different axis afterwards. The selected index
-				// itself is kept.
+				// returns to the first page to match.
 				if (m_orientation != value)
 				{
 					SetFlags(ElementInternalFlags.RearrangePanel);
@@ -103,6 +103,7 @@ namespace Renvaren.UIElements
 
 					// Page offsets from the old axis would be meaningless on the new one.
 					SilentScrollPositionChange(Point.Empty);
+					m_selectedPageIndex = 0;
 
                     Rearrange();
 				}
