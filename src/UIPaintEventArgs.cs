@@ -178,6 +178,7 @@ namespace Renvaren.UIElements
 			pe.Clip.Region.Intersect(clip);
 			RectangleF bounds = pe.Clip.Region.GetBounds(graphics);
 			pe.Clip.Rectangle = new Rectangle((int)bounds.Left, (int)bounds.Top, (int)bounds.Width, (int)bounds.Height);
+			graphics.Clip = pe.Clip.Region;
 			return pe;
 		}
 
