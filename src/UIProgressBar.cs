@@ -1704,14 +1704,21 @@ namespace Renvaren.UIElements
             if (this._barStyle == ProgressBarBarStyle.Blocks || this._barStyle == ProgressBarBarStyle.ContinuousBlocks)
             {
                 bar = barRect;
-                if (!CalculateBarRectangle(ref bar, true)) return false;
+                int curValue = m_value;
+                m_value = pos;
+                bool hasBar = CalculateBarRectangle(ref bar, true);
+                m_value = curValue;
+                if (!hasBar) return false;
             }
             else if (this._barStyle == ProgressBarBarStyle.MarqueeBlocks || this._barStyle == ProgressBarBarStyle.MarqueeContinuous)
                 return this.GetMarqueeBarRectangle(barRect, ref bar);
             else
             {
                 bar = barRect;
+                int curValue = m_value;
+                m_value = pos;
                 CalculateBarRectangle(ref bar, false);
+                m_value = curValue;
             }
             return true;
         }

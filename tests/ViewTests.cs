@@ -16,8 +16,10 @@ namespace Renvaren.UIElements.Tests
 		{
 			TestHost host = new TestHost();
 			UIProgressBar bar = new UIProgressBar { Location = new Point(10, 10), Size = new Size(200, 24), ShowText = false };
+			UIProgressBar round = new UIProgressBar { Location = new Point(10, 50), Size = new Size(200, 24), ShowText = false, Value = 100, RoundedCornerRadius = 10 };
 			bar.ProgressFill.BackColor = Color.Red;
-			using (Form form = Show(host, new Size(300, 100), bar))
+			round.ProgressFill.BackColor = Color.Red;
+			using (Form form = Show(host, new Size(300, 100), bar, round))
 			{
 				bar.Value = 25;
 				int quarter;
@@ -26,10 +28,19 @@ namespace Renvaren.UIElements.Tests
 				bar.Value = 75;
 				int threeQuarters;
 				using (Bitmap bmp = Draw(host))
+				{
 					threeQuarters = ColumnsOf(bmp, bar.Bounds, Color.Red).Length;
+					Assert.InRange(ColumnsOf(bmp, round.Bounds, Color.Red).Length, 150, 200);
+				}
 
 				Assert.InRange(quarter, 40, 55);
 				Assert.InRange(threeQuarters, 3 * quarter - 6, 3 * quarter + 6);
+
+				// Lowering the value repaints the fill that the bar leaves.
+				Rectangle repainted = Rectangle.Empty;
+				bar.Invalidated += (s, e) => repainted = e.InvalidRect;
+				bar.Value = 25;
+				Assert.True(repainted.Right >= 140, "repainted " + repainted);
 			}
 		}
 
