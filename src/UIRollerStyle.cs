@@ -76,6 +76,12 @@ namespace Renvaren.UIElements
 			this.HFrames = src.HFrames;
 			this.HFrameSize = src.HFrameSize;
 
+			this.DefaultHeight = src.DefaultHeight;
+			this.HPadding = src.HPadding;
+			this.VPadding = src.VPadding;
+			this.TitleColor = src.TitleColor;
+			this.TitleBackColor = src.TitleBackColor;
+
 			this.HasGlass = src.HasGlass;
 
 			this.m_Title = src.m_Title;
