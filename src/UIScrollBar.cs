@@ -444,7 +444,7 @@ namespace Renvaren.UIElements
 
                     Rectangle rect = upBtn.Bounds;
                     rect.Offset(ptOffset.X, ptOffset.Y);
-                    if (!e_ClipRectangle.Contains(rect))
+                    if (!e_ClipRectangle.IntersectsWith(rect))
                         upBtn = null;
                 }
                 if (downBtn != null)
@@ -453,7 +453,7 @@ namespace Renvaren.UIElements
 
                     Rectangle rect = downBtn.Bounds;
                     rect.Offset(ptOffset.X, ptOffset.Y);
-                    if (!e_ClipRectangle.Contains(rect))
+                    if (!e_ClipRectangle.IntersectsWith(rect))
                         downBtn = null;
                 }
             }
@@ -507,7 +507,7 @@ namespace Renvaren.UIElements
 					else
 						r.Height = m_trackerRect.Y;
 					if(r.Width>0 && r.Height>0)
-                        if (e.ClipRectangle.Contains(r))
+                        if (e.ClipRectangle.IntersectsWith(r))
 						    m_HighTrackHighlight.Draw(e, r);
 				}
 				
@@ -524,7 +524,7 @@ namespace Renvaren.UIElements
 						r.Height = rect.Height - m_trackerRect.Bottom;
 					}
 					if(r.Width>0 && r.Height>0)
-                        if (e.ClipRectangle.Contains(r))
+                        if (e.ClipRectangle.IntersectsWith(r))
 						    m_LowTrackHighlight.Draw(e, r);
 				}
 			}
@@ -555,7 +555,7 @@ namespace Renvaren.UIElements
 					}
 				}
 				if(b != null)
-                    if (e.ClipRectangle.Contains(r))
+                    if (e.ClipRectangle.IntersectsWith(r))
 					    b.Draw(e, r);
 			}
 			base.OnPaint (e, rect);
