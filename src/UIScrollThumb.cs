@@ -208,8 +208,13 @@ namespace Renvaren.UIElements
 			if (step <= 0)
 				return;
 
-			if (_fakePixel == null)
+			if (_fakePixel == null || _fakePixel.Width != _gripLineThickness || _fakePixel.Height != _gripLineThickness)
+			{
+				if (_fakePixel != null)
+					_fakePixel.Dispose();
 				_fakePixel = new Bitmap(_gripLineThickness, _gripLineThickness);
+				_fakePixelColor = Color.Empty;
+			}
 			// Recolors the shared bitmap only when the grip color differs from the last one used.
 			if (_fakePixelColor != _gripColor)
 			{
