@@ -648,7 +648,7 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Gets the document size in grid units.
+		/// Gets the document size in pixels.
 		/// </summary>
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -666,7 +666,7 @@ namespace Renvaren.UIElements
 		{
 			get
 			{
-				return new Size(m_documentSize.Width * m_gridSize.Width, m_documentSize.Height * m_gridSize.Height);
+				return m_documentSize;
 			}
 		}
 
@@ -2280,6 +2280,7 @@ namespace Renvaren.UIElements
 					if (m_horizontalScroller != null)
 					{
 						m_horizontalScroller.ScrollPositionChanged -= new UIScrollPositionChangedEventHandler(OnScrollPositionChanged);
+						m_horizontalScroller.Disposed -= new EventHandler(OnHorizontalScrollerDisposed);
 					}
 					m_horizontalScroller = value;
 					if (m_horizontalScroller != null)
@@ -2313,6 +2314,7 @@ namespace Renvaren.UIElements
 					if (m_verticalScroller != null)
 					{
 						m_verticalScroller.ScrollPositionChanged -= new UIScrollPositionChangedEventHandler(OnScrollPositionChanged);
+						m_verticalScroller.Disposed -= new EventHandler(OnVerticalScrollerDisposed);
 					}
 					m_verticalScroller = value;
 					if (m_verticalScroller != null)

@@ -559,8 +559,12 @@ namespace Renvaren.UIElements.Tests
 			UIPanel panel = new UIPanel { Size = new Size(200, 150), ScrollBarsMode = ScrollBarsMode.InsideContent };
 			panel.Children.Add(new UIButton { Text = "End", Location = new Point(0, 435), Size = new Size(400, 40) });
 			UIScrollBar v = new UIScrollBar(Orientation.Vertical), h = new UIScrollBar(Orientation.Horizontal);
+			UIBaseScroller replaced = panel.VerticalScroller;
 			panel.VerticalScroller = v;
 			panel.HorizontalScroller = h;
+			// Disposing the replaced scroller leaves the new one in place.
+			replaced.Dispose();
+			Assert.Same(v, panel.VerticalScroller);
 			UIListView list = new UIListView { Location = new Point(0, 160), Size = new Size(200, 150), CellSize = new Size(400, 24), ScrollBarsMode = ScrollBarsMode.InsideContent };
 			list.DataSource = new System.Collections.Generic.List<string> { "A", "B", "C", "D", "E", "F", "G", "H" };
 			UIScrollBar lv = new UIScrollBar(Orientation.Vertical), lh = new UIScrollBar(Orientation.Horizontal);
@@ -575,6 +579,7 @@ namespace Renvaren.UIElements.Tests
 				Assert.Equal(new Rectangle(0, 130, 180, 20), h.Bounds);
 				Assert.Equal(new Rectangle(178, 2, 20, 126), lv.Bounds);
 				Assert.Equal(new Rectangle(2, 128, 176, 20), lh.Bounds);
+				Assert.Equal(list.DocumentSize, list.DocumentSizeInPixels);
 			}
 		}
 	}
