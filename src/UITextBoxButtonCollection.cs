@@ -112,7 +112,12 @@ namespace Renvaren.UIElements
             }
             set
             {
+                UITextBoxButton old = this.List[index] as UITextBoxButton;
+                if (old == value) return;
+                RemoveButtonEvents(old);
                 this.List[index] = value;
+                PrepareButton(value, true);
+                AddButtonEvents(value);
             }
         }
 
@@ -150,7 +155,7 @@ namespace Renvaren.UIElements
             {
                 // A button added after Scale gets the current factor, so it matches the buttons
                 // that were already scaled.
-                if (m_scaleFactor.Width != 1 || m_scaleFactor.Height != 1) button.Scale(m_scaleFactor);
+                if (scale && (m_scaleFactor.Width != 1 || m_scaleFactor.Height != 1)) button.Scale(m_scaleFactor);
                 
                 button.RegisterAsTemplate(m_owner);
                 button.VerticalAlignment = VAlignment.Center; 

@@ -526,5 +526,17 @@ namespace Renvaren.UIElements.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void TextBoxButtonIsScaledOnceWhenItsBoxJoinsAHost()
+		{
+			Host host = new Host();
+			UITextBox box = new UITextBox { Location = new Point(10, 10), Size = new Size(200, 30) };
+			box.Buttons.Add(new UITextBoxButton { Size = new Size(20, 20) });
+			box.Scale(new SizeF(2, 2));
+			int scaled = box.Buttons[0].Width;
+			using (Show(host, box))
+				Assert.Equal(scaled, box.Buttons[0].Width);
+		}
 	}
 }
