@@ -130,7 +130,7 @@ namespace Renvaren.UIElements
 			set
 			{
 				// Clears only the ObjectShared bit and leaves the rest unchanged.
-				m_flags &= (BrushFlags)0xF7FF;
+				m_flags &= ~BrushFlags.ObjectShared;
 				if (value)
 					m_flags |= BrushFlags.ObjectShared;
 			}
@@ -369,7 +369,7 @@ namespace Renvaren.UIElements
 			// Clears every fill, transparency, border and rounding bit, including HasRound, so
 			// each is re-derived below. Only the upper byte, which holds sharing state such as
 			// ObjectShared, survives.
-			m_flags &= (BrushFlags)0xFF00;
+			m_flags &= ~BrushFlags.BrushMask;
 			// A drawable gradient wins over the solid brush. A brush with alpha 255 counts as
 			// solid, alpha 1..254 as alpha-blended, and alpha 0 adds no fill bit at all.
 			if (m_gradient != null && m_gradient.CanDraw)
@@ -389,7 +389,7 @@ namespace Renvaren.UIElements
 				if (!m_imageBrush.HasSolidFill)
 					m_flags |= BrushFlags.IsTransparent;
 				else
-					m_flags &= (BrushFlags)0xFFFC;  // clear (BrushFlags.AlphaBrush | BrushFlags.IsTransparent);
+					m_flags &= ~BrushFlags.FillMask;
 			}
 			// With no fill bits left, the element paints nothing behind its content and must be
 			// treated as transparent.
@@ -864,8 +864,8 @@ namespace Renvaren.UIElements
 		internal UIClip SetClip(UIPaintEventArgs e, Rectangle rect, Rectangle clip, bool bClipContent)
 		{
 			Rectangle clipRect = clip.IsEmpty ? rect : Rectangle.Intersect(rect, clip);
-			// Clears one temporary flag bit before the corner check.
-			m_tmpFlags &= (BrushFlagsEx)0xFFEF;
+			// Clears HasRoundClip before the corner check.
+			m_tmpFlags &= ~BrushFlagsEx.HasRoundClip;
 			if (m_corner != null)
 			{
 				if (bClipContent || NeedClipRoundedArea)
@@ -908,7 +908,7 @@ namespace Renvaren.UIElements
 			else
 				if (m_corner != null)
 			{
-				m_flags &= (BrushFlags)0xFFEF;  // clear BrushFlags.HasRound;
+				m_flags &= ~BrushFlags.HasRound;
 				m_corner.Free();
 				m_corner = null;
 				SetDelegates();

@@ -1045,10 +1045,9 @@ namespace Renvaren.UIElements
 				FillRoundedOrAlphaControlBkgnd(e);
 			}
 			ActualDrawObjects.StartDraw(this);
-			// Clears the two lowest brush temp flags (65532 masks off bits 0 and 1) so state left
-			// from the previous paint does not carry over; ExternBorderDraw may be set again just
-			// below.
-			m_actualDrawObjects.m_tmpFlags &= (BrushFlagsEx)65532;
+			// Clears BorderDone and ExternBorderDraw so state left from the previous paint does not
+			// carry over; ExternBorderDraw may be set again just below.
+			m_actualDrawObjects.m_tmpFlags &= ~(BrushFlagsEx.BorderDone | BrushFlagsEx.ExternBorderDraw);
 			if (Focused && m_baseAppearance.Focused != null && m_baseAppearance.Focused.m_brush != null)
 			{
 				// A focused border thicker than the appearance allows is drawn outside the normal
@@ -1093,9 +1092,8 @@ namespace Renvaren.UIElements
 				}
 				else
 				{
-					// 65533 clears only bit 1, turning off ExternBorderDraw when no rounded clip
-					// is needed for this pass.
-					m_actualDrawObjects.m_tmpFlags &= (BrushFlagsEx)65533;
+					// Turns off ExternBorderDraw when no rounded clip is needed for this pass.
+					m_actualDrawObjects.m_tmpFlags &= ~BrushFlagsEx.ExternBorderDraw;
 				}
 				elementClip = m_actualDrawObjects.SetClip(e, m_Bounds, clipRounded);
 				if (elementClip.Region != null && (m_actualDrawObjects.NeedClipRoundedArea || m_actualDrawObjects.ExternBorderDraw))

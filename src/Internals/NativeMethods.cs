@@ -375,11 +375,10 @@ namespace Renvaren.UIElements.Internals
         public static bool UnderUnix { get { return Environment.OSVersion.Platform == PlatformID.Unix; } }
 
         /// <summary>
-        /// 16 is the virtual key code of Shift; the high bit (0x8000) of GetAsyncKeyState is set
-        /// while the key is physically down at the moment of the call, regardless of the message
-        /// queue.
+        /// The high bit (0x8000) of GetAsyncKeyState is set while the key is physically down at
+        /// the moment of the call, regardless of the message queue.
         /// </summary>
-        public static bool ShiftState { get { return (GetAsyncKeyState(16/*vkShift*/) & 0x8000) != 0; } }
+        public static bool ShiftState { get { return (GetAsyncKeyState((int)Keys.ShiftKey) & 0x8000) != 0; } }
 
         #region Native Wrappers
 

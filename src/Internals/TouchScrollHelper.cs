@@ -636,9 +636,9 @@ namespace Renvaren.UIElements.Internals
                 while (!this._Disposed && this.IsScrolling && this.m_autoscroll.AutoThread != null && id == this.m_autoscroll.AutoThread.ManagedThreadId)
                 {
                     // Frames run on the UI thread. The worker waits for each frame to finish, so
-                    // frames never stack up; the sleep matches FrameDelay.
+                    // frames never stack up.
                     IAsyncResult result = this.m_ScrollView.ElementContainer.BeginInvoke(new Action(this.ThreadMove));
-                    Thread.Sleep(25);
+                    Thread.Sleep(FrameDelay);
                     if (!result.IsCompleted)
                     {
                         result.AsyncWaitHandle.WaitOne();
