@@ -131,7 +131,7 @@ namespace Renvaren.UIElements
 					}
 					else
 					{
-						int price = text.Length;
+						int textLength = text.Length;
 						int pi = 0;
 						int pp = 0;
 						int pl = 0;
@@ -144,7 +144,7 @@ namespace Renvaren.UIElements
 							// Each pass cuts one line at the next '\n'; a '\r' before it is
 							// dropped from the line length, so "a\r\nb" gives lines "a" and "b".
 							pi = text.IndexOf('\n', pp);
-							pl = pi == -1 ? price - pp : pi - pp;
+							pl = pi == -1 ? textLength - pp : pi - pp;
 
 							if (pl > 0 && text[pp + pl - 1] == '\r')
 							{
@@ -161,9 +161,9 @@ namespace Renvaren.UIElements
 							// When the text ends in a line break, a zero-length line at the end of
 							// the text is added so the caret line after it is counted.
 							pp = pi + 1;
-							if (pp >= price)
+							if (pp >= textLength)
 							{
-								a.Add(new DrawLineData(price, 0, 0));
+								a.Add(new DrawLineData(textLength, 0, 0));
 								break;
 							}
 
@@ -172,9 +172,9 @@ namespace Renvaren.UIElements
 							if (text[pp] == '\r' && (pp - 2 < 0 || text[pp - 2] != '\r'))
 							{
 								pp++;
-								if (pp >= price)
+								if (pp >= textLength)
 								{
-									a.Add(new DrawLineData(price, 0, 0));
+									a.Add(new DrawLineData(textLength, 0, 0));
 									break;
 								}
 							}
@@ -190,10 +190,10 @@ namespace Renvaren.UIElements
 				{
 					//wrap & emp lines
 
-					int price = text.Length;
+					int textLength = text.Length;
 					int pi = 0;
 					int pp = 0;
-					int pl = price;
+					int pl = textLength;
 					int maxH = 0;
 
 					ArrayList DLD = new ArrayList();
@@ -204,7 +204,7 @@ namespace Renvaren.UIElements
 						// First pass: split on line breaks and record each raw line with its full
 						// width; maxH keeps the tallest line, later used for every line.
 						maxH = Sz.Height;
-						DLD.Add(new DrawLineData(0, price, Sz.Width));
+						DLD.Add(new DrawLineData(0, textLength, Sz.Width));
 					}
 					else
 					{
@@ -221,18 +221,18 @@ namespace Renvaren.UIElements
 							maxH = System.Math.Max(maxH, Sz.Height);
 							DLD.Add(new DrawLineData(pp, pl, Sz.Width));
 							pp = pi + 1;
-							if (pp >= price)
+							if (pp >= textLength)
 							{
-								DLD.Add(new DrawLineData(price, 0, 0));
+								DLD.Add(new DrawLineData(textLength, 0, 0));
 								break;
 							}
 
 							if (text[pp] == '\r' && (pp - 2 < 0 || text[pp - 2] != '\r'))
 							{
 								pp++;
-								if (pp >= price)
+								if (pp >= textLength)
 								{
-									DLD.Add(new DrawLineData(price, 0, 0));
+									DLD.Add(new DrawLineData(textLength, 0, 0));
 									break;
 								}
 							}
@@ -242,9 +242,9 @@ namespace Renvaren.UIElements
 
 						// Text after the last '\n' forms the final raw line; it is skipped when
 						// the text ends in a break, which already added the empty line.
-						if (pp < price)
+						if (pp < textLength)
 						{
-							pl = price - pp;
+							pl = textLength - pp;
 							string s = text.Substring(pp, pl);
 
 							Sz = MeasureString(gr, s, scaledFont);

@@ -65,10 +65,10 @@ namespace Renvaren.UIElements
 			if (img != null)
 			{
 				int iw = img.Width;
-				int is_ = img.Height;
+				int ih = img.Height;
 				const int margin = 5;
-				Rectangle irect = new Rectangle(rect.Right - iw - Constants.DPIScaleX(margin), rect.Top + (rect.Height - is_) / 2, iw, is_);
-				e.Graphics.DrawImageEx(img, irect, 0, 0, iw, is_, null);
+				Rectangle irect = new Rectangle(rect.Right - iw - Constants.DPIScaleX(margin), rect.Top + (rect.Height - ih) / 2, iw, ih);
+				e.Graphics.DrawImageEx(img, irect, 0, 0, iw, ih, null);
 			}
 		}
 		#endregion

@@ -112,8 +112,8 @@ namespace Renvaren.UIElements.Design
 
 			// The root designer, and any nested designer, adds to its own component; a top-level
 			// panel that is not the root adds to the hosting container instead.
-			bool isDesignMode = DesignerHost != null && DesignerHost.RootComponent == Component;
-			IComponent parent = ParentElement != null || isDesignMode ? Component : ElementContainer;
+			bool isRootDesigner = DesignerHost != null && DesignerHost.RootComponent == Component;
+			IComponent parent = ParentElement != null || isRootDesigner ? Component : ElementContainer;
 
 			IComponent component = parent;
 			PropertyDescriptor property = TypeDescriptor.GetProperties(component)["Children"];
@@ -182,8 +182,8 @@ namespace Renvaren.UIElements.Design
 
 			// Must pick the same owner as AddElement, including treating the root designer as its
 			// own owner.
-			bool isDesignMode = DesignerHost != null && DesignerHost.RootComponent == Component;
-			IComponent component = (ParentElement != null || isDesignMode) ? Component : ElementContainer;
+			bool isRootDesigner = DesignerHost != null && DesignerHost.RootComponent == Component;
+			IComponent component = (ParentElement != null || isRootDesigner) ? Component : ElementContainer;
 			PropertyDescriptor property = TypeDescriptor.GetProperties(component)["Children"];
 			if (property != null)
 			{

@@ -220,19 +220,19 @@ namespace Renvaren.UIElements.Design
 
 			set
 			{
-				IComponent temp = VerticalScroller;
+				IComponent oldScroller = VerticalScroller;
 				// Does nothing when the value is unchanged, so OnScrollerChanged fires only on a
 				// real change.
-				if (temp != value)
+				if (oldScroller != value)
 				{
 					ReflectionHelper.SetProperty(Component, V_SCROLLER, value);
 
-					if (temp != null)
+					if (oldScroller != null)
 					{
 						// The replaced scroller is handed back to this component for panels,
 						// otherwise to the parent element, and then laid out again.
-						ReflectionHelper.SetProperty(temp, "Parent", (this is UIPanelDesigner) ? Component : ParentElement);
-						ReflectionHelper.InvokeMethod(temp, "RecalculateLayout", null);
+						ReflectionHelper.SetProperty(oldScroller, "Parent", (this is UIPanelDesigner) ? Component : ParentElement);
+						ReflectionHelper.InvokeMethod(oldScroller, "RecalculateLayout", null);
 					}
 
 					OnScrollerChanged(EventArgs.Empty);
@@ -256,15 +256,15 @@ namespace Renvaren.UIElements.Design
 
 			set
 			{
-				IComponent temp = HorizontalScroller;
-				if (temp != value)
+				IComponent oldScroller = HorizontalScroller;
+				if (oldScroller != value)
 				{
 					ReflectionHelper.SetProperty(Component, H_SCROLLER, value);
 
-					if (temp != null)
+					if (oldScroller != null)
 					{
-						ReflectionHelper.SetProperty(temp, "Parent", (this is UIPanelDesigner) ? Component : ParentElement);
-						ReflectionHelper.InvokeMethod(temp, "RecalculateLayout", null);
+						ReflectionHelper.SetProperty(oldScroller, "Parent", (this is UIPanelDesigner) ? Component : ParentElement);
+						ReflectionHelper.InvokeMethod(oldScroller, "RecalculateLayout", null);
 					}
 
 					OnScrollerChanged(EventArgs.Empty);

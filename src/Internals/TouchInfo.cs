@@ -17,10 +17,10 @@ namespace Renvaren.UIElements.Internals
 
         public bool bMouseDown;
 
-        public TouchInfo(int _x, int _y)
+        public TouchInfo(int x, int y)
         {
-            this.X = _x;
-            this.Y = _y;
+            this.X = x;
+            this.Y = y;
             this.time = 0u;
             this.bMouseDown = false;
         }

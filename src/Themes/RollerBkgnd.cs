@@ -118,7 +118,7 @@ namespace Renvaren.UIElements.Themes
 
 				int x;
 				double cnst;
-				int roll2posX;
+				int r2;
 				double minGray;
 
 				uint col = HFrames;
@@ -150,7 +150,7 @@ namespace Renvaren.UIElements.Themes
 					roll2 -= glassH / 2 - roll2slim * 3;
 				}
 
-				roll2posX = CalculareRollerR2(roll2, out cnst, out minGray);
+				r2 = CalculareRollerR2(roll2, out cnst, out minGray);
 
 				while (roll2-- > 0)
 				{
@@ -186,7 +186,7 @@ namespace Renvaren.UIElements.Themes
 					mstart -= stride;
 					// roll2 has already been decremented, so t grows toward r2 as the rows
 					// approach the middle; gray follows a circular profile.
-					double t = roll2posX - (roll2 * roll2);
+					double t = r2 - (roll2 * roll2);
 					// The cast to byte wraps any value outside 0..255.
 					gray = (byte)((Math.Sqrt(t) - minGray) * cnst + StartGradientGray);
 				}
