@@ -89,7 +89,7 @@ namespace Renvaren.UIElements
 						// An entry whose font hashes to zero is dropped from the bucket before
 						// matching, walking backwards so RemoveAt does not shift the entries still
 						// to be visited.
-						if (((WrapTextData)tcd[i]).Font.GetHashCode() == 0)
+						if (tcd[i].Font.GetHashCode() == 0)
 						{
 							tcd.RemoveAt(i);
 							continue;
@@ -97,12 +97,12 @@ namespace Renvaren.UIElements
 
 						// Matching relies on TextLength rather than the text itself, so two
 						// strings with the same hash and length share a result.
-						if (((WrapTextData)tcd[i]).TextLength == text.Length
-								&& ((WrapTextData)tcd[i]).MaxWidth == maxWidth
-								&& ((WrapTextData)tcd[i]).Font.Equals(scaledFont)
-								&& ((WrapTextData)tcd[i]).RightToLeft == rtl)
+						if (tcd[i].TextLength == text.Length
+								&& tcd[i].MaxWidth == maxWidth
+								&& tcd[i].Font.Equals(scaledFont)
+								&& tcd[i].RightToLeft == rtl)
 						{
-							return (WrapTextData)tcd[i];
+							return tcd[i];
 						}
 					}
 				}//foreach cache data

@@ -332,11 +332,10 @@ namespace Renvaren.UIElements
                         // control before it is shown.
                         if (m_element.m_control == null)
                         {
-                            UIControl c = m_element.m_parent;
-                            UIControl p = c;
-                            if (c != null && p.m_control != null)
+                            UIControl parent = m_element.m_parent;
+                            if (parent != null && parent.m_control != null)
                             {
-                                m_element.SetContainer(p.m_control, p);
+                                m_element.SetContainer(parent.m_control, parent);
                             }
                         }
                         m_element.Visible = true;

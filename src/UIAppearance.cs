@@ -102,7 +102,7 @@ namespace Renvaren.UIElements
 				return;
 			if (m_brush == null)
 				SetBrushObject(brush);
-			else if ((object)m_brush != (object)brush)
+			else if (m_brush != brush)
 				m_brush.Copy(brush);
 		}
 
@@ -112,7 +112,7 @@ namespace Renvaren.UIElements
 				return;
 			if (m_text == null)
 				SetTextObject(text);
-			else if ((object)m_text != (object)text)
+			else if (m_text != text)
 				m_text.Copy(text);
 		}
 

@@ -384,7 +384,6 @@ namespace Renvaren.UIElements
 
         internal override void DrawElement(UIPaintEventArgs e, Point pos)
         {
-            TemplateList aStyle = this.Templates;
             // Layout is settled before the tracker is measured, since measurement reads the
             // content size.
             if(this.LayoutRecalculationNeeded)

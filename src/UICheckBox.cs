@@ -459,8 +459,8 @@ namespace Renvaren.UIElements
             //check state
 			if (state == CheckState.Checked)
 			{
-				m_BoxPen.Width = (float)1.0;
-				float ratio = ((float)g.DpiY) / (float)96;
+				m_BoxPen.Width = 1f;
+				float ratio = g.DpiY / 96f;
 				// The check mark is thickened by stacking one-pixel lines; at 96 DPI, 3.5
 				// truncates to 3 lines, and at 144 DPI to 5.
 				for(int i=0; i < (int)(3.5 * ratio); i++)
@@ -473,7 +473,7 @@ namespace Renvaren.UIElements
 			}
             else if (state == CheckState.Indeterminate)
 			{
-                float ratio = ((float)g.DpiY) / 96f;
+                float ratio = g.DpiY / 96f;
                 m_BoxPen.Width = ratio;
                 int shift;
                 shift = 0;
@@ -491,7 +491,7 @@ namespace Renvaren.UIElements
 
 			// The pen is rescaled for the frame after the mark, because both branches leave their
 			// own width on this shared static pen.
-			m_BoxPen.Width = ((float)g.DpiX) / (float)96;
+			m_BoxPen.Width = g.DpiX / 96f;
 			int adj = (int)(m_BoxPen.Width - 1f);
 			// The frame is pulled in by the pen width so that thick pens stay inside sz; at 96
 			// DPI, a 15 px box gets a 14 px frame.

@@ -1104,7 +1104,6 @@ namespace Renvaren.UIElements
 			bool bIcon = ShowIcons && m_iconWidth > 0;
 
             OptionLabelType itemRowType;
-            short zero;
             if (changedItem.AutoHeight)
 			{
                 using (Graphics g = ElementContainer.CreateGraphics())
@@ -1112,7 +1111,7 @@ namespace Renvaren.UIElements
                     // This uses the view's DefaultRowType when the item's type is Default. The
                     // result is never below RowHeight.
                     itemRowType = changedItem.OptionLabelType == OptionLabelType.Default ? m_optionRowType : changedItem.OptionLabelType;
-                    changedItem.m_textHeight = changedItem.m_labelHeight = changedItem.m_labelWidth = zero = 0;
+                    changedItem.m_textHeight = changedItem.m_labelHeight = changedItem.m_labelWidth = 0;
                     calcRowHeight = normalStyle.MeasureAutoHeight(g, changedItem, userSize, itemRowType, bIcon);
                     if (calcRowHeight < m_rowHeight)
                         calcRowHeight = m_rowHeight;
@@ -1128,7 +1127,7 @@ namespace Renvaren.UIElements
                 Invalidate(changedItem);
             else
             {
-                changedItem.m_height = changedItem.m_textHeight = changedItem.m_labelWidth = changedItem.m_labelHeight = zero = 0;
+                changedItem.m_height = changedItem.m_textHeight = changedItem.m_labelWidth = changedItem.m_labelHeight = 0;
                 ProcessLayoutUpdate();
                 InvalidateContent();
                 return true;

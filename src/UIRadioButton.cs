@@ -87,7 +87,7 @@ namespace Renvaren.UIElements
 				m_circlePen = new Pen(Color.Black);
 			Color color = bEnabled ? Color.Black : SystemColors.GrayText;
 			m_circlePen.Color = color;
-			m_circlePen.Width = ((float)g.DpiX) / 96f;
+			m_circlePen.Width = g.DpiX / 96f;
 			int w = (int)m_circlePen.Width;
 
 			SmoothingMode mode = g.SmoothingMode;

@@ -1183,7 +1183,7 @@ namespace Renvaren.UIElements
 		/// </summary>
 		internal bool IsContainersPanel
 		{
-			get { return m_control != null && (object)m_control.m_elementCtrl == this; }
+			get { return m_control != null && m_control.m_elementCtrl == this; }
 		}
 
 		internal abstract void ResetActualDrawObjects(DrawObjects.Flags flags);

@@ -113,9 +113,7 @@ namespace Renvaren.UIElements.Design
 			// The root designer, and any nested designer, adds to its own component; a top-level
 			// panel that is not the root adds to the hosting container instead.
 			bool isRootDesigner = DesignerHost != null && DesignerHost.RootComponent == Component;
-			IComponent parent = ParentElement != null || isRootDesigner ? Component : ElementContainer;
-
-			IComponent component = parent;
+			IComponent component = ParentElement != null || isRootDesigner ? Component : ElementContainer;
 			PropertyDescriptor property = TypeDescriptor.GetProperties(component)["Children"];
 			if (property != null)
 			{

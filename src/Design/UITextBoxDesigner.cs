@@ -172,7 +172,7 @@ namespace Renvaren.UIElements.Design
 				descriptors["StateIcon"].SetValue(button, Enum.Parse(descriptors["StateIcon"].PropertyType, "Delete"));
 			
 			if( descriptors["Text"] != null)
-				descriptors["Text"].SetValue(button, (string) string.Empty);
+				descriptors["Text"].SetValue(button, string.Empty);
 
 			if( descriptors["VisibleMode"] != null)
 				descriptors["VisibleMode"].SetValue(button, Enum.Parse(descriptors["VisibleMode"].PropertyType, "WhileEditing"));	

@@ -217,7 +217,7 @@ namespace Renvaren.UIElements.Internals
                     Color bkC = m_borderBrush.Color;
                     this.m_corner = null;
                     if (bkC.A > 0 && bkC.A < 255)
-                        bkC = System.Drawing.Color.FromArgb((int)bkC.R, (int)bkC.G, (int)bkC.B);
+                        bkC = System.Drawing.Color.FromArgb(bkC.R, bkC.G, bkC.B);
                 }
 
                 SetDelegates();

@@ -146,14 +146,13 @@ namespace Renvaren.UIElements.Internals
                 // creates the window at the latest position.
                 if (value != Location)
                 {
-                    Point newLocation = (Point)value;
                     if (_hWnd != IntPtr.Zero)
-                        NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, newLocation.X, newLocation.Y, 0, 0, NativeMethods.SetWindowPosFlags.SWP_NOSIZE | NativeMethods.SetWindowPosFlags.SWP_NOZORDER );
+                        NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, value.X, value.Y, 0, 0, NativeMethods.SetWindowPosFlags.SWP_NOSIZE | NativeMethods.SetWindowPosFlags.SWP_NOZORDER );
                     else if (_Form != null)
-                        _Form.Location = newLocation;
+                        _Form.Location = value;
 
-                    _Bounds.X = newLocation.X;
-                    _Bounds.Y = newLocation.Y;
+                    _Bounds.X = value.X;
+                    _Bounds.Y = value.Y;
                 }
             }
         }
@@ -165,14 +164,13 @@ namespace Renvaren.UIElements.Internals
             {
                 if (value != Size)
                 {
-                    Size newSize = (Size)value;
                     if (_hWnd != IntPtr.Zero)
-                        NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, 0, 0, newSize.Width, newSize.Height, NativeMethods.SetWindowPosFlags.SWP_NOMOVE | NativeMethods.SetWindowPosFlags.SWP_NOZORDER );
+                        NativeMethods.SetWindowPos(_hWnd, NativeMethods.HWND_TOP, 0, 0, value.Width, value.Height, NativeMethods.SetWindowPosFlags.SWP_NOMOVE | NativeMethods.SetWindowPosFlags.SWP_NOZORDER );
                     else if (_Form != null)
-                        _Form.Size = newSize;
+                        _Form.Size = value;
 
-                    _Bounds.Width = newSize.Width;
-                    _Bounds.Height = newSize.Height;
+                    _Bounds.Width = value.Width;
+                    _Bounds.Height = value.Height;
                 }
             }
         }

@@ -108,7 +108,7 @@ namespace Renvaren.UIElements.Internals
 
 		public static BaseCaheItem Get(short index)
 		{
-			return (RoundCornerCache.m_cache[(int)index]);
+			return (RoundCornerCache.m_cache[index]);
 		}
 
 		/// <summary>

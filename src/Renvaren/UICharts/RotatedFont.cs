@@ -147,7 +147,7 @@ namespace Renvaren.UICharts
 
 		public void Draw(Graphics g, string str, Brush b, int cX, int cY)
 		{
-			g.DrawString(	str, m_font, b, (float)cX, (float)cY, m_strFormat);
+			g.DrawString(	str, m_font, b, cX, cY, m_strFormat);
 		}
 
 		/// <summary>
