@@ -64,8 +64,8 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// Copies the gradient, frame, glass and font settings. The font objects are shared with
-		/// the source, not cloned.
+		/// Copies the gradient, frame, height, padding, title colour, glass and font settings. The
+		/// font objects are shared with the source, not cloned.
 		/// </summary>
 		public UIRollerStyle(UIRollerStyle src)
 		{
