@@ -249,15 +249,16 @@ namespace Renvaren.UIElements
 		}
 
 		/// <summary>
-		/// force is accepted but not read here; changingEvent is false when the toolbar has already
-		/// raised the changing event for this switch.
+		/// force shows the page at the index even when the index is unchanged, as after the
+		/// selected page was removed; changingEvent is false when the toolbar has already raised
+		/// the changing event for this switch.
 		/// </summary>
 		private void Select( int index, bool animate, bool force, bool changingEvent)
         {
-			// Nothing happens on an unchanged index or an empty collection; otherwise an
-			// out-of-range index is clamped, so -5 selects page 0 and 9 with 4 pages selects page
-			// 3.
-			if( index != this.m_selectedIndex && this.m_tabPages.Count > 0)
+			// Nothing happens on an unchanged index without force or on an empty collection;
+			// otherwise an out-of-range index is clamped, so -5 selects page 0 and 9 with 4 pages
+			// selects page 3.
+			if( (index != this.m_selectedIndex || force) && this.m_tabPages.Count > 0)
 			{
 				if( index < 0)
 					index = 0;
@@ -494,12 +495,15 @@ namespace Renvaren.UIElements
 			tabPage.LayoutChanged += new EventHandler(this.OnTabPageLayoutChanged);
 			tabPage.Disposed += new EventHandler(this.OnTabPageDisposed);
 			this.Children.Add( tabPage );
-			// The first page inserted into an empty panel becomes selected; later insertions leave
-			// the selection alone.
+			// The first page inserted into an empty panel becomes selected, also when the index
+			// left by the last removal is 0; a later insertion at or before the selected page
+			// moves the selection on with that page.
 			bool isFirst = this.Toolbar.Items.Count == 0;
 			this.Toolbar.Items.Insert( index, tabPage.ToolbarItem );
 			if (isFirst)
-				this.SelectedIndex = 0;
+				this.Select(0, false, true, true);
+			else if (index <= this.m_selectedIndex)
+				this.Select(this.m_selectedIndex + 1, false, true, false);
 		}
 
 		protected void OnRemoveTabPage(int index, UITabPage tabPage)
@@ -514,13 +518,15 @@ namespace Renvaren.UIElements
 			if (!this.IsDisposed)
 			{
 				// After a removal the selection is kept in range: removing the last page moves it
-				// one back, and removing the selected page selects whatever page moved into its
-				// index.
+				// one back, removing the selected page selects whatever page moved into its
+				// index, and removing a page before it moves it back with its page.
 				if (SelectedIndex >= TabPages.Count)
 					Select(TabPages.Count - 1, false, true, false);
 				else
 					if (SelectedIndex == index)
 						Select(index, false, true, false);
+					else if (SelectedIndex > index)
+						Select(SelectedIndex - 1, false, true, false);
 			}
 		}
 
@@ -907,13 +913,18 @@ namespace Renvaren.UIElements
 				set
 				{ 
 					// Replacing a page with the same instance does nothing; otherwise the old page
-					// is unwired before the new one is wired at the same index.
+					// is taken out and unwired before the new one is put in and wired at the same
+					// index, and a new page in the selected place is shown.
 					UITabPage oldTab = this[index];
 					if( !object.ReferenceEquals(oldTab, value) )
 					{
+						bool selected = index == this.m_tabOwner.SelectedIndex;
+						this.m_pages.RemoveAt( index );
 						this.m_tabOwner.OnRemoveTabPage( index, oldTab);
-					    this.m_pages[index] = value;
+					    this.m_pages.Insert( index, value );
 					    this.m_tabOwner.OnInsertTabPage(index, value);
+						if( selected )
+							this.m_tabOwner.Select( index, false, true, false );
 					}
 				}
 			}

@@ -242,7 +242,28 @@ namespace Renvaren.UIElements.Tests
 				tabs.SelectedIndex = 1;
 				tabs.TabPages.RemoveAt(1);
 				Assert.Same(pages[2], tabs.SelectedPage);
+				Assert.True(pages[2].Visible);
 				Assert.Equal(2, tabs.Tabs.Count);
+
+				// Inserting or removing a page before the selected one keeps that page selected; a
+				// page put in the selected one's place is shown; after Clear the first page added
+				// is shown.
+				UITabPage added = new UITabPage { Text = "Added" };
+				tabs.TabPages.Insert(0, added);
+				Assert.Same(pages[2], tabs.SelectedPage);
+				Assert.Equal(2, tabs.Toolbar.SelectedIndex);
+				tabs.SelectedPage = pages[0];
+				tabs.TabPages.Remove(added);
+				Assert.Same(pages[0], tabs.SelectedPage);
+				tabs.TabPages[0] = added;
+				Assert.Same(added, tabs.SelectedPage);
+				Assert.True(added.Visible);
+				tabs.TabPages.Clear();
+				tabs.TabPages.Add(pages[0]);
+				Assert.True(pages[0].Visible);
+				tabs.TabPages.Add(pages[2]);
+				tabs.SelectedIndex = 1;
+				Assert.True(pages[2].Visible && !pages[0].Visible);
 
 				// A swipe over the page past the middle shows the page on that side.
 				host.Drag(new Point(60, 120), new Point(250, 120));

@@ -85,6 +85,12 @@ namespace Renvaren.UIElements.Tests
 					theme.ApplyStyle(original);
 					loaded.ApplyStyle(box);
 					Assert.Equal(original.FocusedBackground.BorderColor.ToArgb(), box.FocusedBackground.BorderColor.ToArgb());
+					// The colorized theme keeps its gradient button backgrounds.
+					UIToolBar bar = new UIToolBar(), loadedBar = new UIToolBar();
+					theme.ApplyStyle(bar);
+					loaded.ApplyStyle(loadedBar);
+					Assert.NotNull(loadedBar.BackgroundGradient);
+					Assert.Equal(bar.BackgroundGradient.StartColor.ToArgb(), loadedBar.BackgroundGradient.StartColor.ToArgb());
 					Assert.Equal(new double[] { 1.5, 2.5 }, other.Style.Get("Weights"));
 				}
 			}

@@ -546,6 +546,9 @@ namespace Renvaren.UIElements.Themes
 		public void WriteXml(UIWriter writer, string name)
 		{
 			writer.WriteStartElement(name);
+			// Style is a field, not a Color property, so it is written as an attribute.
+			if( Style != AppearanceStyle.Default )
+				writer.WriteAttributeString("Style", Style.ToString());
 			
 			PropertyInfo[] theProperties = this.GetType().GetProperties() ;
 			foreach( PropertyInfo pInfo in theProperties )
@@ -579,6 +582,8 @@ namespace Renvaren.UIElements.Themes
 			XmlObjects stock = reader.StockObjects;
 			object obj;
 			System.Type type = this.GetType();
+			if( reader["Style"] != null )
+				Style = (AppearanceStyle)Enum.Parse(typeof(AppearanceStyle), reader["Style"]);
 			while( reader.Read() )
 			{
 				if(reader.NodeType == XmlNodeType.Element)
@@ -598,8 +603,7 @@ namespace Renvaren.UIElements.Themes
 				if(reader.NodeType == XmlNodeType.EndElement)
 					break;
 			}
-			// Style is a field, not a Color property, so it is never read here. The backgrounds
-			// are rebuilt from the loaded colors.
+			// The backgrounds are rebuilt from the loaded style and colors.
 			SetBkgndObjects();
 		}
 
